@@ -1,0 +1,10 @@
+namespace Calranex.Unity.Connection.COBRASExport
+{
+    public enum COBRASBackupType
+    {
+        Briefcase = 0,
+        HotMode = 1,
+        LimitedBackupMode = 2,
+        TenantBackup = 3
+    }
+}
