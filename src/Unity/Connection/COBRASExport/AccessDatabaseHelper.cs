@@ -81,7 +81,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             }
             return  true;
         }
-        public bool CommitValues(String pTableName, string pWhereClause)
+        public bool CommitValues(String pTableName, string pWhereClause = "")
         {
             Logger.Log("[debug] Entering CommitValues constructor in AccessDatabaseHelper.cs", isDebug: true);
 

@@ -2,7 +2,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 {
     public enum COBRASBackupType
     {
-        Briefcase = 0,
+        FullBackup = 0,
         HotMode = 1,
         LimitedBackupMode = 2,
         TenantBackup = 3

@@ -2,7 +2,6 @@ using System;
 using System.Data.Odbc;
 using System.IO;
 using System.Text.RegularExpressions;
-using Calranex.Net;
 using Calranex.Utility;
 
 namespace Calranex.Unity.Connection.COBRASExport 

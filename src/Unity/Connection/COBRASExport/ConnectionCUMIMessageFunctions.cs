@@ -75,7 +75,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 				throw new ArgumentException("path to backup folder passed to ConnectionCUMIMessageFunctions constructor does not exist:" + pPathToBackupFolder);
 			}
 			
-			if (pOdbcConnectionServer == null || pOdbcConnectionServer.DatabaseConnectionStatus != ConnectionStatus.Attached) {
+			if (pOdbcConnectionServer == null || pOdbcConnectionServer.DatabaseConnectionStatus != ConnectionStatus.Connected) {
 				Logger.Log("(error) ConnectionServer object passed to ConnectionCUMIMessageFunctions constructor not attached.");
 				throw new ArgumentException("ConnectionServer object passed to ConnectionCUMIMessageFunctions constructor not attached.");
 			}			

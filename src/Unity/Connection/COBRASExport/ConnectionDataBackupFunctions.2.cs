@@ -3,9 +3,6 @@ using System.Data;
 using System.Data.Odbc;
 using System.IO;
 using Calranex.Utility;
-using CalranexUnityConnectionRestFunctions;
-using ConnectionServer;
-using SettingsAccessDatabaseFunctions;
 
 namespace Calranex.Unity.Connection.COBRASExport
 {

@@ -38,7 +38,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 while (recordsetToRead.Read())
                 {
-                    if (GlobalItems.BackupMode == COBRASBackupType.Unspecified ||
+                    if (GlobalItems.BackupMode == COBRASBackupType.FullBackup ||
                         GlobalItems.BackupMode == COBRASBackupType.HotMode ||
                         GlobalItems.BackupMode == COBRASBackupType.LimitedBackupMode ||
                         GlobalItems.BackupMode == COBRASBackupType.TenantBackup && TenantBackupFunctions.SearchSpaceToBackup.ContainsKey(recordsetToRead["SearchSpaceObjectId"].ToString()))
@@ -140,7 +140,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 while (recordsetResults.Read())
                 {
-                    if (GlobalItems.BackupMode == COBRASBackupType.Unspecified ||
+                    if (GlobalItems.BackupMode == COBRASBackupType.FullBackup ||
                         GlobalItems.BackupMode == COBRASBackupType.HotMode ||
                         GlobalItems.BackupMode == COBRASBackupType.LimitedBackupMode ||
                         GlobalItems.BackupMode == COBRASBackupType.TenantBackup && TenantBackupFunctions.PhonesystemId.ContainsKey(recordsetResults["ObjectID"].ToString()))
@@ -363,7 +363,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 while (recordsetResults.Read())
                 {
-                    if (GlobalItems.BackupMode == COBRASBackupType.Unspecified ||
+                    if (GlobalItems.BackupMode == COBRASBackupType.FullBackup ||
                         GlobalItems.BackupMode == COBRASBackupType.HotMode ||
                         GlobalItems.BackupMode == COBRASBackupType.LimitedBackupMode ||
                         GlobalItems.BackupMode != COBRASBackupType.TenantBackup || TenantBackupFunctions.PartitionObjectId.ContainsKey(recordsetResults["ObjectID"].ToString()))
@@ -410,7 +410,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 while (recordsetResults.Read())
                 {
-                    if (GlobalItems.BackupMode == COBRASBackupType.Unspecified ||
+                    if (GlobalItems.BackupMode == COBRASBackupType.FullBackup ||
                         GlobalItems.BackupMode == COBRASBackupType.HotMode ||
                         GlobalItems.BackupMode == COBRASBackupType.LimitedBackupMode ||
                         GlobalItems.BackupMode != COBRASBackupType.TenantBackup || TenantBackupFunctions.SearchSpaceToBackup.ContainsKey(recordsetResults["ObjectID"].ToString()))
@@ -437,7 +437,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 while (recordsetResults.Read())
                 {
-                    if (GlobalItems.BackupMode == COBRASBackupType.Unspecified ||
+                    if (GlobalItems.BackupMode == COBRASBackupType.FullBackup ||
                         GlobalItems.BackupMode == COBRASBackupType.HotMode ||
                         GlobalItems.BackupMode == COBRASBackupType.LimitedBackupMode ||
                         GlobalItems.BackupMode != COBRASBackupType.TenantBackup || TenantBackupFunctions.SearchSpaceToBackup.ContainsKey(recordsetResults["SearchSpaceObjectID"].ToString()))
@@ -503,7 +503,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 while (recordsetResults.Read())
                 {
-                    if (GlobalItems.BackupMode == COBRASBackupType.Unspecified ||
+                    if (GlobalItems.BackupMode == COBRASBackupType.FullBackup ||
                         GlobalItems.BackupMode == COBRASBackupType.HotMode ||  
                         GlobalItems.BackupMode == COBRASBackupType.LimitedBackupMode || 
                         GlobalItems.BackupMode != COBRASBackupType.TenantBackup || TenantBackupFunctions.CosId.ContainsKey(recordsetResults["ObjectID"].ToString()))

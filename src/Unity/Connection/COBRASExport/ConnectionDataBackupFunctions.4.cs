@@ -494,7 +494,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                 while (distributionListReader.Read())
                 {
                     Utility.Logger.Log(string.Format("** Processing distribution list display name[{0}] **", distributionListReader["DisplayName"]));
-                    if (GlobalItems.BackupMode == COBRASBackupType.FullBackupMode
+                    if (GlobalItems.BackupMode == COBRASBackupType.FullBackup
                         || ((GlobalItems.BackupMode == COBRASBackupType.HotMode || GlobalItems.BackupMode == COBRASBackupType.LimitedBackupMode)
                             && LimitedBackupFunctions.DistributionListsToBackup.ContainsKey(distributionListReader["ObjectId"].ToString()))
                         || (GlobalItems.BackupMode == COBRASBackupType.TenantBackup && TenantBackupFunctions.PartitionObjectId.ContainsKey(distributionListReader["PartitionObjectId"].ToString())))
@@ -592,7 +592,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                 while (interviewHandlerReader.Read())
                 {
 
-                    if (GlobalItems.BackupMode == COBRASBackupType.FullBackupMode
+                    if (GlobalItems.BackupMode == COBRASBackupType.FullBackup
                         || ((GlobalItems.BackupMode == COBRASBackupType.HotMode || GlobalItems.BackupMode == COBRASBackupType.LimitedBackupMode)
                             && LimitedBackupFunctions.InterviewHandlersToBackup.ContainsKey(interviewHandlerReader["ObjectId"].ToString()))
                         || (GlobalItems.BackupMode == COBRASBackupType.TenantBackup && TenantBackupFunctions.InterviewHandlersToBackup.ContainsKey(interviewHandlerReader["ObjectID"].ToString())))

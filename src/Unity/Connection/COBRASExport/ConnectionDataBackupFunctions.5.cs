@@ -143,7 +143,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 while (dteNameLookupHandlers.Read())
                 {
-                    if (GlobalItems.BackupMode == COBRASBackupType.FullBackupMode ||
+                    if (GlobalItems.BackupMode == COBRASBackupType.FullBackup ||
                         ((GlobalItems.BackupMode == COBRASBackupType.HotMode || GlobalItems.BackupMode == COBRASBackupType.LimitedBackupMode) &&
                          LimitedBackupFunctions.NameLookupHandlersToBackup.ContainsKey(dteNameLookupHandlers["ObjectId"].ToString())) ||
                         (GlobalItems.BackupMode == COBRASBackupType.TenantBackup &&
@@ -277,7 +277,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             }
             foreach (DataRow Dr in dteDirectoryhandlerGreetings.Rows)
             {
-                if(GlobalItems.BackupMode == COBRASBackupType.FullBackupMode || 
+                if(GlobalItems.BackupMode == COBRASBackupType.FullBackup || 
                   ((GlobalItems.BackupMode == COBRASBackupType.LimitedBackupMode || GlobalItems.BackupMode == COBRASBackupType.HotMode) &&
                    LimitedBackupFunctions.NameLookupHandlersToBackup.ContainsKey(Dr["DirectoryHandlerObjectId"].ToString())) ||
                    (GlobalItems.BackupMode == COBRASBackupType.TenantBackup &&

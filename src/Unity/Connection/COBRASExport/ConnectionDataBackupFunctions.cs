@@ -2,6 +2,7 @@ namespace Calranex.Unity.Connection.COBRASExport {
     #region global
     using System;
     using System.Data.Odbc;
+    using Calranex.Utility;
     #endregion
     internal partial class ConnectionDataBackupFunctions : IDisposable {
         #region private functions

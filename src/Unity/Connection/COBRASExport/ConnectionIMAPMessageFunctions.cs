@@ -74,7 +74,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                 throw new ArgumentException("path to backup folder passed to ConnectionMessageBackupFunctions constructor does not exist:" + pPathToBackupFolder);
             }
 
-            if ((pConnectionServer == null) || (pConnectionServer.DatabaseConnectionStatus != ConnectionStatus.CONNECTED))
+            if ((pConnectionServer == null) || (pConnectionServer.DatabaseConnectionStatus != ConnectionStatus.Connected))
             {
                 Logger.Log("(error) ConnectionServer object passed to ConnectionMessageBackupFunctions constructor not attached.", true, true);
                 throw new ArgumentException("ConnectionServer object passed to ConnectionMessageBackupFunctions constructor not attached.");

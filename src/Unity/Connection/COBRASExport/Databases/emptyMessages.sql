@@ -1,0 +1,2 @@
+-- Blank message database: the Messages table that the IMAP and REST message backups fill (Jet type names).
+CREATE TABLE Messages ([index] INTEGER PRIMARY KEY AUTOINCREMENT, FromAddress TEXT(255), FromAlias TEXT(255), ToSubscriberObjectID TEXT(36), ToAlias TEXT(255), ArrivalTime DATETIME, Subject TEXT(255), CallerANI TEXT(50), SensitivityPrivate BIT, PriorityUrgent BIT, [Read] BIT, IsSecure BIT, MessageAttachment LONGBINARY);

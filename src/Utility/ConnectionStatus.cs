@@ -1,0 +1,10 @@
+namespace Calranex.Utility
+{
+    public enum ConnectionStatus
+    {
+        NotConnected,
+        Connecting,
+        Connected,
+        FailedWithError
+    }
+}

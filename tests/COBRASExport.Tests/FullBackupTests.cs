@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using System.Linq;
+using Calranex.Unity.Connection.COBRASExport;
+using Xunit;
+
+namespace COBRASExport.Tests
+{
+    public class FullBackupTests
+    {
+        private static FormMain NewMainWindow(string pFolder)
+        {
+            StandIn.LogIn();
+            GlobalItems.BackupMode = COBRASBackupType.FullBackup;
+            var form = new FormMain();
+            form.Show();
+            form.textBackupFolder.Text = pFolder;
+            return form;
+        }
+
+        private static bool RunToTheEnd(FormMain pForm, Action pStart)
+        {
+            bool done = false;
+            pForm.BackupCompleted += () => done = true;
+            pStart();
+            return StandIn.WaitFor(() => done, 300);
+        }
+
+        [Fact]
+        public void FullBackupHoldsTheServedRowsAndGreetings()
+        {
+            string folder = StandIn.NewFolder();
+            FormMain form = NewMainWindow(folder);
+            Assert.True(RunToTheEnd(form, () => form.ButtonStart_Click(form, EventArgs.Empty)));
+            form.Hide();
+
+            string backup = Directory.GetFiles(folder, "*.MDB").Single();
+            Assert.Equal(Path.GetFileName(backup), Path.GetFileName(form.LastBackupFilePath.Replace('\\', '/')));
+            Assert.Equal(StandIn.ServerValue("SELECT COUNT(*) FROM vw_COS"), StandIn.Scalar(backup, "SELECT COUNT(*) FROM COS").ToString());
+            Assert.Equal(StandIn.ServerValue("SELECT COUNT(*) FROM vw_LocationVMS"), StandIn.Scalar(backup, "SELECT COUNT(*) FROM Locations").ToString());
+            Assert.Equal(StandIn.ServerValue("SELECT COUNT(*) FROM vw_GreetingStreamFile"), StandIn.Scalar(backup, "SELECT COUNT(*) FROM CUC_GreetingStreams").ToString());
+            string stream = StandIn.Scalar(backup, "SELECT StreamName FROM CUC_GreetingStreams ORDER BY [index] LIMIT 1").ToString();
+            var blob = (byte[])StandIn.Scalar(backup, $"SELECT Greeting FROM CUC_GreetingStreams WHERE StreamName='{stream}'");
+            Assert.Equal(File.ReadAllBytes(Path.Combine(StandIn.DataFolder, "voicefiles", stream)), blob);
+            Assert.Equal(File.ReadAllText(Path.Combine(StandIn.DataFolder, "key")), StandIn.Scalar(backup, "SELECT CCMEncryptionKey FROM CCMEncryptionKey"));
+        }
+
+        [Fact]
+        public void CancelStopsTheRun()
+        {
+            string folder = StandIn.NewFolder();
+            FormMain form = NewMainWindow(folder);
+            Assert.True(RunToTheEnd(form, () =>
+            {
+                form.ButtonStart_Click(form, EventArgs.Empty);
+                form.ButtonCancel_Click(form, EventArgs.Empty);
+            }));
+            form.Hide();
+            GlobalItems.UserCancelationRequested = false;
+            Assert.Equal("Backup canceled", form.labelStatus.Text);
+            Assert.Equal(0L, StandIn.Scalar(Directory.GetFiles(folder, "*.MDB").Single(), "SELECT COUNT(*) FROM CUC_GreetingStreams"));
+        }
+
+        [Fact]
+        public void StartWithoutAnExistingFolderWritesNothing()
+        {
+            string folder = Path.Combine(StandIn.NewFolder(), "missing");
+            FormMain form = NewMainWindow(folder);
+            form.ButtonStart_Click(form, EventArgs.Empty);
+            Assert.False(Directory.Exists(folder));
+            Assert.True(form.buttonStart.Enabled);
+            form.Hide();
+        }
+    }
+}

@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using Calranex.Unity.Connection.COBRASExport;
+using Calranex.Utility;
+using Mono.Data.Sqlite;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace COBRASExport.Tests
+{
+    /// <summary>
+    /// Puts the program's files where the program looks for them (Application.StartupPath is the test host's folder),
+    /// points its ODBC setting at the server's stand-in and logs into it.
+    /// </summary>
+    public static class StandIn
+    {
+        public static readonly string Top = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
+        public static readonly string ProgramFolder = Path.Combine(Top, "src/bin/Debug/net48");
+        public static readonly string DataFolder = Path.Combine(Top, "stubs/server/run/data");
+        public const string Server = "localhost", Login = "cobras", Password = "cobras";
+        private static bool _ready;
+
+        public static void Prepare()
+        {
+            if (_ready)
+            {
+                return;
+            }
+            foreach (string file in new[] { "emptyBackup.mdb", "emptyMessages.mdb", "settings.mdb", "beep.wav" })
+            {
+                File.Copy(Path.Combine(ProgramFolder, file), Path.Combine(Application.StartupPath, file), true);
+            }
+            ConnectionServer.OdbcConnectionStringTemplate = XDocument.Load(Path.Combine(Top, "stubs/server/odbc.local.config"))
+                .Descendants("add").First().Attribute("value").Value;
+            ApplicationCommandLineFunctions.CommandLineArguments = "";
+            Logger.SuppressPopups = true;
+            _ready = true;
+        }
+
+        public static void LogIn()
+        {
+            Prepare();
+            if (GlobalItems.CurrentConnectionServer.DatabaseConnectionStatus != ConnectionStatus.Connected)
+            {
+                Assert.True(GlobalItems.CurrentConnectionServer.LoginDatabaseBlocking(Login, Password, Server, "", ""));
+            }
+        }
+
+        public static string NewFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "cobras-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        /// <summary>
+        /// Pumps the UI thread's messages until the condition holds or the time runs out.
+        /// </summary>
+        public static bool WaitFor(Func<bool> pCondition, int pSeconds = 120)
+        {
+            DateTime end = DateTime.Now.AddSeconds(pSeconds);
+            while (!pCondition() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            return pCondition();
+        }
+
+        public static object Scalar(string pDatabase, string pSql)
+        {
+            using (var connection = new SqliteConnection("Data Source=" + pDatabase))
+            {
+                connection.Open();
+                using (var command = new SqliteCommand(pSql, connection))
+                {
+                    return command.ExecuteScalar();
+                }
+            }
+        }
+
+        public static string ServerValue(string pSql)
+        {
+            return GlobalItems.CurrentConnectionServer.DatabaseFunctions.GetSingleValueFromQuery(pSql);
+        }
+    }
+}
