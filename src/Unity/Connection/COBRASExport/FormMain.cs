@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Data;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Calranex.Unity.Connection.COBRASExport.Properties;
+using Calranex.UnityConnection.RestFunctions;
 using Calranex.Utility;
 
 namespace Calranex.Unity.Connection.COBRASExport
@@ -44,10 +47,12 @@ namespace Calranex.Unity.Connection.COBRASExport
         private const string BackupTypeLimited = "Limited";
 
         private readonly BackgroundWorker _backupWorker = new BackgroundWorker();
-        private List<ConnectionUser> _limitedBackupUsers = new List<ConnectionUser>();
-        private List<TenantDetail> _tenants = new List<TenantDetail>();
+        internal List<ConnectionUser> _limitedBackupUsers = new List<ConnectionUser>();
+        internal List<TenantDetail> _tenants = new List<TenantDetail>();
         private string _secureMessagePassword = "";
-        private bool _includeVoiceNames, _includeGreetings, _includeLicenseDetails;
+        private bool _includeVoiceNames, _includeGreetings, _includeLicenseDetails, _includeMessages, _includeSecureMessages, _includeDeletedMessages;
+        private int _messageAge;
+        private string _mailboxAliases;
         private ProcessingPriorityLevels _processingPriority;
 
         /// <summary>
@@ -294,6 +299,11 @@ namespace Calranex.Unity.Connection.COBRASExport
             _includeGreetings = checkGreetings.Checked;
             _includeLicenseDetails = checkLicenseDetails.Checked;
             _processingPriority = (ProcessingPriorityLevels)comboPriority.SelectedItem;
+            _includeMessages = checkMessages.Checked;
+            _includeSecureMessages = checkSecureMessages.Checked;
+            _includeDeletedMessages = checkDeletedMessages.Checked;
+            _messageAge = (int)numericMessageAge.Value;
+            _mailboxAliases = textMailboxAliases.Text;
             SetRunningState(true);
             _backupWorker.RunWorkerAsync(pTargetDatabase);
         }
@@ -378,6 +388,10 @@ namespace Calranex.Unity.Connection.COBRASExport
                     ExportData(functions);
                 }
             }
+            if (_includeMessages && !GlobalItems.UserCancelationRequested)
+            {
+                BackupMessages(Path.GetDirectoryName(pTargetDatabase.Replace('\\', Path.DirectorySeparatorChar)), limited, tenant);
+            }
             archive?.Dispose();
             limited?.Dispose();
             tenant?.Dispose();
@@ -429,6 +443,111 @@ namespace Calranex.Unity.Connection.COBRASExport
             while (!pFunctions.StreamDownloadsFinished && !GlobalItems.UserCancelationRequested)
             {
                 Thread.Sleep(500);
+            }
+        }
+
+        /// <summary>
+        /// The users whose messages are backed up: those in the limited or tenant backup, or all users, narrowed to
+        /// the mailbox aliases given.
+        /// </summary>
+        private List<DataRow> MailboxesToBackup(ConnectionLimitedBackupFunctions pLimited, ConnectionTenantBackup pTenant)
+        {
+            DataTable users;
+            GlobalItems.CurrentConnectionServer.DatabaseFunctions.FillDataTableBlocking("SELECT ObjectID, Alias, DisplayName FROM vw_Subscriber", out users);
+            var aliases = new HashSet<string>(_mailboxAliases.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(a => a.Trim().ToLower()));
+            return users.Rows.Cast<DataRow>().Where(user =>
+                (aliases.Count == 0 || aliases.Contains(user["Alias"].ToString().ToLower()))
+                && (pLimited == null || pLimited.SubscribersToBackup_ByUserId.ContainsKey(user["ObjectID"].ToString()))
+                && (pTenant == null || pTenant.SubscribersToBackup_ByUser.ContainsKey(user["ObjectID"].ToString()))).ToList();
+        }
+
+        /// <summary>
+        /// Backs up the users' messages into message databases in the backup folder, over IMAP or, with /UseCUMI, over
+        /// the REST interface.
+        /// </summary>
+        private void BackupMessages(string pFolder, ConnectionLimitedBackupFunctions pLimited, ConnectionTenantBackup pTenant)
+        {
+            ConnectionServer server = GlobalItems.CurrentConnectionServer;
+            string tenantAlias = pTenant != null ? _tenants[0].TenantAlias : "";
+            List<DataRow> users = MailboxesToBackup(pLimited, pTenant);
+            UpdateProgress("Backing up messages", 0, 1);
+            if (CommandLineHas("/UseCUMI"))
+            {
+                if (!ConnectionCUMIMessageFunctions.CanConnectViaCumi(_includeSecureMessages, server))
+                {
+                    Logger.Log("(error) messages cannot be fetched over the REST interface, they are not backed up.");
+                    return;
+                }
+                using (var messages = new ConnectionCUMIMessageFunctions(pFolder, server, UpdateProgress, _includeSecureMessages, _secureMessagePassword, _processingPriority, tenantAlias))
+                {
+                    var rest = new ConnectionServerRest(server.DatabaseServerName, server.DatabaseLoginName, server.DatabaseLoginPassword, true, true);
+                    foreach (DataRow user in users)
+                    {
+                        QueueRestMessages(messages, rest, user);
+                    }
+                    messages.StartProcessingMessages();
+                    while (!(messages.IsMessageQueueEmpty() && messages.FinishedProcessingMessages) && !GlobalItems.UserCancelationRequested)
+                    {
+                        Thread.Sleep(500);
+                    }
+                }
+            }
+            else
+            {
+                if (!ConnectionIMAPMessageFunctions.CanConnectViaImap(_includeSecureMessages, server))
+                {
+                    Logger.Log("(error) messages cannot be fetched over IMAP, they are not backed up.");
+                    return;
+                }
+                using (var messages = new ConnectionIMAPMessageFunctions(pFolder, server, UpdateProgress, _includeSecureMessages, _includeDeletedMessages,
+                           _secureMessagePassword, _messageAge, _processingPriority, tenantAlias))
+                {
+                    foreach (DataRow user in users)
+                    {
+                        messages.AddMailboxToDownload(user["Alias"].ToString(), user["DisplayName"].ToString(), user["ObjectID"].ToString());
+                    }
+                    messages.StartProcessingMailboxes();
+                    while (!(messages.IsMailboxQueueEmpty() && messages.FinishedProcessingMessages) && !GlobalItems.UserCancelationRequested)
+                    {
+                        Thread.Sleep(500);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Queues each message that the REST interface lists for a user, within the message age when one is set.
+        /// </summary>
+        private void QueueRestMessages(ConnectionCUMIMessageFunctions pMessages, ConnectionServerRest pRest, DataRow pUser)
+        {
+            WebCallResult result = pRest.GetCupiResponse($"{pRest.BaseUrl}messages?userobjectid={pUser["ObjectID"]}", MethodType.Get, "", true);
+            if (!result.Success || result.JsonDictionary == null || !result.JsonDictionary.ContainsKey("Message"))
+            {
+                Logger.Log($"(warning) no messages listed for {pUser["Alias"]}: {result.ResponseText}");
+                return;
+            }
+            foreach (Dictionary<string, object> message in ((IEnumerable<object>)result.JsonDictionary["Message"]).Cast<Dictionary<string, object>>())
+            {
+                var detail = new ConnectionCUMIMessageFunctions.MessageDetail
+                {
+                    RecipientAlias = pUser["Alias"].ToString(),
+                    RecipientObjectId = pUser["ObjectID"].ToString(),
+                    MessageObjectId = message["MessageObjectId"].ToString(),
+                    SenderSmtpAddress = message["SenderSmtpAddress"].ToString(),
+                    Subject = message["Subject"].ToString(),
+                    AttachmentCount = Convert.ToInt32(message["AttachmentCount"]),
+                    ArrivalTime = DateTime.Parse(message["ArrivalTime"].ToString()),
+                    Private = Convert.ToBoolean(message["Private"]),
+                    Read = Convert.ToBoolean(message["Read"]),
+                    Urgent = Convert.ToBoolean(message["Urgent"]),
+                    Secure = Convert.ToBoolean(message["Secure"]),
+                    CallerAni = message["CallerAni"].ToString(),
+                    Rfc822MessageId = message["Rfc822MessageId"].ToString()
+                };
+                if (_messageAge == 0 || detail.ArrivalTime >= DateTime.Now.AddDays(-_messageAge))
+                {
+                    pMessages.AddMessageToDownload(detail);
+                }
             }
         }
 

@@ -391,6 +391,13 @@ namespace Calranex.Unity.Connection.COBRASExport
         /// </summary>
         private void UpdateGridDisplay()
         {
+            // Mono finds grid columns by name with case, and the server returns column names in lower case, so the
+            // columns take the spelling used below.
+            foreach (DataGridViewColumn column in dataGridViewUsers.Columns)
+            {
+                column.Name = new[] { "FirstName", "LastName", "DisplayName", "DTMFAccessID", "objectid", "CallHandlerObjectid", "locationobjectid", "Alias" }
+                    .FirstOrDefault(name => name.Equals(column.Name, StringComparison.OrdinalIgnoreCase)) ?? column.Name;
+            }
             dataGridViewUsers.Columns["selected"].HeaderText = " ";
             dataGridViewUsers.Columns["FirstName"].HeaderText = "First Name";
             dataGridViewUsers.Columns["LastName"].HeaderText = "Last Name";

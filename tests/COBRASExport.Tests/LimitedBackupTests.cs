@@ -1,0 +1,119 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Calranex.Unity.Connection.COBRASExport;
+using Calranex.Utility;
+using Xunit;
+
+namespace COBRASExport.Tests
+{
+    public class LimitedBackupTests
+    {
+        private const string AcmeCos = "00000005-0000-4000-8000-000000000001", GlobexPhoneSystem = "00000004-0000-4000-8000-000000000002",
+            AcmePartition = "00000003-0000-4000-8000-000000000001", AcmeList = "00000014-0000-4000-8000-000000000001";
+
+        private static void Click(object pForm, string pHandler)
+        {
+            pForm.GetType().GetMethod(pHandler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pForm, new object[] { pForm, EventArgs.Empty });
+        }
+
+        /// <summary>
+        /// Picks a selection type in the select-users dialog, fills its input, adds the matching users, selects all and
+        /// presses OK; returns the users passed out.
+        /// </summary>
+        private static System.Collections.Generic.List<ConnectionUser> SelectUsers(string pSelectionType, Action<FormSelectUsers> pInput)
+        {
+            StandIn.LogIn();
+            var form = new FormSelectUsers("Select users");
+            form.Show();
+            form.comboSubscriberSelectionType.Text = pSelectionType;
+            pInput(form);
+            Click(form, "buttonAddUsersToGrid_Click");
+            form.SetCheckBoxForAllUsers(true);
+            Click(form, "ButtonOk_Click");
+            return form.UserList;
+        }
+
+        [Theory]
+        [InlineData("All local users", "", "akim,bwilson,cgarcia,dlee,jsmith,mjones")]
+        [InlineData("Users in this class of service", AcmeCos, "bwilson,jsmith,mjones")]
+        [InlineData("Users associated with this phone system", GlobexPhoneSystem, "akim,cgarcia,dlee")]
+        [InlineData("Users associated with this search partition", AcmePartition, "bwilson,jsmith,mjones")]
+        [InlineData("Users in this extension range", "2001-2002", "akim,dlee")]
+        [InlineData("Users with this string in their display name", "SMI", "jsmith")]
+        [InlineData("Users in this public distribution list", AcmeList, "bwilson,jsmith,mjones")]
+        public void EachSelectionTypeFindsExactlyTheMatchingUsers(string pSelectionType, string pInput, string pAliases)
+        {
+            var users = SelectUsers(pSelectionType, form =>
+            {
+                form.comboObjectList.SelectedValue = pInput;
+                form.textObjectID.Text = pInput;
+                form.textGeneric.Text = pInput;
+                form.textExtLow.Text = pInput.Split('-')[0];
+                form.textExtHigh.Text = pInput.Split('-').Last();
+            });
+            Assert.Equal(pAliases, string.Join(",", users.Select(u => u.Alias).OrderBy(a => a)));
+        }
+
+        [Fact]
+        public void CsvImportAddsTheGoodLinesAndLogsTheOthers()
+        {
+            string folder = StandIn.NewFolder();
+            string csv = Path.Combine(folder, "users.csv");
+            File.WriteAllLines(csv, new[] { "ALIAS,EXTENSION", "jsmith,", ",2002", "nobody,", "short" });
+            var users = SelectUsers("Users in this CSV file", form => form.textGeneric.Text = csv);
+            Assert.Equal(new[] { "dlee", "jsmith" }, users.Select(u => u.Alias).OrderBy(a => a));
+            string failures = File.ReadAllText(Directory.GetFiles(folder, "PARSING_FAILURES_*").Single());
+            Assert.Contains("nobody,,No match found", failures);
+            Assert.Contains("short,Invalid column count", failures);
+        }
+
+        [Fact]
+        public void LimitedBackupHoldsTheSelectedUsersRowsOnly()
+        {
+            StandIn.LogIn();
+            ApplicationCommandLineFunctions.CommandLineArguments = "/LimitedBackup";
+            string folder = StandIn.NewFolder();
+            var form = new FormMain();
+            form.Show();
+            form.textBackupFolder.Text = folder;
+            form.comboBackupType.SelectedItem = "Limited";
+            form._limitedBackupUsers = SelectUsers("Users in this extension range", f => { f.textExtLow.Text = "1001"; f.textExtHigh.Text = "2001"; })
+                .Where(u => u.Alias == "jsmith" || u.Alias == "akim").ToList();
+            bool done = false;
+            form.BackupCompleted += () => done = true;
+            form.ButtonStart_Click(form, EventArgs.Empty);
+            Assert.True(StandIn.WaitFor(() => done, 300));
+            form.Hide();
+            ApplicationCommandLineFunctions.CommandLineArguments = "";
+            GlobalItems.BackupMode = COBRASBackupType.FullBackup;
+
+            string backup = Directory.GetFiles(folder, "*.MDB").Single();
+            Assert.Equal("00000010-0000-4000-8000-000000000001,00000010-0000-4000-8000-000000000004",
+                StandIn.Scalar(backup, "SELECT group_concat(SubscriberObjectID) FROM (SELECT SubscriberObjectID FROM CUC_NotificationDeviceHTML ORDER BY 1)"));
+            Assert.Equal(2L, StandIn.Scalar(backup, "SELECT COUNT(*) FROM SMTPProxy"));
+        }
+
+        [Fact]
+        public void HotModeFillsTheGivenDatabaseAndExits()
+        {
+            string database = Path.Combine(StandIn.NewFolder(), "hot.mdb");
+            File.Copy(Path.Combine(StandIn.ProgramFolder, "emptyBackup.mdb"), database);
+            StandIn.Scalar(database, "INSERT INTO ObjectsToBackup VALUES ('00000011-0000-4000-8000-000000000001', '00000010-0000-4000-8000-000000000001', 1, 'John Smith', 1)");
+            var start = new ProcessStartInfo("mono", $"COBRASExport.exe /HotModeTarget=[{database}] /Server=[localhost] /Login=[cobras] /PW=[cobras]")
+            {
+                WorkingDirectory = StandIn.ProgramFolder, UseShellExecute = false
+            };
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (Process program = Process.Start(start))
+            {
+                Assert.True(program.WaitForExit(120000));
+                Assert.Equal(0, program.ExitCode);
+            }
+            Assert.Equal("00000010-0000-4000-8000-000000000001", StandIn.Scalar(database, "SELECT group_concat(SubscriberObjectID) FROM CUC_NotificationDeviceHTML"));
+            Assert.Equal(1L, StandIn.Scalar(database, "SELECT COUNT(*) FROM SMTPProxy"));
+        }
+    }
+}
