@@ -1,0 +1,70 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Calranex.Unity.Connection.COBRASExport;
+using Calranex.Utility;
+using Xunit;
+
+namespace COBRASExport.Tests
+{
+    public class TenantBackupTests
+    {
+        private static void SetServerVersion(string pVersion)
+        {
+            var psql = new ProcessStartInfo("runuser", $"-u postgres -- psql -h {StandIn.Top}/stubs/server/run/pg -p 20532 -d unitydirdb -c \"UPDATE vw_LocalVMS SET Version='{pVersion}'\"")
+            {
+                UseShellExecute = false
+            };
+            using (Process process = Process.Start(psql))
+            {
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+            }
+            StandIn.Prepare();
+            GlobalItems.CurrentConnectionServer = new ConnectionServer();
+            StandIn.LogIn();
+        }
+
+        [Theory]
+        [InlineData("10.0.1.10000-10")]
+        [InlineData("14.0.1.10000-10")]
+        public void TenantBackupHoldsTheChosenTenantsRowsOnly(string pVersion)
+        {
+            SetServerVersion(pVersion);
+            try
+            {
+                var select = new FormSelectTenant();
+                select.Show();
+                ((System.Windows.Forms.ComboBox)typeof(FormSelectTenant).GetField("comboBoxtenant", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(select)).Text = "acme";
+                typeof(FormSelectTenant).GetMethod("ButtonOk_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(select, new object[] { select, EventArgs.Empty });
+                Assert.Equal("00000002-0000-4000-8000-000000000001", select.TenantList.Single().ObjectId);
+
+                string folder = StandIn.NewFolder();
+                var form = new FormMain();
+                form.Show();
+                form.textBackupFolder.Text = folder;
+                form.comboBackupType.SelectedItem = "Tenant";
+                form._tenants = select.TenantList;
+                bool done = false;
+                form.BackupCompleted += () => done = true;
+                form.ButtonStart_Click(form, EventArgs.Empty);
+                Assert.True(StandIn.WaitFor(() => done, 300));
+                form.Hide();
+
+                string backup = Directory.GetFiles(folder, "*.MDB").Single();
+                Assert.Equal("Acme Voice Mail User COS", StandIn.Scalar(backup, "SELECT group_concat(DisplayName) FROM COS"));
+                Assert.Equal("Acme Partition", StandIn.Scalar(backup, "SELECT group_concat(Name) FROM CUC_Partition"));
+                Assert.Equal(3L, StandIn.Scalar(backup, "SELECT COUNT(*) FROM SMTPProxy WHERE SMTPAddress LIKE '%@acme.example.com'"));
+                Assert.Equal(3L, StandIn.Scalar(backup, "SELECT COUNT(*) FROM SMTPProxy"));
+                Assert.Equal("acme", StandIn.Scalar(backup, "SELECT Alias FROM Tenant"));
+            }
+            finally
+            {
+                GlobalItems.BackupMode = COBRASBackupType.FullBackup;
+                SetServerVersion("14.0.1.10000-10");
+            }
+        }
+    }
+}
