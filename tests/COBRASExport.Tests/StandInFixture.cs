@@ -84,6 +84,27 @@ namespace COBRASExport.Tests
             }
         }
 
+        /// <summary>
+        /// Opens a settings database the way the login window does at start, with the columns and table it adds.
+        /// </summary>
+        public static void OpenSettings(string pPath)
+        {
+            Prepare();
+            Assert.True(SettingsAccessDatabaseFunctions.OpenDatabase(pPath));
+            Call(new FormRemoteLoginForm(), "AddNewSettingsColumnsIfNecessary");
+        }
+
+        public static object Call(object pTarget, string pMethod, params object[] pArguments)
+        {
+            return pTarget.GetType().GetMethod(pMethod, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(pTarget, pArguments);
+        }
+
+        public static T Field<T>(object pTarget, string pField)
+        {
+            return (T)pTarget.GetType().GetField(pField, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(pTarget);
+        }
+
         public static string ServerValue(string pSql)
         {
             return GlobalItems.CurrentConnectionServer.DatabaseFunctions.GetSingleValueFromQuery(pSql);

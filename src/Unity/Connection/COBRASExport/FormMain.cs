@@ -567,8 +567,19 @@ namespace Calranex.Unity.Connection.COBRASExport
             BackupCompleted?.Invoke();
         }
 
+        /// <summary>
+        /// Ends a scheduled run: mails the notification with the log attached when notifications are enabled, and exits.
+        /// </summary>
         private void SilentBackupCompleted()
         {
+            if (SettingsAccessDatabaseFunctions.GetEmailNotificationSettings(out string server, out string user, out string password, out int port,
+                    out string subject, out string from, out string to, out bool enabled, out bool ssl) && enabled)
+            {
+                if (!EmailNotifications.SendMail(server, user, password, port, to, subject, labelStatus.Text, from, Logger.CurrentLogFileName, out string details, ssl))
+                {
+                    Logger.Log("(error) sending the notification mail failed: " + details);
+                }
+            }
             GlobalItems.FinalExit(false);
         }
 
