@@ -51,6 +51,17 @@ class Handler(BaseHTTPRequestHandler):
                 return self.send(200, json.dumps({"key": f.read().strip()}).encode())
         if len(parts) == 2 and parts[0] == "voicefiles":
             return self.send_file(os.path.join(DATA, "voicefiles", os.path.basename(parts[1])), "audio/wav")
+        if parts == ["messages"]:
+            # A user's messages: data/messages/<user>/<message id>/message.json with its attachments 0.*, 1.*, ...
+            folder = os.path.join(DATA, "messages", os.path.basename(query.get("userobjectid", [""])[0]))
+            listed = []
+            for message in sorted(os.listdir(folder)) if os.path.isdir(folder) else []:
+                with open(os.path.join(folder, message, "message.json")) as f:
+                    detail = json.load(f)
+                files = os.listdir(os.path.join(folder, message))
+                detail.update(MessageObjectId=message, AttachmentCount=sum(n.split(".")[0].isdigit() for n in files))
+                listed.append(detail)
+            return self.send(200, json.dumps({"Message": listed}).encode())
         if len(parts) == 4 and parts[0] == "messages" and parts[2] == "attachments":
             user = os.path.basename(query.get("userobjectid", [""])[0])
             folder = os.path.join(DATA, "messages", user, os.path.basename(parts[1].split(":")[-1]))

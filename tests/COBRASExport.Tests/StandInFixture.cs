@@ -35,6 +35,8 @@ namespace COBRASExport.Tests
             {
                 File.Copy(Path.Combine(ProgramFolder, file), Path.Combine(Application.StartupPath, file), true);
             }
+            Directory.CreateDirectory(Path.Combine(Application.StartupPath, "WavTools"));
+            File.Copy(Path.Combine(ProgramFolder, "WavTools/wavcat.exe"), Path.Combine(Application.StartupPath, "WavTools/wavcat.exe"), true);
             ConnectionServer.OdbcConnectionStringTemplate = XDocument.Load(Path.Combine(Top, "stubs/server/odbc.local.config"))
                 .Descendants("add").First().Attribute("value").Value;
             ApplicationCommandLineFunctions.CommandLineArguments = "";
@@ -92,6 +94,28 @@ namespace COBRASExport.Tests
             Prepare();
             Assert.True(SettingsAccessDatabaseFunctions.OpenDatabase(pPath));
             Call(new FormRemoteLoginForm(), "AddNewSettingsColumnsIfNecessary");
+        }
+
+        /// <summary>
+        /// Runs an action on the UI thread, closing each message box it shows; returns the messages shown.
+        /// </summary>
+        public static System.Collections.Generic.List<string> MessagesShownBy(Action pAction)
+        {
+            var shown = new System.Collections.Generic.List<string>();
+            using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                    {
+                        shown.Add(Field<string>(box, "msgbox_text"));
+                        box.Close();
+                    }
+                };
+                timer.Start();
+                pAction();
+            }
+            return shown;
         }
 
         public static object Call(object pTarget, string pMethod, params object[] pArguments)
