@@ -12,8 +12,7 @@ namespace COBRASExport.Tests
 {
     public class EmailNotificationTests
     {
-        [Fact]
-        public void SettingsSavedWithOkComeBackOnReopening()
+        private static FrmEmailConfiguration FilledIn()
         {
             StandIn.OpenSettings("");
             var form = new FrmEmailConfiguration();
@@ -30,6 +29,13 @@ namespace COBRASExport.Tests
             recipients.Items.Clear();
             recipients.Items.Add("ops@example.com");
             recipients.Items.Add("admin@example.com");
+            return form;
+        }
+
+        [Fact]
+        public void SettingsSavedWithOkComeBackOnReopening()
+        {
+            FrmEmailConfiguration form = FilledIn();
             StandIn.Call(form, "ButtonOkClick", form, EventArgs.Empty);
 
             var again = new FrmEmailConfiguration();
@@ -40,6 +46,43 @@ namespace COBRASExport.Tests
             Assert.True(StandIn.Field<CheckBox>(again, "checkUseSsl").Checked);
             Assert.Equal(new[] { "ops@example.com", "admin@example.com" }, StandIn.Field<ListBox>(again, "listBoxEmailAddresses").Items.Cast<string>());
             again.Close();
+        }
+
+        [Theory]
+        [InlineData("listBoxEmailAddresses", "You must configure at least one email address as a target for notifications first.")]
+        [InlineData("textOutgoingEmailServer", "You must configure an outgoing email server for notifications first.")]
+        [InlineData("textUserName", "You must provide a user name for the SMTP server for notifications first.")]
+        [InlineData("textSubject", "You must configure a subject line for outbound notifications first.")]
+        [InlineData("textFromEMail", "You must configure a from email address (which can be the same as a to address) for outbound notifications first.")]
+        public void EnabledNotificationsNeedEachSetting(string pEmptied, string pMessage)
+        {
+            FrmEmailConfiguration form = FilledIn();
+            Control emptied = StandIn.Field<Control>(form, pEmptied);
+            (emptied as ListBox)?.Items.Clear();
+            if (emptied is TextBox)
+            {
+                emptied.Text = "";
+            }
+            Assert.Equal(new[] { pMessage }, StandIn.MessagesShownBy(() => StandIn.Call(form, "ButtonOkClick", form, EventArgs.Empty)));
+            Assert.True(form.Visible);
+            form.Close();
+        }
+
+        [Theory]
+        [InlineData(25, "Test Email sent.")]
+        [InlineData(1, "Test Email send failed:")]
+        public void TestMailGoesToEveryRecipientOrSaysWhy(int pPort, string pMessage)
+        {
+            string mail = Path.Combine(StandIn.Top, "stubs/server/run/mail");
+            string[] mailBefore = Directory.GetFiles(mail);
+            FrmEmailConfiguration form = FilledIn();
+            StandIn.Field<CheckBox>(form, "checkUseSsl").Checked = false;
+            StandIn.Field<NumericUpDown>(form, "numericSMTPPort").Value = pPort;
+            Assert.StartsWith(pMessage, StandIn.MessagesShownBy(() => StandIn.Call(form, "ButtonTestEmailClick", form, EventArgs.Empty)).Single());
+            string[] sent = Directory.GetFiles(mail).Except(mailBefore).Select(File.ReadAllText).ToArray();
+            Assert.Equal(pPort == 25 ? 1 : 0, sent.Length);
+            Assert.All(sent, m => Assert.Contains("ops@example.com, admin@example.com", m));
+            form.Close();
         }
 
         [Fact]

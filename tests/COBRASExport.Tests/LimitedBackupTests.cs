@@ -57,6 +57,23 @@ namespace COBRASExport.Tests
             Assert.Equal(pAliases, string.Join(",", users.Select(u => u.Alias).OrderBy(a => a)));
         }
 
+        [Theory]
+        [InlineData("", "2002", "You must enter a number for the low extension value")]
+        [InlineData("2001", "", "You must enter a number for the high extension value")]
+        [InlineData("20a1", "2002", "Only numbers are allowed for the low extension range value")]
+        [InlineData("2003", "2001", "The low extension value must be lower than the high extension value")]
+        public void ExtensionRangeProblemsShowTheirMessage(string pLow, string pHigh, string pMessage)
+        {
+            StandIn.LogIn();
+            var form = new FormSelectUsers("Select users");
+            form.Show();
+            form.comboSubscriberSelectionType.Text = "Users in this extension range";
+            form.textExtLow.Text = pLow;
+            form.textExtHigh.Text = pHigh;
+            Assert.Equal(new[] { pMessage }, StandIn.MessagesShownBy(() => Click(form, "buttonAddUsersToGrid_Click")));
+            form.Close();
+        }
+
         [Fact]
         public void CsvImportAddsTheGoodLinesAndLogsTheOthers()
         {

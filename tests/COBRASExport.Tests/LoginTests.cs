@@ -32,14 +32,27 @@ namespace COBRASExport.Tests
             login.Hide();
         }
 
-        [Fact]
-        public void WrongPasswordFailsWithTheServersError()
+        [Theory]
+        [InlineData("", "cobras", "cobras", "You must provide a server name")]
+        [InlineData("localhost", "", "cobras", "You must provide a user name")]
+        [InlineData("localhost", "cobras", "", "You must provide a password")]
+        [InlineData("localhost", "cobras", "wrong", "password authentication failed")]
+        public void LoginProblemsShowTheirMessageAndEnableTheFormAgain(string pServer, string pUser, string pPassword, string pMessage)
         {
             StandIn.Prepare();
-            var server = new ConnectionServer();
-            Assert.False(server.LoginDatabaseBlocking(StandIn.Login, "wrong", StandIn.Server, "", ""));
-            Assert.Equal(ConnectionStatus.FailedWithError, server.DatabaseConnectionStatus);
-            Assert.Contains("password authentication failed", server.DatabaseLastError);
+            var login = new FormRemoteLoginForm();
+            login.Show();
+            login.txtServerName.Text = pServer;
+            login.txtUserName.Text = pUser;
+            login.txtPassword.Text = pPassword;
+            var shown = StandIn.MessagesShownBy(() =>
+            {
+                login.Ok_Click(login, EventArgs.Empty);
+                StandIn.WaitFor(() => login.buttonOK.Enabled, 30);
+            });
+            Assert.Contains(pMessage, shown.Single());
+            Assert.True(login.txtServerName.Enabled && login.txtPassword.Enabled);
+            login.Hide();
         }
 
         [Theory]

@@ -27,6 +27,20 @@ namespace COBRASExport.Tests
             StandIn.LogIn();
         }
 
+        [Fact]
+        public void UnknownTenantAliasKeepsTheDialogOpen()
+        {
+            StandIn.LogIn();
+            var select = new FormSelectTenant();
+            select.Show();
+            StandIn.Field<System.Windows.Forms.ComboBox>(select, "comboBoxtenant").Text = "nobody";
+            var shown = StandIn.MessagesShownBy(() => StandIn.Call(select, "ButtonOk_Click", select, EventArgs.Empty));
+            Assert.Equal(new[] { "Please select valid tenant alias for backup !!!" }, shown);
+            Assert.True(select.Visible);
+            Assert.Empty(select.TenantList);
+            select.Close();
+        }
+
         [Theory]
         [InlineData("10.0.1.10000-10")]
         [InlineData("14.0.1.10000-10")]
@@ -37,8 +51,8 @@ namespace COBRASExport.Tests
             {
                 var select = new FormSelectTenant();
                 select.Show();
-                ((System.Windows.Forms.ComboBox)typeof(FormSelectTenant).GetField("comboBoxtenant", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(select)).Text = "acme";
-                typeof(FormSelectTenant).GetMethod("ButtonOk_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(select, new object[] { select, EventArgs.Empty });
+                StandIn.Field<System.Windows.Forms.ComboBox>(select, "comboBoxtenant").Text = "acme";
+                StandIn.Call(select, "ButtonOk_Click", select, EventArgs.Empty);
                 Assert.Equal("00000002-0000-4000-8000-000000000001", select.TenantList.Single().ObjectId);
 
                 string folder = StandIn.NewFolder();
