@@ -46,6 +46,30 @@ namespace COBRASExport.Tests
         }
 
         [Fact]
+        public void GreetingsForAZipStayInTheDatabaseWhenTheZipLibraryRefuses()
+        {
+            string folder = StandIn.NewFolder();
+            FormMain form = NewMainWindow(folder);
+            ApplicationCommandLineFunctions.CommandLineArguments = "/StoreGreetingsInZip";
+            Calranex.Utility.Logger.Log("Backup with greetings for a ZIP archive");
+            long logStart = new FileInfo(Calranex.Utility.Logger.CurrentLogFileName).Length;
+            try
+            {
+                Assert.True(RunToTheEnd(form, () => form.ButtonStart_Click(form, EventArgs.Empty)));
+            }
+            finally
+            {
+                ApplicationCommandLineFunctions.CommandLineArguments = "";
+                form.Hide();
+            }
+            Assert.Contains("greetings cannot be stored in a ZIP archive, they are stored in the backup database instead",
+                File.ReadAllText(Calranex.Utility.Logger.CurrentLogFileName).Substring((int)logStart));
+            string backup = Directory.GetFiles(folder, "*.MDB").Single();
+            Assert.Equal(StandIn.Scalar(backup, "SELECT COUNT(*) FROM CUC_GreetingStreams"), StandIn.Scalar(backup, "SELECT COUNT(Greeting) FROM CUC_GreetingStreams"));
+            Assert.Empty(Directory.GetFiles(folder, "*.zip"));
+        }
+
+        [Fact]
         public void CancelStopsTheRun()
         {
             string folder = StandIn.NewFolder();

@@ -57,6 +57,23 @@ namespace COBRASExport.Tests
             Assert.Equal(pAliases, string.Join(",", users.Select(u => u.Alias).OrderBy(a => a)));
         }
 
+        [Fact]
+        public void DistributionListSearchReturnsThePickedList()
+        {
+            StandIn.LogIn();
+            FormSearchForDL search = FormSearchForDL.Default;
+            search.Show();
+            search.textSearch.Text = "ACME";
+            search.buttonSearch.PerformClick();
+            Assert.Equal(1, search.listResults.Items.Count);
+            search.listResults.SelectedIndex = 0;
+            search.buttonOk.PerformClick();
+            Assert.False(FormSearchForDL.Default.CancelHit);
+            Assert.Equal(AcmeList, FormSearchForDL.Default.DistributionListObjectId);
+            Assert.Equal("Acme All Users", FormSearchForDL.Default.DistributionListDisplayName);
+            search.Hide();
+        }
+
         [Theory]
         [InlineData("", "2002", "You must enter a number for the low extension value")]
         [InlineData("2001", "", "You must enter a number for the high extension value")]

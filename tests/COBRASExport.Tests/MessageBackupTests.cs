@@ -44,7 +44,8 @@ namespace COBRASExport.Tests
             typeof(FormMain).GetField("_secureMessagePassword", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(form, "Secret123");
             bool done = false;
             form.BackupCompleted += () => done = true;
-            long logStart = new FileInfo(Logger.CurrentLogFileName ?? Path.GetTempFileName()).Length;
+            Logger.Log("Backup with messages");
+            long logStart = new FileInfo(Logger.CurrentLogFileName).Length;
             form.ButtonStart_Click(form, EventArgs.Empty);
             Assert.True(StandIn.WaitFor(() => done, 300));
             form.Hide();

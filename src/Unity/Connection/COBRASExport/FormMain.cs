@@ -639,7 +639,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             textMailboxAliases = Place(new TextBox(), 220, 188, 350);
             comboPriority = Place(new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList }, 140, 218, 150);
             progressBar = Place(new ProgressBar(), 12, 254, 560);
-            labelStatus = Place(new Label(), 12, 284, 560, "Ready");
+            labelStatus = Place(new Label { AutoEllipsis = true }, 12, 284, 560, "Ready");
             buttonStart = Place(new Button { Image = Resources.go_24, ImageAlign = System.Drawing.ContentAlignment.MiddleRight }, 12, 314, 80, "&Start");
             buttonStart.Click += ButtonStart_Click;
             buttonCancel = Place(new Button { Enabled = false, Image = Resources.x_24, ImageAlign = System.Drawing.ContentAlignment.MiddleRight }, 100, 314, 80, "&Cancel");
@@ -659,7 +659,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                 checkLicenseDetails, Place(new Label(), 220, 131, 80, "CLI login"), textCliLogin,
                 Place(new Label(), 415, 131, 45, "CLI PW"), textCliPassword, checkMessages, checkSecureMessages, checkDeletedMessages,
                 Place(new Label(), 435, 161, 85, "Max age (days)"), numericMessageAge,
-                Place(new Label(), 12, 191, 200, "Only these mailbox aliases (comma separated)"), textMailboxAliases,
+                Place(new Label(), 12, 191, 200, "Mailbox aliases to include"), textMailboxAliases,
                 Place(new Label(), 12, 221, 120, "Processing priority"), comboPriority, progressBar, labelStatus,
                 buttonStart, buttonCancel, buttonSaveSettings, buttonEmail, buttonHelp, buttonExit
             });

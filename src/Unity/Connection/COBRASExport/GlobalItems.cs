@@ -46,7 +46,15 @@ namespace Calranex.Unity.Connection.COBRASExport
             string helpFile = Path.Combine(Application.StartupPath, "COBRASExportHelp.html");
             try
             {
-                Process.Start(helpFile);
+                // Windows opens the file with its browser; other systems hand it to the desktop's opener.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    Process.Start("xdg-open", "\"" + helpFile + "\"");
+                }
+                else
+                {
+                    Process.Start(helpFile);
+                }
             }
             catch (Exception ex)
             {
