@@ -65,7 +65,7 @@ namespace COBRASExport.Tests
             search.Show();
             search.textSearch.Text = "ACME";
             search.buttonSearch.PerformClick();
-            Assert.Equal(1, search.listResults.Items.Count);
+            Assert.Single(search.listResults.Items);
             search.listResults.SelectedIndex = 0;
             search.buttonOk.PerformClick();
             Assert.False(FormSearchForDL.Default.CancelHit);
@@ -133,6 +133,7 @@ namespace COBRASExport.Tests
         [Fact]
         public void HotModeFillsTheGivenDatabaseAndExits()
         {
+            StandIn.Prepare();
             string database = Path.Combine(StandIn.NewFolder(), "hot.mdb");
             File.Copy(Path.Combine(StandIn.ProgramFolder, "emptyBackup.mdb"), database);
             StandIn.Scalar(database, "INSERT INTO ObjectsToBackup VALUES ('00000011-0000-4000-8000-000000000001', '00000010-0000-4000-8000-000000000001', 1, 'John Smith', 1)");

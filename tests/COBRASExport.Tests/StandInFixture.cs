@@ -15,7 +15,7 @@ namespace COBRASExport.Tests
 {
     /// <summary>
     /// Puts the program's files where the program looks for them (Application.StartupPath is the test host's folder),
-    /// points its ODBC setting at the server's stand-in and logs into it.
+    /// points its ODBC setting at the server's stand-in (in the test host and beside the program) and logs into it.
     /// </summary>
     public static class StandIn
     {
@@ -35,6 +35,7 @@ namespace COBRASExport.Tests
             {
                 File.Copy(Path.Combine(ProgramFolder, file), Path.Combine(Application.StartupPath, file), true);
             }
+            File.Copy(Path.Combine(Top, "stubs/server/odbc.local.config"), Path.Combine(ProgramFolder, "odbc.local.config"), true);
             Directory.CreateDirectory(Path.Combine(Application.StartupPath, "WavTools"));
             File.Copy(Path.Combine(ProgramFolder, "WavTools/wavcat.exe"), Path.Combine(Application.StartupPath, "WavTools/wavcat.exe"), true);
             ConnectionServer.OdbcConnectionStringTemplate = XDocument.Load(Path.Combine(Top, "stubs/server/odbc.local.config"))
