@@ -8,31 +8,12 @@ namespace COBRASExport.Tests
 {
     public class FullBackupTests
     {
-        private static FormMain NewMainWindow(string pFolder)
-        {
-            StandIn.LogIn();
-            GlobalItems.BackupMode = COBRASBackupType.FullBackup;
-            var form = new FormMain();
-            form.Show();
-            form.textBackupFolder.Text = pFolder;
-            return form;
-        }
-
-        private static bool RunToTheEnd(FormMain pForm, Action pStart)
-        {
-            bool done = false;
-            pForm.BackupCompleted += () => done = true;
-            pStart();
-            return StandIn.WaitFor(() => done, 300);
-        }
-
         [Fact]
         public void FullBackupHoldsTheServedRowsAndGreetings()
         {
             string folder = StandIn.NewFolder();
-            FormMain form = NewMainWindow(folder);
-            Assert.True(RunToTheEnd(form, () => form.ButtonStart_Click(form, EventArgs.Empty)));
-            form.Hide();
+            FormMain form = StandIn.MainWindow(folder);
+            StandIn.RunBackup(form);
 
             string backup = Directory.GetFiles(folder, "*.MDB").Single();
             Assert.Equal(Path.GetFileName(backup), Path.GetFileName(form.LastBackupFilePath.Replace('\\', '/')));
@@ -49,18 +30,17 @@ namespace COBRASExport.Tests
         public void GreetingsForAZipStayInTheDatabaseWhenTheZipLibraryRefuses()
         {
             string folder = StandIn.NewFolder();
-            FormMain form = NewMainWindow(folder);
+            FormMain form = StandIn.MainWindow(folder);
             ApplicationCommandLineFunctions.CommandLineArguments = "/StoreGreetingsInZip";
             Calranex.Utility.Logger.Log("Backup with greetings for a ZIP archive");
             long logStart = new FileInfo(Calranex.Utility.Logger.CurrentLogFileName).Length;
             try
             {
-                Assert.True(RunToTheEnd(form, () => form.ButtonStart_Click(form, EventArgs.Empty)));
+                StandIn.RunBackup(form);
             }
             finally
             {
                 ApplicationCommandLineFunctions.CommandLineArguments = "";
-                form.Hide();
             }
             Assert.Contains("greetings cannot be stored in a ZIP archive, they are stored in the backup database instead",
                 File.ReadAllText(Calranex.Utility.Logger.CurrentLogFileName).Substring((int)logStart));
@@ -73,13 +53,12 @@ namespace COBRASExport.Tests
         public void CancelStopsTheRun()
         {
             string folder = StandIn.NewFolder();
-            FormMain form = NewMainWindow(folder);
-            Assert.True(RunToTheEnd(form, () =>
+            FormMain form = StandIn.MainWindow(folder);
+            StandIn.RunBackup(form, () =>
             {
                 form.ButtonStart_Click(form, EventArgs.Empty);
                 form.ButtonCancel_Click(form, EventArgs.Empty);
-            }));
-            form.Hide();
+            });
             GlobalItems.UserCancelationRequested = false;
             Assert.Equal("Backup canceled", form.labelStatus.Text);
             Assert.Equal(0L, StandIn.Scalar(Directory.GetFiles(folder, "*.MDB").Single(), "SELECT COUNT(*) FROM CUC_GreetingStreams"));
@@ -89,7 +68,7 @@ namespace COBRASExport.Tests
         public void StartWithoutAnExistingFolderWritesNothing()
         {
             string folder = Path.Combine(StandIn.NewFolder(), "missing");
-            FormMain form = NewMainWindow(folder);
+            FormMain form = StandIn.MainWindow(folder);
             form.ButtonStart_Click(form, EventArgs.Empty);
             Assert.False(Directory.Exists(folder));
             Assert.True(form.buttonStart.Enabled);

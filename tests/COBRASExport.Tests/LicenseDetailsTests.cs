@@ -11,21 +11,13 @@ namespace COBRASExport.Tests
     {
         private static string BackupWithLicenseDetails(string pCliPassword)
         {
-            StandIn.LogIn();
-            GlobalItems.BackupMode = COBRASBackupType.FullBackup;
             string folder = StandIn.NewFolder();
-            var form = new FormMain();
-            form.Show();
-            form.textBackupFolder.Text = folder;
+            FormMain form = StandIn.MainWindow(folder);
             form.checkGreetings.Checked = false;
             form.checkLicenseDetails.Checked = true;
             form.textCliLogin.Text = "cliadmin";
             form.textCliPassword.Text = pCliPassword;
-            bool done = false;
-            form.BackupCompleted += () => done = true;
-            form.ButtonStart_Click(form, EventArgs.Empty);
-            Assert.True(StandIn.WaitFor(() => done, 300));
-            form.Hide();
+            StandIn.RunBackup(form);
             return Directory.GetFiles(folder, "*.MDB").Single();
         }
 

@@ -107,20 +107,14 @@ namespace COBRASExport.Tests
         [Fact]
         public void LimitedBackupHoldsTheSelectedUsersRowsOnly()
         {
-            StandIn.LogIn();
+            StandIn.Prepare();
             ApplicationCommandLineFunctions.CommandLineArguments = "/LimitedBackup";
             string folder = StandIn.NewFolder();
-            var form = new FormMain();
-            form.Show();
-            form.textBackupFolder.Text = folder;
+            FormMain form = StandIn.MainWindow(folder);
             form.comboBackupType.SelectedItem = "Limited";
             form._limitedBackupUsers = SelectUsers("Users in this extension range", f => { f.textExtLow.Text = "1001"; f.textExtHigh.Text = "2001"; })
                 .Where(u => u.Alias == "jsmith" || u.Alias == "akim").ToList();
-            bool done = false;
-            form.BackupCompleted += () => done = true;
-            form.ButtonStart_Click(form, EventArgs.Empty);
-            Assert.True(StandIn.WaitFor(() => done, 300));
-            form.Hide();
+            StandIn.RunBackup(form);
             ApplicationCommandLineFunctions.CommandLineArguments = "";
             GlobalItems.BackupMode = COBRASBackupType.FullBackup;
 

@@ -31,24 +31,16 @@ namespace COBRASExport.Tests
         /// </summary>
         private static string BackupWithMessages(string pCommandLine, out string pFolder)
         {
-            StandIn.LogIn();
-            ApplicationCommandLineFunctions.CommandLineArguments = pCommandLine;
-            GlobalItems.BackupMode = COBRASBackupType.FullBackup;
             pFolder = StandIn.NewFolder();
-            var form = new FormMain();
-            form.Show();
-            form.textBackupFolder.Text = pFolder;
+            FormMain form = StandIn.MainWindow(pFolder);
+            ApplicationCommandLineFunctions.CommandLineArguments = pCommandLine;
             form.checkGreetings.Checked = false;
             form.checkMessages.Checked = true;
             form.checkSecureMessages.Checked = true;
             typeof(FormMain).GetField("_secureMessagePassword", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(form, "Secret123");
-            bool done = false;
-            form.BackupCompleted += () => done = true;
             Logger.Log("Backup with messages");
             long logStart = new FileInfo(Logger.CurrentLogFileName).Length;
-            form.ButtonStart_Click(form, EventArgs.Empty);
-            Assert.True(StandIn.WaitFor(() => done, 300));
-            form.Hide();
+            StandIn.RunBackup(form);
             ApplicationCommandLineFunctions.CommandLineArguments = "";
             string log = File.ReadAllText(Logger.CurrentLogFileName);
             return log.Substring((int)Math.Min(logStart, log.Length));

@@ -54,6 +54,31 @@ namespace COBRASExport.Tests
             }
         }
 
+        /// <summary>
+        /// A main window for a full backup into the folder given.
+        /// </summary>
+        public static FormMain MainWindow(string pFolder)
+        {
+            LogIn();
+            GlobalItems.BackupMode = COBRASBackupType.FullBackup;
+            var form = new FormMain();
+            form.Show();
+            form.textBackupFolder.Text = pFolder;
+            return form;
+        }
+
+        /// <summary>
+        /// Starts the backup (Start, unless another start is given) and waits for the run to end.
+        /// </summary>
+        public static void RunBackup(FormMain pForm, Action pStart = null)
+        {
+            bool done = false;
+            pForm.BackupCompleted += () => done = true;
+            (pStart ?? (() => pForm.ButtonStart_Click(pForm, EventArgs.Empty)))();
+            Assert.True(WaitFor(() => done, 300));
+            pForm.Hide();
+        }
+
         public static string NewFolder()
         {
             string folder = Path.Combine(Path.GetTempPath(), "cobras-test-" + Guid.NewGuid().ToString("N"));

@@ -56,16 +56,10 @@ namespace COBRASExport.Tests
                 Assert.Equal("00000002-0000-4000-8000-000000000001", select.TenantList.Single().ObjectId);
 
                 string folder = StandIn.NewFolder();
-                var form = new FormMain();
-                form.Show();
-                form.textBackupFolder.Text = folder;
+                FormMain form = StandIn.MainWindow(folder);
                 form.comboBackupType.SelectedItem = "Tenant";
                 form._tenants = select.TenantList;
-                bool done = false;
-                form.BackupCompleted += () => done = true;
-                form.ButtonStart_Click(form, EventArgs.Empty);
-                Assert.True(StandIn.WaitFor(() => done, 300));
-                form.Hide();
+                StandIn.RunBackup(form);
 
                 string backup = Directory.GetFiles(folder, "*.MDB").Single();
                 Assert.Equal("Acme Voice Mail User COS", StandIn.Scalar(backup, "SELECT group_concat(DisplayName) FROM COS"));
