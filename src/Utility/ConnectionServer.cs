@@ -1,7 +1,6 @@
 using System;
 using System.Configuration;
 using System.Data.Odbc;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -124,10 +123,12 @@ namespace Calranex.Utility
             }
         }
 
+        /// <summary>
+        /// Nothing to release: each query opens and closes its own connection.  The login stays usable, since the
+        /// limited backup disposes the server it was handed, which is the program's shared one.
+        /// </summary>
         public void Dispose()
         {
-            DatabaseFunctions = null;
-            DatabaseConnectionStatus = ConnectionStatus.NotConnected;
         }
     }
 }

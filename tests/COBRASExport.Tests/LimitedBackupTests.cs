@@ -117,6 +117,7 @@ namespace COBRASExport.Tests
             StandIn.RunBackup(form);
             ApplicationCommandLineFunctions.CommandLineArguments = "";
             GlobalItems.BackupMode = COBRASBackupType.FullBackup;
+            Assert.Equal(ConnectionStatus.Connected, GlobalItems.CurrentConnectionServer.DatabaseConnectionStatus);
 
             string backup = Directory.GetFiles(folder, "*.MDB").Single();
             Assert.Equal("00000010-0000-4000-8000-000000000001,00000010-0000-4000-8000-000000000004",
