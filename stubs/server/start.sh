@@ -4,8 +4,8 @@ set -e
 HERE=$(cd "$(dirname "$0")" && pwd)
 RUN=$HERE/run
 DATA=${STANDIN_DATA:-$RUN/data}
-LOGIN=${STANDIN_LOGIN:-cobras}
-PW=${STANDIN_PASSWORD:-cobras}
+LOGIN=${STANDIN_LOGIN:-backupadmin}
+PW=${STANDIN_PASSWORD:-backupadmin}
 CLI_LOGIN=${STANDIN_CLI_LOGIN:-cliadmin}
 CLI_PW=${STANDIN_CLI_PW:-cliadmin}
 PGBIN=/usr/lib/postgresql/15/bin

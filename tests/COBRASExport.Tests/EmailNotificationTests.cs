@@ -10,7 +10,7 @@ using Xunit;
 
 namespace COBRASExport.Tests
 {
-    public class EmailNotificationTests
+    public class EmailNotificationTests : StandInTest
     {
         private static FrmEmailConfiguration FilledIn()
         {
@@ -97,7 +97,7 @@ namespace COBRASExport.Tests
             {
                 { "BackupFolder", folder }, { "IncludeVoiceNames", true }, { "IncludeGreetings", true }, { "IncludeMessages", false }
             });
-            SettingsAccessDatabaseFunctions.SaveEmailNotificationSettings("127.0.0.1", "mailer", "secret", 25, "Scheduled backup", "backup@example.com",
+            SettingsAccessDatabaseFunctions.SaveEmailNotificationSettings("127.0.0.1", "mailer", "secret", 25, "Scheduled backup of %Connection_Server%", "backup@example.com",
                 "ops@example.com,admin@example.com", true, false);
             StandIn.OpenSettings("");
 
@@ -111,7 +111,7 @@ namespace COBRASExport.Tests
             string backup = Directory.GetFiles(folder, "*.MDB").Single();
             Assert.Equal(2L, StandIn.Scalar(backup, "SELECT COUNT(*) FROM COS"));
             string sent = File.ReadAllText(Directory.GetFiles(mail).Except(mailBefore).Single());
-            Assert.Contains("Subject: Scheduled backup", sent);
+            Assert.Contains("Subject: Scheduled backup of localhost", sent);
             Assert.Contains("ops@example.com", sent);
             Assert.Contains("admin@example.com", sent);
             Assert.Contains("content-disposition: attachment; filename=diag_localhost_", sent.ToLower());

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace COBRASExport.Tests
 {
-    public class FullBackupTests
+    public class FullBackupTests : StandInTest
     {
         [Fact]
         public void FullBackupHoldsTheServedRowsAndGreetings()
@@ -21,9 +21,11 @@ namespace COBRASExport.Tests
             Assert.Equal(StandIn.ServerValue("SELECT COUNT(*) FROM vw_LocationVMS"), StandIn.Scalar(backup, "SELECT COUNT(*) FROM Locations").ToString());
             Assert.Equal(StandIn.ServerValue("SELECT COUNT(*) FROM vw_GreetingStreamFile"), StandIn.Scalar(backup, "SELECT COUNT(*) FROM CUC_GreetingStreams").ToString());
             string stream = StandIn.Scalar(backup, "SELECT StreamName FROM CUC_GreetingStreams ORDER BY [index] LIMIT 1").ToString();
-            var blob = (byte[])StandIn.Scalar(backup, $"SELECT Greeting FROM CUC_GreetingStreams WHERE StreamName='{stream}'");
+            var blob = (byte[])StandIn.Scalar(backup, "SELECT Greeting FROM CUC_GreetingStreams WHERE StreamName=?", stream);
             Assert.Equal(File.ReadAllBytes(Path.Combine(StandIn.DataFolder, "voicefiles", stream)), blob);
             Assert.Equal(File.ReadAllText(Path.Combine(StandIn.DataFolder, "key")), StandIn.Scalar(backup, "SELECT CCMEncryptionKey FROM CCMEncryptionKey"));
+            Assert.Equal(StandIn.ServerValue("SELECT string_agg(DISTINCT CredentialPolicyObjectID, ',' ORDER BY CredentialPolicyObjectID) FROM vw_Credential"),
+                StandIn.Scalar(backup, "SELECT group_concat(ObjectId) FROM (SELECT ObjectId FROM CredentialPolicy ORDER BY ObjectId)"));
         }
 
         [Fact]
@@ -69,7 +71,10 @@ namespace COBRASExport.Tests
         {
             string folder = Path.Combine(StandIn.NewFolder(), "missing");
             FormMain form = StandIn.MainWindow(folder);
+            long logStart = new FileInfo(Calranex.Utility.Logger.CurrentLogFileName).Length;
             form.ButtonStart_Click(form, EventArgs.Empty);
+            Assert.Contains("You must select an existing folder to write the backup to.",
+                File.ReadAllText(Calranex.Utility.Logger.CurrentLogFileName).Substring((int)logStart));
             Assert.False(Directory.Exists(folder));
             Assert.True(form.buttonStart.Enabled);
             form.Hide();

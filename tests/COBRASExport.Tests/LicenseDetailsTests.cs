@@ -7,7 +7,7 @@ using Xunit;
 
 namespace COBRASExport.Tests
 {
-    public class LicenseDetailsTests
+    public class LicenseDetailsTests : StandInTest
     {
         private static string BackupWithLicenseDetails(string pCliPassword)
         {

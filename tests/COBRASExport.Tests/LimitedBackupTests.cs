@@ -9,7 +9,7 @@ using Xunit;
 
 namespace COBRASExport.Tests
 {
-    public class LimitedBackupTests
+    public class LimitedBackupTests : StandInTest
     {
         private const string AcmeCos = "00000005-0000-4000-8000-000000000001", GlobexPhoneSystem = "00000004-0000-4000-8000-000000000002",
             AcmePartition = "00000003-0000-4000-8000-000000000001", AcmeList = "00000014-0000-4000-8000-000000000001";
@@ -132,7 +132,7 @@ namespace COBRASExport.Tests
             string database = Path.Combine(StandIn.NewFolder(), "hot.mdb");
             File.Copy(Path.Combine(StandIn.ProgramFolder, "emptyBackup.mdb"), database);
             StandIn.Scalar(database, "INSERT INTO ObjectsToBackup VALUES ('00000011-0000-4000-8000-000000000001', '00000010-0000-4000-8000-000000000001', 1, 'John Smith', 1)");
-            var start = new ProcessStartInfo("mono", $"COBRASExport.exe /HotModeTarget=[{database}] /Server=[localhost] /Login=[cobras] /PW=[cobras]")
+            var start = new ProcessStartInfo("mono", $"COBRASExport.exe /HotModeTarget=[{database}] /Server=[localhost] /Login=[backupadmin] /PW=[backupadmin]")
             {
                 WorkingDirectory = StandIn.ProgramFolder, UseShellExecute = false
             };

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace COBRASExport.Tests
 {
-    public class LoginTests
+    public class LoginTests : StandInTest
     {
         [Fact]
         public void LoginWindowReachesTheMainWindowAndSavesTheLogin()
@@ -33,10 +33,10 @@ namespace COBRASExport.Tests
         }
 
         [Theory]
-        [InlineData("", "cobras", "cobras", "You must provide a server name")]
-        [InlineData("localhost", "", "cobras", "You must provide a user name")]
-        [InlineData("localhost", "cobras", "", "You must provide a password")]
-        [InlineData("localhost", "cobras", "wrong", "password authentication failed")]
+        [InlineData("", "backupadmin", "backupadmin", "You must provide a server name")]
+        [InlineData("localhost", "", "backupadmin", "You must provide a user name")]
+        [InlineData("localhost", "backupadmin", "", "You must provide a password")]
+        [InlineData("localhost", "backupadmin", "wrong", "password authentication failed")]
         public void LoginProblemsShowTheirMessageAndEnableTheFormAgain(string pServer, string pUser, string pPassword, string pMessage)
         {
             StandIn.Prepare();

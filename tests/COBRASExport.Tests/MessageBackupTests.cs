@@ -9,14 +9,18 @@ using Xunit;
 
 namespace COBRASExport.Tests
 {
-    public class MessageBackupTests
+    public class MessageBackupTests : StandInTest
     {
         private const string Smith = "00000010-0000-4000-8000-000000000001", Kim = "00000010-0000-4000-8000-000000000004";
 
         private static void ServeMessage(string pUser, string pMessageId, bool pSecure, int pParts)
         {
-            string folder = Path.Combine(StandIn.DataFolder, "messages", pUser, pMessageId);
-            Directory.CreateDirectory(folder);
+            string user = Path.Combine(StandIn.DataFolder, "messages", pUser);
+            if (!Directory.Exists(user))
+            {
+                StandIn.MakeFolder(user);
+            }
+            string folder = StandIn.MakeFolder(Path.Combine(user, pMessageId));
             File.WriteAllText(Path.Combine(folder, "message.json"), "{\"Subject\": \"Message " + pMessageId + "\", \"SenderSmtpAddress\": \"caller@example.com\", " +
                 "\"ArrivalTime\": \"" + DateTime.Now.AddDays(-1).ToString("s") + "\", \"Private\": false, \"Read\": true, \"Urgent\": false, " +
                 "\"Secure\": " + pSecure.ToString().ToLower() + ", \"CallerAni\": \"5551234\", \"Rfc822MessageId\": \"<" + pMessageId + "@example.com>\"}");

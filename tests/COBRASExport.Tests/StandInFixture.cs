@@ -14,6 +14,29 @@ using Xunit;
 namespace COBRASExport.Tests
 {
     /// <summary>
+    /// The base of every test class: after each test, deletes the folders that it made and puts the program's settings.mdb back as
+    /// it was before the test.
+    /// </summary>
+    public abstract class StandInTest : IDisposable
+    {
+        private static readonly string ProgramSettings = Path.Combine(StandIn.ProgramFolder, "settings.mdb");
+        private readonly byte[] _programSettings = File.ReadAllBytes(ProgramSettings);
+
+        public void Dispose()
+        {
+            foreach (string folder in StandIn.MadeFolders.Where(Directory.Exists))
+            {
+                Directory.Delete(folder, true);
+            }
+            StandIn.MadeFolders.Clear();
+            if (!File.ReadAllBytes(ProgramSettings).SequenceEqual(_programSettings))
+            {
+                File.WriteAllBytes(ProgramSettings, _programSettings);
+            }
+        }
+    }
+
+    /// <summary>
     /// Puts the program's files where the program looks for them (Application.StartupPath is the test host's folder),
     /// points its ODBC setting at the server's stand-in (in the test host and beside the program) and logs into it.
     /// </summary>
@@ -22,7 +45,7 @@ namespace COBRASExport.Tests
         public static readonly string Top = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
         public static readonly string ProgramFolder = Path.Combine(Top, "src/bin/Debug/net48");
         public static readonly string DataFolder = Path.Combine(Top, "stubs/server/run/data");
-        public const string Server = "localhost", Login = "cobras", Password = "cobras";
+        public const string Server = "localhost", Login = "backupadmin", Password = "backupadmin";
         private static bool _ready;
 
         public static void Prepare()
@@ -81,10 +104,20 @@ namespace COBRASExport.Tests
 
         public static string NewFolder()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "cobras-test-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
+            return MakeFolder(Path.Combine(Path.GetTempPath(), "backup-test-" + Guid.NewGuid().ToString("N")));
         }
+
+        /// <summary>
+        /// Makes a folder that StandInTest deletes when the test ends.
+        /// </summary>
+        public static string MakeFolder(string pFolder)
+        {
+            Directory.CreateDirectory(pFolder);
+            MadeFolders.Add(pFolder);
+            return pFolder;
+        }
+
+        internal static readonly System.Collections.Generic.List<string> MadeFolders = new System.Collections.Generic.List<string>();
 
         /// <summary>
         /// Pumps the UI thread's messages until the condition holds or the time runs out.
@@ -100,13 +133,20 @@ namespace COBRASExport.Tests
             return pCondition();
         }
 
-        public static object Scalar(string pDatabase, string pSql)
+        /// <summary>
+        /// The first value that the SQL gives in a backup database, with the values bound in order to its "?" parameters.
+        /// </summary>
+        public static object Scalar(string pDatabase, string pSql, params object[] pValues)
         {
             using (var connection = new SqliteConnection("Data Source=" + pDatabase))
             {
                 connection.Open();
                 using (var command = new SqliteCommand(pSql, connection))
                 {
+                    foreach (object value in pValues)
+                    {
+                        command.Parameters.Add(new SqliteParameter { Value = value });
+                    }
                     return command.ExecuteScalar();
                 }
             }

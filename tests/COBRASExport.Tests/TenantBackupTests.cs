@@ -9,16 +9,18 @@ using Xunit;
 
 namespace COBRASExport.Tests
 {
-    public class TenantBackupTests
+    public class TenantBackupTests : StandInTest
     {
         private static void SetServerVersion(string pVersion)
         {
-            var psql = new ProcessStartInfo("runuser", $"-u postgres -- psql -h {StandIn.Top}/stubs/server/run/pg -p 20532 -d unitydirdb -c \"UPDATE vw_LocalVMS SET Version='{pVersion}'\"")
+            var psql = new ProcessStartInfo("runuser", $"-u postgres -- psql -h {StandIn.Top}/stubs/server/run/pg -p 20532 -d unitydirdb -v ON_ERROR_STOP=1 -v version={pVersion}")
             {
-                UseShellExecute = false
+                UseShellExecute = false, RedirectStandardInput = true
             };
             using (Process process = Process.Start(psql))
             {
+                process.StandardInput.WriteLine("UPDATE vw_LocalVMS SET Version = :'version';");
+                process.StandardInput.Close();
                 process.WaitForExit();
                 Assert.Equal(0, process.ExitCode);
             }
@@ -67,6 +69,8 @@ namespace COBRASExport.Tests
                 Assert.Equal(3L, StandIn.Scalar(backup, "SELECT COUNT(*) FROM SMTPProxy WHERE SMTPAddress LIKE '%@acme.example.com'"));
                 Assert.Equal(3L, StandIn.Scalar(backup, "SELECT COUNT(*) FROM SMTPProxy"));
                 Assert.Equal("acme", StandIn.Scalar(backup, "SELECT Alias FROM Tenant"));
+                Assert.Equal("UnityMbxDb1", StandIn.Scalar(backup, "SELECT group_concat(DisplayName) FROM CUC_Mailstores"));
+                Assert.Equal("Team Leads", StandIn.Scalar(backup, "SELECT group_concat(FirstName || ' ' || LastName) FROM AlternateNames WHERE PersonalGroupObjectID IS NOT NULL"));
             }
             finally
             {

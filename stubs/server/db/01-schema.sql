@@ -44,6 +44,9 @@ CREATE TABLE vw_GlobalUser (ObjectID varchar(36), Alias varchar(64), FirstName v
 CREATE TABLE vw_Subscriber (ObjectID varchar(36), Alias varchar(64), FirstName varchar(64), LastName varchar(64), DisplayName varchar(64),
   DTMFAccessID varchar(40), CallHandlerObjectID varchar(36), LocationObjectID varchar(36), CosObjectID varchar(36),
   MediaSwitchObjectID varchar(36), PartitionObjectID varchar(36), IsTemplate smallint, Exit_TargetHandlerObjectID varchar(36));
+CREATE TABLE vw_Credential (UserObjectID varchar(36), CredentialType smallint, CredentialPolicyObjectID varchar(36));
+CREATE TABLE vw_Mailbox (UserObjectID varchar(36), MailboxStoreObjectID varchar(36));
+CREATE TABLE vw_PersonalGroup (ObjectID varchar(36), Alias varchar(64), UserObjectID varchar(36));
 CREATE TABLE vw_SMTPProxyAddress (ObjectID varchar(36), Object_GlobalUserObjectID varchar(36), SMTPAddress varchar(128));
 CREATE TABLE vw_AlternateName (ObjectID varchar(36), FirstName varchar(64), LastName varchar(64), GlobalUserObjectID varchar(36),
   DistributionListObjectID varchar(36), PersonalGroupObjectID varchar(36));

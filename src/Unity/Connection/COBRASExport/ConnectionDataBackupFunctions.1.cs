@@ -20,6 +20,11 @@ namespace Calranex.Unity.Connection.COBRASExport
         private readonly ConnectionStreamBackupFunctions _streamFilesFunctions;
         private readonly ProcessingPriorityLevels _processingPriority;
 
+        /// <summary>
+        /// The server's credential types for a user's phone PIN and web-application password.
+        /// </summary>
+        private const short PinCredentialType = 4, WebPasswordCredentialType = 3;
+
         internal ConnectionLimitedBackupFunctions LimitedBackupFunctions { get; set; }
         internal ConnectionTenantBackup TenantBackupFunctions { get; set; }
 
@@ -98,10 +103,120 @@ namespace Calranex.Unity.Connection.COBRASExport
         }
 
         /// <summary>
+        /// Whether a user is in this backup: every user in a full backup, else the users that the limited or tenant backup chose.
+        /// </summary>
+        private bool IsUserInBackup(object pUserObjectId)
+        {
+            switch (GlobalItems.BackupMode)
+            {
+                case COBRASBackupType.FullBackup:
+                    return true;
+                case COBRASBackupType.HotMode:
+                case COBRASBackupType.LimitedBackupMode:
+                    return LimitedBackupFunctions.SubscribersToBackup_ByUserId.ContainsKey(pUserObjectId.ToString());
+                case COBRASBackupType.TenantBackup:
+                    return TenantBackupFunctions.SubscribersToBackup_ByUser.ContainsKey(pUserObjectId.ToString());
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// Writes each user in the backup into Subscribers with the PIN and web-password credential policies and the mail store
+        /// that ExportCredentialPolicy and ExportTenantMailServerData read.
+        /// </summary>
+        internal void ExportSubscribers()
+        {
+            Logger.Log("[debug] Entering ExportSubscribers in ConnectionDataBackupFunctions.cs", true, false, false, true);
+            if (!DatabaseConnectionsOk(out string additionalInfo))
+            {
+                Logger.Log("(error) in ExportSubscribers on ConnectionDataBackupFunctions:" + additionalInfo);
+                return;
+            }
+            int total = _connectionServer.DatabaseFunctions.GetCount("SELECT COUNT(*) FROM vw_Subscriber");
+            Logger.Log($"    Exporting {total} users' credential policies and mail stores");
+            DbFetchResult fetchResult = _connectionServer.DatabaseFunctions.FillDataReader(
+                "SELECT vw_Subscriber.ObjectID, pin.CredentialPolicyObjectID AS PinPolicyObjectID, web.CredentialPolicyObjectID AS WebPolicyObjectID, " +
+                "vw_Mailbox.MailboxStoreObjectID FROM vw_Subscriber " +
+                "LEFT OUTER JOIN vw_Credential pin ON pin.UserObjectID=vw_Subscriber.ObjectID AND pin.CredentialType=? " +
+                "LEFT OUTER JOIN vw_Credential web ON web.UserObjectID=vw_Subscriber.ObjectID AND web.CredentialType=? " +
+                "LEFT OUTER JOIN vw_Mailbox ON vw_Mailbox.UserObjectID=vw_Subscriber.ObjectID",
+                out OdbcDataReader dataReader, false, PinCredentialType, WebPasswordCredentialType);
+            if (!fetchResult.Successful)
+            {
+                Logger.Log("(error) fetching data in ExportSubscribers on ConnectionDataBackupFunctions.cs:\n" + fetchResult);
+                return;
+            }
+            for (int current = 1; dataReader.Read() && !CancelationRequested(); current++)
+            {
+                _progressDisplayUpdate?.Invoke("", current, total);
+                if (!IsUserInBackup(dataReader["ObjectID"]))
+                {
+                    continue;
+                }
+                _accessDatabaseHelper.ClearValues();
+                _accessDatabaseHelper.AddValue("PWcredentialpolicyid", dataReader["PinPolicyObjectID"]);
+                _accessDatabaseHelper.AddValue("Webcredentialpolicyid", dataReader["WebPolicyObjectID"]);
+                _accessDatabaseHelper.AddValue("MailStoreObjectID", dataReader["MailboxStoreObjectID"]);
+                if (!_accessDatabaseHelper.CommitValues("Subscribers"))
+                {
+                    Logger.Log("(error) Adding data to AccessMDB file in ExportSubscribers on ConnectionDataBackupFunctions.cs");
+                }
+            }
+            dataReader.Close();
+        }
+
+        /// <summary>
+        /// Writes each private list (personal group) that a user in the backup owns into PrivateLists, which
+        /// ExportTenantspecificAlternateName reads.
+        /// </summary>
+        internal void ExportPrivateLists()
+        {
+            Logger.Log("[debug] Entering ExportPrivateLists in ConnectionDataBackupFunctions.cs", true, false, false, true);
+            if (!DatabaseConnectionsOk(out string additionalInfo))
+            {
+                Logger.Log("(error) in ExportPrivateLists on ConnectionDataBackupFunctions:" + additionalInfo);
+                return;
+            }
+            int total = _connectionServer.DatabaseFunctions.GetCount("SELECT COUNT(*) FROM vw_PersonalGroup");
+            Logger.Log($"    Exporting {total} private lists");
+            DbFetchResult fetchResult = _connectionServer.DatabaseFunctions.FillDataReader("SELECT ObjectID, Alias, UserObjectID FROM vw_PersonalGroup",
+                out OdbcDataReader dataReader);
+            if (!fetchResult.Successful)
+            {
+                Logger.Log("(error) fetching data in ExportPrivateLists on ConnectionDataBackupFunctions.cs:\n" + fetchResult);
+                return;
+            }
+            for (int current = 1; dataReader.Read() && !CancelationRequested(); current++)
+            {
+                _progressDisplayUpdate?.Invoke("", current, total);
+                if (!IsUserInBackup(dataReader["UserObjectID"]))
+                {
+                    continue;
+                }
+                _accessDatabaseHelper.ClearValues();
+                _accessDatabaseHelper.AddValue("Alias", dataReader["Alias"]);
+                _accessDatabaseHelper.AddValue("ObjectID", dataReader["ObjectID"]);
+                if (!_accessDatabaseHelper.CommitValues("PrivateLists"))
+                {
+                    Logger.Log("(error) Adding data to AccessMDB file in ExportPrivateLists on ConnectionDataBackupFunctions.cs");
+                }
+            }
+            dataReader.Close();
+        }
+
+        /// <summary>
         /// Keeps the server's encryption key in the backup where the server's version has the fix for it.
         /// </summary>
         internal void ExportEncryptionKey()
         {
+            Logger.Log("[debug] Entering ExportEncryptionKey in ConnectionDataBackupFunctions.cs", true, false, false, true);
+            if (!DatabaseConnectionsOk(out string additionalInfo))
+            {
+                Logger.Log("(error) in ExportEncryptionKey on ConnectionDataBackupFunctions:" + additionalInfo);
+                return;
+            }
+            Logger.Log("    Exporting the encryption key");
             using (var keyHelper = new EncryptionKeyHelper(_connectionServer.DatabaseServerName, _connectionServer.DatabaseLoginName,
                        _connectionServer.DatabaseLoginPassword))
             {
@@ -110,10 +225,11 @@ namespace Calranex.Unity.Connection.COBRASExport
                     Logger.Log(string.Format(keyHelper.BugShowMessage, "Source", _connectionServer.DatabaseServerName));
                     return;
                 }
-                if (!keyHelper.GetCCMEncryptionKey())
+                if (!keyHelper.GetCCMEncryptionKey() || CancelationRequested())
                 {
                     return;
                 }
+                _progressDisplayUpdate?.Invoke("", 1, 1);
                 _accessDatabaseHelper.ClearValues();
                 _accessDatabaseHelper.AddValue("CCMEncryptionKey", keyHelper.CCMEncryptionKey);
                 if (!_accessDatabaseHelper.CommitValues("CCMEncryptionKey"))

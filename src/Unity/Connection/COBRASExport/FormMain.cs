@@ -415,6 +415,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                 pFunctions.ExportAlternateExtensionConversationOverrides, pFunctions.ExportSmtpProxyAddresses,
                 pFunctions.ExportCustomKeyMapSettings, pFunctions.ExportConfigurationSettings, pFunctions.ExportFaxServerData,
                 pFunctions.ExportExternalServiceMap, pFunctions.ExportExternalServicesData, pFunctions.ExportSmppProviderData,
+                pFunctions.ExportSubscribers, pFunctions.ExportPrivateLists,
                 tenantBackup ? (Action)pFunctions.ExportTenantMailServerData : pFunctions.ExportMailServerData,
                 pFunctions.ExportCredentialPolicy, pFunctions.LoadVideoTableEntries, pFunctions.BackupVideoService,
                 () => pFunctions.ExportLicenseDetails(_includeLicenseDetails),
@@ -575,7 +576,8 @@ namespace Calranex.Unity.Connection.COBRASExport
             if (SettingsAccessDatabaseFunctions.GetEmailNotificationSettings(out string server, out string user, out string password, out int port,
                     out string subject, out string from, out string to, out bool enabled, out bool ssl) && enabled)
             {
-                if (!EmailNotifications.SendMail(server, user, password, port, to, subject, labelStatus.Text, from, Logger.CurrentLogFileName, out string details, ssl))
+                if (!EmailNotifications.SendMail(server, user, password, port, to,
+                        subject.Replace("%Connection_Server%", GlobalItems.CurrentConnectionServer.DatabaseServerName), labelStatus.Text, from, Logger.CurrentLogFileName, out string details, ssl))
                 {
                     Logger.Log("(error) sending the notification mail failed: " + details);
                 }

@@ -11,7 +11,6 @@ CREATE TABLE BackupSettings (
     ID INTEGER PRIMARY KEY AUTOINCREMENT,
     ServerName TEXT(255) COLLATE NOCASE,
     BackupFolder TEXT(255),
-    BackupType INTEGER,
     IncludeVoiceNames BIT,
     IncludeGreetings BIT,
     IncludeMessages BIT,
