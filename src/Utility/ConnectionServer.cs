@@ -50,12 +50,15 @@ namespace Calranex.Utility
             return pIndex < parts.Length && int.TryParse(parts[pIndex], out value) ? value : 0;
         }
 
+        /// <summary>
+        /// A build of 0 with an engineering special asks for that special on any build of the release.
+        /// </summary>
         public bool IsConnectionVersionAtLeast(int pMajor, int pMinor = 0, int pRevision = 0, int pBuild = 0, int pEs = 0)
         {
             int[] wanted = { pMajor, pMinor, pRevision, pBuild, pEs };
             for (int i = 0; i < wanted.Length; i++)
             {
-                if (VersionPart(i) != wanted[i])
+                if (VersionPart(i) != wanted[i] && !(i == 3 && pBuild == 0 && pEs > 0))
                 {
                     return VersionPart(i) > wanted[i];
                 }

@@ -28,6 +28,17 @@ namespace COBRASExport.Tests
                 StandIn.Scalar(backup, "SELECT group_concat(ObjectId) FROM (SELECT ObjectId FROM CredentialPolicy ORDER BY ObjectId)"));
         }
 
+        [Theory]
+        [InlineData("12.5.1.100-18", true)]
+        [InlineData("12.5.1.300", true)]
+        [InlineData("12.5.1.100-5", false)]
+        public void EncryptionKeyNeedsAServerWithTheFix(string pVersion, bool pValid)
+        {
+            var server = new Calranex.Utility.ConnectionServer();
+            typeof(Calranex.Utility.ConnectionServer).GetProperty("UnityVersionString").SetValue(server, pVersion);
+            Assert.Equal(pValid, EncryptionKeyHelper.IsConnectionVersionValid(server.IsConnectionVersionAtLeast));
+        }
+
         [Fact]
         public void GreetingsForAZipStayInTheDatabaseWhenTheZipLibraryRefuses()
         {

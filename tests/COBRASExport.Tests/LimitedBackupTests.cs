@@ -105,6 +105,23 @@ namespace COBRASExport.Tests
         }
 
         [Fact]
+        public void SecondCsvImportIsSelectedAsWell()
+        {
+            StandIn.LogIn();
+            string csv = Path.Combine(StandIn.NewFolder(), "users.csv");
+            var form = new FormSelectUsers("Select users");
+            form.Show();
+            form.comboSubscriberSelectionType.Text = "Users in this CSV file";
+            form.textGeneric.Text = csv;
+            File.WriteAllLines(csv, new[] { "ALIAS", "jsmith" });
+            Click(form, "buttonAddUsersToGrid_Click");
+            File.WriteAllLines(csv, new[] { "ALIAS", "akim" });
+            Click(form, "buttonAddUsersToGrid_Click");
+            Click(form, "ButtonOk_Click");
+            Assert.Equal("akim", form.UserList.Single().Alias);
+        }
+
+        [Fact]
         public void LimitedBackupHoldsTheSelectedUsersRowsOnly()
         {
             StandIn.Prepare();

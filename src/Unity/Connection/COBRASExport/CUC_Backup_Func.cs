@@ -144,7 +144,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             }
             else
             {
-                pData = pCommandLine.Substring(chunkStart + pChunkName.Length + 1, chunkCloser - chunkStart - pChunkName.Length - 1);
+                pData = pCommandLine.Substring(chunkStart + pChunkName.Length + 2, chunkCloser - chunkStart - pChunkName.Length - 2);
             }    
 
             return true;

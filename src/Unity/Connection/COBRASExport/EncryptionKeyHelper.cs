@@ -32,14 +32,9 @@ namespace Calranex.Unity.Connection.COBRASExport
             Logger.Log("[debug] Entering IsConnectionVersionValid in EncryptionKeyHelper.cs", true, true, false, true);
 
 
-            if (!isVersionAtLeast(12, 5, 1, 201, 0))
+            if (!isVersionAtLeast(12, 5, 1, 201, 0) && !isVersionAtLeast(12, 5, 1, 0, 18))
             {
-                Logger.Log("[debug] Connection server is not at least at 12.5 SU4. Fix of Bug CSCvv36526 is not available.", true, true, false, true);
-                return false;
-            }
-            else if (!isVersionAtLeast(12, 5, 1, 0, 18))
-            {
-                Logger.Log("[debug] Connection server is not at least at 12.5 ES18. Fix of Bug CSCvv36526 is not available.", true, true, false, true);
+                Logger.Log("[debug] Connection server is neither at least at 12.5 SU4 nor at 12.5 ES18. Fix of Bug CSCvv36526 is not available.", true, true, false, true);
                 return false;
             }
             return true;
@@ -50,14 +45,9 @@ namespace Calranex.Unity.Connection.COBRASExport
             Logger.Log("[debug] Entering IsBackedUpConnectionVersionValid in EncryptionKeyHelper.cs", true, true, false, true);
 
 
-            if (!isVersionAtLeast(12, 5, 1, 201, 0, true))
+            if (!isVersionAtLeast(12, 5, 1, 201, 0, true) && !isVersionAtLeast(12, 5, 1, 0, 18, true))
             {
-                Logger.Log("[debug] BackedUp Connection server is not at least at 12.5 SU4. Fix of Bug CSCvv36526 is not available.", true, true, false, true);
-                return false;
-            }
-            else if (!isVersionAtLeast(12, 5, 1, 0, 18, true))
-            {
-                Logger.Log("[debug] BackedUp Connection server is not at least at 12.5 ES18. Fix of Bug CSCvv36526 is not available.", true, true, false, true);
+                Logger.Log("[debug] BackedUp Connection server is neither at least at 12.5 SU4 nor at 12.5 ES18. Fix of Bug CSCvv36526 is not available.", true, true, false, true);
                 return false;
             }
             return true;

@@ -159,7 +159,7 @@ namespace Calranex.Unity.Connection.COBRASExport {
 			// 
 			this.numericSMTPPort.Location = new System.Drawing.Point(155, 270);
 			this.numericSMTPPort.Maximum = new decimal(new int[] {
-			999,
+			65535,
 			0,
 			0,
 			0});

@@ -101,8 +101,8 @@ namespace Calranex.Unity.Connection.COBRASExport
         /// </summary>
         public FormSelectUsers(string pFormTitle, List<ConnectionUser> pUserList = null)
         {
-            Text = pFormTitle;
             InitializeComponent();
+            Text = pFormTitle;
 
             if (pUserList != null)
             {
@@ -618,7 +618,8 @@ namespace Calranex.Unity.Connection.COBRASExport
                         }
                         catch (MalformedLineException)
                         {
-                            failureLog.LogAsCsv(currentRow, "Invalid line format");
+                            badRowCount = (badRowCount + 1);
+                            failureLog.LogAsCsv(new[] { fileReader.ErrorLine }, "Invalid line format");
                             continue;
                         }
                     }
@@ -682,9 +683,9 @@ namespace Calranex.Unity.Connection.COBRASExport
         }
 
         /// <summary>
-        /// Rebinds _dataTableCSV and updates the count label. Setting checkSelectAll to true raises
-        /// CheckedChanged when the box was unchecked, and through SetCheckBoxForAllUsers that marks
-        /// every row as selected.
+        /// Rebinds _dataTableCSV and updates the count label, and marks every row as selected: through
+        /// SetCheckBoxForAllUsers directly when select-all is already checked, else through the
+        /// CheckedChanged that checking it raises.
         /// </summary>
         public void RefreshSubscriberGridData()
         {
@@ -694,6 +695,10 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 //show the number loaded or show '0'
                 lblUsersInGrid.Text = "Users in grid: " + dataGridViewUsers.Rows.Count.ToString().Trim();
+                if (checkSelectAll.Checked)
+                {
+                    SetCheckBoxForAllUsers(true);
+                }
                 checkSelectAll.Checked = true;
             }
             else

@@ -155,7 +155,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             // numericSMTPPort
             // 
             numericSMTPPort.Location = new Point(155, 293);
-            numericSMTPPort.Maximum = new decimal(new[] { 999, 0, 0, 0 });
+            numericSMTPPort.Maximum = new decimal(new[] { 65535, 0, 0, 0 });
             numericSMTPPort.Minimum = new decimal(new[] { 1, 0, 0, 0 });
             numericSMTPPort.Name = "numericSMTPPort";
             numericSMTPPort.Size = new Size(48, 20);
