@@ -29,6 +29,22 @@ namespace COBRASExport.Tests
         }
 
         [Fact]
+        public void BackupDatabaseKeepsTheColumnsAfterANullAndReportsABadQuery()
+        {
+            StandIn.Prepare();
+            string database = Path.Combine(StandIn.NewFolder(), "backup.mdb");
+            File.Copy(Path.Combine(StandIn.ProgramFolder, "emptyBackup.mdb"), database);
+            using (var helper = new AccessDatabaseHelper(database))
+            {
+                helper.AddValue("ObjectID", null);
+                helper.AddValue("DisplayName", "Acme Weekdays");
+                Assert.True(helper.CommitValues("CUC_Schedules"));
+                Assert.False(helper.FillDataReader("SELECT NoSuchColumn FROM CUC_Schedules", out _).Successful);
+            }
+            Assert.Equal("Acme Weekdays", StandIn.Scalar(database, "SELECT DisplayName FROM CUC_Schedules"));
+        }
+
+        [Fact]
         public void GreetingsForAZipStayInTheDatabaseWhenTheZipLibraryRefuses()
         {
             string folder = StandIn.NewFolder();

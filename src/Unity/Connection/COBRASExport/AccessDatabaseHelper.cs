@@ -172,10 +172,12 @@ namespace Calranex.Unity.Connection.COBRASExport
                             reader.Read();
                             pIndex = reader.GetInt32(0);
                         }
+                        reader?.Close();
                     }
                     catch (Exception e)
                     {
                         Logger.Log("(error) executing reader in CommitValues on AccessDatabaseHelper:" + e);
+                        return false;
                     }
                 }
                 return true;
@@ -226,6 +228,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                     return 0;
                 reader.Read();
                 int value = reader.GetInt32(0);
+                reader.Close();
                 if(value>1)
                 {
                     Logger.Log(String.Format("(warning) more than one row returned in RecordExists on AccessDatabaseHelper. Query={0}, rows returned={1}", query, value));
@@ -253,9 +256,9 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 if (keyValuePair.Value == null)
                 {
-                    if (!Debugger.IsAttached) break;
+                    if (!Debugger.IsAttached) continue;
                     Debugger.Break();
-                    break;
+                    continue;
                 }
                 if(keyValuePair.Value.GetType().Name.Equals("DateTime",StringComparison.CurrentCultureIgnoreCase))
                 {
@@ -294,9 +297,9 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 if (keyValuePair.Value == null)
                 {
-                    if (!Debugger.IsAttached) break;
+                    if (!Debugger.IsAttached) continue;
                     Debugger.Break();
-                    break;
+                    continue;
                 }
 
                 if(String.IsNullOrEmpty(pWhereClause))
@@ -431,7 +434,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                 {
                     reader = queryCountCommand.ExecuteReader();
                 }
-                catch (InvalidOperationException e)
+                catch (Exception e)
                 {
                     Logger.Log(String.Format("(error) reading record in GetNameValuePairsFromTable on AccessDatabaseHelper using query[{0}], error={1}", query, e.Message));
                     return false;
@@ -441,6 +444,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                 
                 reader.Read();
                 int value = reader.GetInt32(0);
+                reader.Close();
                 if(value!=1)
                 {
                     return false;
@@ -466,7 +470,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                 {
                     reader = fetchCommand.ExecuteReader();
                 }
-                catch (InvalidOperationException e)
+                catch (Exception e)
                 {
                     Logger.Log(String.Format("(error) reading record in GetNameValuePairsFromTable on AccessDatabaseHelper using query[{0}], error={1}", query, e.Message));
                     return false;
@@ -486,6 +490,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                         return false;
                     }
                 }
+                reader.Close();
             }
             return true;
         }
@@ -530,7 +535,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                 {
                     pDataReader = fetchDataCommand.ExecuteReader();
                 }
-                catch (InvalidOperationException e)
+                catch (Exception e)
                 {
                     localResult.ErrorDetails = e.Message;
                     localResult.SQLQuery = GetFullSQLQueryWithParams(pQuery, fetchDataCommand);
@@ -639,20 +644,22 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 query = String.Format("SELECT * FROM {0} WHERE {1}", pTableName, pQueryWhereClause);
 
-                OleDbCommand queryCountCommand = new OleDbCommand(query, pMdbConnection);
-                OleDbDataReader queryDataReader = queryCountCommand.ExecuteReader();
-                if (queryDataReader == null || !queryDataReader.Read())
+                using (OleDbCommand queryCountCommand = new OleDbCommand(query, pMdbConnection))
+                using (OleDbDataReader queryDataReader = queryCountCommand.ExecuteReader())
                 {
-                    Logger.Log("(error) no record found in AddWavToZipArchive using query where clause=" + pQueryWhereClause);
-                    return false;
+                    if (queryDataReader == null || !queryDataReader.Read())
+                    {
+                        Logger.Log("(error) no record found in AddWavToZipArchive using query where clause=" + pQueryWhereClause);
+                        return false;
+                    }
+                    streamName = queryDataReader["streamname"].ToString();
+                    if (String.IsNullOrEmpty(streamName))
+                    {
+                        Logger.Log("(error) empty stream name encountered in AddWavToZipArchive using query clause=" + pQueryWhereClause);
+                        return false;
+                    }
+                    queryDataReader.Close();
                 }
-                streamName = queryDataReader["streamname"].ToString();
-                if (String.IsNullOrEmpty(streamName))
-                {
-                    Logger.Log("(error) empty stream name encountered in AddWavToZipArchive using query clause=" + pQueryWhereClause);
-                    return false;
-                }
-                queryDataReader.Close();
             }
             catch (Exception e)
             {
@@ -683,11 +690,13 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 query = String.Format("SELECT COUNT(*) FROM {0} WHERE {1}", pTableName, pQueryWhereClause);
 
-                OleDbCommand queryCountCommand = new OleDbCommand(query, pMdbConnection);
-                OleDbDataReader queryCountReader = queryCountCommand.ExecuteReader();
-                queryCountReader.Read();
-                recCount = queryCountReader.GetInt32(0);
-                queryCountReader.Close();
+                using (OleDbCommand queryCountCommand = new OleDbCommand(query, pMdbConnection))
+                using (OleDbDataReader queryCountReader = queryCountCommand.ExecuteReader())
+                {
+                    queryCountReader.Read();
+                    recCount = queryCountReader.GetInt32(0);
+                    queryCountReader.Close();
+                }
             }
             catch(Exception e)
             {
