@@ -19,7 +19,8 @@ namespace COBRASExport.Tests
             Assert.Equal(Path.GetFileName(backup), Path.GetFileName(form.LastBackupFilePath.Replace('\\', '/')));
             Assert.Equal(StandIn.ServerValue("SELECT COUNT(*) FROM vw_COS"), StandIn.Scalar(backup, "SELECT COUNT(*) FROM COS").ToString());
             Assert.Equal(StandIn.ServerValue("SELECT COUNT(*) FROM vw_LocationVMS"), StandIn.Scalar(backup, "SELECT COUNT(*) FROM Locations").ToString());
-            Assert.Equal(StandIn.ServerValue("SELECT COUNT(*) FROM vw_GreetingStreamFile"), StandIn.Scalar(backup, "SELECT COUNT(*) FROM CUC_GreetingStreams").ToString());
+            Assert.Equal(StandIn.ServerValue("SELECT COUNT(StreamFile) FROM vw_GreetingStreamFile"), StandIn.Scalar(backup, "SELECT COUNT(*) FROM CUC_GreetingStreams").ToString());
+            Assert.Equal(StandIn.ServerValue("SELECT COUNT(Alias) FROM vw_DistributionListMember"), StandIn.Scalar(backup, "SELECT COUNT(*) FROM PublicDistributionListMembers").ToString());
             string stream = StandIn.Scalar(backup, "SELECT StreamName FROM CUC_GreetingStreams ORDER BY [index] LIMIT 1").ToString();
             var blob = (byte[])StandIn.Scalar(backup, "SELECT Greeting FROM CUC_GreetingStreams WHERE StreamName=?", stream);
             Assert.Equal(File.ReadAllBytes(Path.Combine(StandIn.DataFolder, "voicefiles", stream)), blob);

@@ -123,6 +123,8 @@ namespace COBRASExport.Tests
             Assert.Equal("00000010-0000-4000-8000-000000000001,00000010-0000-4000-8000-000000000004",
                 StandIn.Scalar(backup, "SELECT group_concat(SubscriberObjectID) FROM (SELECT SubscriberObjectID FROM CUC_NotificationDeviceHTML ORDER BY 1)"));
             Assert.Equal(2L, StandIn.Scalar(backup, "SELECT COUNT(*) FROM SMTPProxy"));
+            // Globex Support is reached from the selected users through akim's exit target alone
+            Assert.Equal(1L, StandIn.Scalar(backup, "SELECT COUNT(*) FROM CUC_GreetingStreams WHERE CallHandlerObjectId='00000011-0000-4000-8000-000000000024'"));
         }
 
         [Fact]

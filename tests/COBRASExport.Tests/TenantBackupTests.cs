@@ -29,6 +29,15 @@ namespace COBRASExport.Tests
             StandIn.LogIn();
         }
 
+        private static System.Collections.Generic.List<TenantDetail> SelectTenant(string pAlias)
+        {
+            var select = new FormSelectTenant();
+            select.Show();
+            StandIn.Field<System.Windows.Forms.ComboBox>(select, "comboBoxtenant").Text = pAlias;
+            StandIn.Call(select, "ButtonOk_Click", select, EventArgs.Empty);
+            return select.TenantList;
+        }
+
         [Fact]
         public void UnknownTenantAliasKeepsTheDialogOpen()
         {
@@ -51,16 +60,13 @@ namespace COBRASExport.Tests
             SetServerVersion(pVersion);
             try
             {
-                var select = new FormSelectTenant();
-                select.Show();
-                StandIn.Field<System.Windows.Forms.ComboBox>(select, "comboBoxtenant").Text = "acme";
-                StandIn.Call(select, "ButtonOk_Click", select, EventArgs.Empty);
-                Assert.Equal("00000002-0000-4000-8000-000000000001", select.TenantList.Single().ObjectId);
+                var tenants = SelectTenant("acme");
+                Assert.Equal("00000002-0000-4000-8000-000000000001", tenants.Single().ObjectId);
 
                 string folder = StandIn.NewFolder();
                 FormMain form = StandIn.MainWindow(folder);
                 form.comboBackupType.SelectedItem = "Tenant";
-                form._tenants = select.TenantList;
+                form._tenants = tenants;
                 StandIn.RunBackup(form);
 
                 string backup = Directory.GetFiles(folder, "*.MDB").Single();
@@ -77,6 +83,28 @@ namespace COBRASExport.Tests
                 GlobalItems.BackupMode = COBRASBackupType.FullBackup;
                 SetServerVersion("14.0.1.10000-10");
             }
+        }
+
+        [Fact]
+        public void TenantBackupOfTwoTenantsHoldsTheRowsOfBoth()
+        {
+            string folder = StandIn.NewFolder();
+            FormMain form = StandIn.MainWindow(folder);
+            form.comboBackupType.SelectedItem = "Tenant";
+            form._tenants = SelectTenant("acme").Concat(SelectTenant("globex")).ToList();
+            try
+            {
+                StandIn.RunBackup(form);
+            }
+            finally
+            {
+                GlobalItems.BackupMode = COBRASBackupType.FullBackup;
+            }
+
+            string backup = Directory.GetFiles(folder, "*.MDB").Single();
+            Assert.Equal("Acme Partition,Globex Partition", StandIn.Scalar(backup, "SELECT group_concat(Name) FROM (SELECT Name FROM CUC_Partition ORDER BY Name)"));
+            Assert.Equal(6L, StandIn.Scalar(backup, "SELECT COUNT(*) FROM SMTPProxy"));
+            Assert.Equal("Acme Business Hours,Globex Business Hours", StandIn.Scalar(backup, "SELECT group_concat(DisplayName) FROM (SELECT DisplayName FROM CUC_ScheduleSets ORDER BY 1)"));
         }
     }
 }

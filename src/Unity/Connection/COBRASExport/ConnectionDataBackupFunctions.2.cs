@@ -206,7 +206,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                 if (_accessDatabaseHelper.CommitValues("CUC_KeyMapAction"))
                     continue;
                 Logger.Log("(error) Adding data to AccessMDB file in ExportCustomKeyMapSettings on ConnectionDataBackupFunctions.cs");
-                return;
+                break;
             }
 
             try
@@ -251,7 +251,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                 if (_accessDatabaseHelper.CommitValues("CUC_Configuration"))
                     continue;
                 Logger.Log("(error) Adding data to AccessMDB file in ExportConfigurationSettings on ConnectionDataBackupFunctions.cs");
-                return;
+                break;
             }
 
             try
@@ -317,14 +317,14 @@ namespace Calranex.Unity.Connection.COBRASExport
                     if (lDataReader["StreamFile"].ToString().Length == 0)
                     {
                         Logger.Log("        No file found for this stream", true, false);
-                        return;
+                        continue;
                     }
 
                     var lIndex = AddGreetingStreamRow(lDataReader["CallHandlerObjectID"].ToString(),lDataReader["GreetingType"].ToString(),(int)lDataReader["LanguageCode"],lDataReader["streamfile"].ToString());
                     if (lIndex == 0)
                     {
                         Logger.Log("(error) insertion of new row in CUC_GreetingStreams table failed in LoadGreetingsToDownloadForAllHandlers");
-                        return;
+                        break;
                     }
 
                     var lExtra = "index=" + lIndex.ToString();

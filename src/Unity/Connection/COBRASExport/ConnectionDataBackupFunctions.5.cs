@@ -237,6 +237,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             catch (Exception e)
             {
                 Logger.Log("(error) in AddDirectoryHandlerDatatoMdb:" + e, true, true);
+                return;
             }
 
             Logger.Log("    Top level name lookup handler details added to MDB");
@@ -351,7 +352,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                             "(warning)  distribution list member with empty/null alias encountered in ExportPublicDistributionListMembership. ObjectID=" +
                             odrDistributionListMembership["ObjectId"],
                             true, true);
-                        break;
+                        continue;
                     }
                     else
                     {
@@ -366,6 +367,8 @@ namespace Calranex.Unity.Connection.COBRASExport
                             Logger.Log(
                                 "(error) Adding handler to AccessMDB file in ExportPublicDistributionListMembership on ConnectionDataBackupFunctions.cs",
                                 true, true);
+                            odrDistributionListMembership.Close();
+                            dteExportPublicDistributionListMembers.Dispose();
                             return;
                         }
                     }
@@ -409,7 +412,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                     if (!_accessDatabaseHelper.CommitValues("CUC_FaxServer"))
                     {
                         Logger.Log("(error) Adding data to AccessMDB file in ExportFaxServerData on ConnectionDataBackupFunctions.cs", true, true);
-                        return;
+                        break;
                     }
                 }
             }
@@ -471,7 +474,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                     if (!_accessDatabaseHelper.CommitValues("CUC_SubscriberExternalServiceMap"))
                     {
                         Logger.Log("(error) Adding data to AccessMDB file in ExportExternalServiceMap on ConnectionDataBackupFunctions.cs", true, true);
-                        return;
+                        break;
                     }
                 }
             }
@@ -516,7 +519,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                     if (!_accessDatabaseHelper.CommitValues("CUC_ExternalService"))
                     {
                         Logger.Log("(error) Adding data to AccessMDB file in ExportExternalServicesData on ConnectionDataBackupFunctions.cs", true, true);
-                        return;
+                        break;
                     }
                 }
             }

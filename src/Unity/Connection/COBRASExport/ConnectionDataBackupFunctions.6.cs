@@ -54,7 +54,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                             ""))
                     {
                         Logger.Log("(error) Adding data to AccessMDB file in ExportSmppProviderData on ConnectionDataBackupFunctions.cs");
-                        return;
+                        break;
                     }
                 }
             }
@@ -101,7 +101,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                             ""))
                     {
                         Logger.Log("(error) Adding data to AccessMDB file in ExportMailServerData on ConnectionDataBackupFunctions.cs");
-                        return;
+                        break;
                     }
                 }
             }
@@ -167,6 +167,8 @@ namespace Calranex.Unity.Connection.COBRASExport
                                 ""))
                         {
                             Logger.Log("(error) Adding CredentialPolicy to AccessMDB file in ExportCredentialPolicy on ConnectionDataBackupFunctions.cs");
+                            dataReader2.Close();
+                            dataReader.Dispose();
                             return;
                         }
                     }
@@ -189,6 +191,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 
             Logger.Log("    Exporting restriction table data");
             OdbcDataReader dataReader = null;
+            HashSet<string> restrictionTableIds = new HashSet<string>();
             //RestrictionTables
             foreach (KeyValuePair<string, string> RestrictionTables in TenantBackupFunctions.CosId)
             {
@@ -213,6 +216,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                         _accessDatabaseHelper.AddValue("MaxDigits", dataReader["MaxDigits"]);
                         _accessDatabaseHelper.AddValue("DisplayName", dataReader["DisplayName"]);
                         _accessDatabaseHelper.AddValue("MinDigits", dataReader["MinDigits"]);
+                        restrictionTableIds.Add(dataReader["ObjectID"].ToString());
 
                         if (!_accessDatabaseHelper.CommitValues("RestrictionTables", "DisplayName ='" + dataReader["DisplayName"]?.ToString()?.Replace("'", "''") + "'"))
                         {
@@ -234,6 +238,10 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 while (dataReader.Read())
                 {
+                    if (!restrictionTableIds.Contains(dataReader["RestrictionTableObjectID"].ToString()))
+                    {
+                        continue;
+                    }
                     _accessDatabaseHelper.ClearValues();
 
                     _accessDatabaseHelper.AddValue("Blocked", dataReader["Blocked"]);
@@ -291,6 +299,8 @@ namespace Calranex.Unity.Connection.COBRASExport
                         if (!_accessDatabaseHelper.CommitValues("CUC_Mailstores", ""))
                         {
                             Logger.Log("(error) Adding data to AccessMDB file in ExportMailServerData on ConnectionDataBackupFunctions.cs");
+                            dataReader2.Close();
+                            dataReader.Dispose();
                             return;
                         }
                     }

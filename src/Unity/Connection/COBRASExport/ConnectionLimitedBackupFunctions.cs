@@ -125,6 +125,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                         this.SubscribersToBackup_ByUserId.Add(objectToAdd.SubscriberObjectId, objectToAdd);
                     }
                 }
+                reader.Close();
             }
         }
 
@@ -141,7 +142,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             builder2.Append(" UNION SELECT 3 as ObjectType, vw_Subscriber.CallHandlerObjectid, vw_Subscriber.displayname FROM vw_Subscriber inner join vw_callhandler  on vw_Subscriber.objectid=vw_callhandler.Recipient_SubscriberObjectID  WHERE vw_callhandler.Objectid='" + pCallHandlerObjectId + "'");
             if (!string.IsNullOrEmpty(pSubscriberObjectId))
             {
-                builder2.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_handler.displayname FROM vw_Handler inner join vw_subscriber  ON vw_subscriber.Exit_TargetHandlerObjectid=vw_handler.objectid  WHERE vw_subscriber.Objectid='" + pCallHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
+                builder2.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_handler.displayname FROM vw_Handler inner join vw_subscriber  ON vw_subscriber.Exit_TargetHandlerObjectid=vw_handler.objectid  WHERE vw_subscriber.Objectid='" + pSubscriberObjectId.Replace("'", "''") + "' and vw_handler.objecttype in (1,3,5,6)");
             }
             else
             {

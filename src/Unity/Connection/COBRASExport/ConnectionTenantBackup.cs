@@ -102,6 +102,25 @@ namespace Calranex.Unity.Connection.COBRASExport
             }
         }
 
+        /// <summary>
+        /// Adds one tenant's objects to those of the tenants before it, so that every tenant in the list is backed up.
+        /// </summary>
+        private static Dictionary<string, string> AddToBackup(Dictionary<string, string> pBackedUp, Dictionary<string, string> pTenantObjects)
+        {
+            if (pBackedUp == null)
+            {
+                return pTenantObjects;
+            }
+            foreach (KeyValuePair<string, string> kvpair in pTenantObjects)
+            {
+                if (!pBackedUp.ContainsKey(kvpair.Key))
+                {
+                    pBackedUp.Add(kvpair.Key, kvpair.Value);
+                }
+            }
+            return pBackedUp;
+        }
+
         internal void AddTennatToBackup(List<TenantDetail> TennatList)
         {
             Logger.Log("[debug] Entering AddUsersToBackup on ConnectionLimitedBackupFunctions.cs");         
@@ -133,25 +152,25 @@ namespace Calranex.Unity.Connection.COBRASExport
         {
             Dictionary<string, string> pdictObjects;
             GetDetailsFromTenant(pTenantobjectid, pTenantName, out pdictObjects, "0");
-            PartitionObjectId = pdictObjects;
+            PartitionObjectId = AddToBackup(PartitionObjectId, pdictObjects);
         }
         internal void CheckForDependencies_PhoneSystems(string pTenantobjectid, string pTenantName)
         {
             Dictionary<string, string> pdictObjects;
             GetDetailsFromTenant(pTenantobjectid, pTenantName, out pdictObjects, "1");
-            PhonesystemId = pdictObjects;
+            PhonesystemId = AddToBackup(PhonesystemId, pdictObjects);
         }
         internal void CheckForDependencies_Coses(string pTenantobjectid, string pTenantName)
         {
             Dictionary<string, string> pdictObjects;
             GetDetailsFromTenant(pTenantobjectid, pTenantName, out pdictObjects, "2");
-            CosId = pdictObjects;
+            CosId = AddToBackup(CosId, pdictObjects);
         }
         internal void CheckForDependencies_Schedulesets(string pTenantobjectid, string pTenantName)
         {
             Dictionary<string, string> pdictObjects;
             GetDetailsFromTenant(pTenantobjectid, pTenantName, out pdictObjects, "3");
-            SchedulesetId = pdictObjects;
+            SchedulesetId = AddToBackup(SchedulesetId, pdictObjects);
         }
         internal void GetDetailsFromTenant(string pTenantobjectid, string pTenantName, out Dictionary<string, string> pdictObjects,string pAttributeMode)
         {
@@ -206,7 +225,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             string query = "select * from vw_callHandler WHERE partitionobjectid='{0}'";
             Dictionary<string, string> pdictObjects;
             PullReferencesFromDependencyQuery(query, pTenantName, pPartiitonobjectid, "objectid", out pdictObjects);
-            CallHandlersToBackup = pdictObjects;
+            CallHandlersToBackup = AddToBackup(CallHandlersToBackup, pdictObjects);
         }
 
         void CheckForDependencies_Subscriber(Dictionary<string, string> pPartiitonobjectid, string pTenantName)
@@ -215,7 +234,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             string query = @"SELECT * FROM vw_subscriber WHERE partitionobjectid='{0}'";
             Dictionary<string, string> pdictObjects;
             PullReferencesFromDependencyQuery(query, pTenantName, pPartiitonobjectid, "objectid", out pdictObjects);
-            SubscribersToBackup_ByUser = pdictObjects;
+            SubscribersToBackup_ByUser = AddToBackup(SubscribersToBackup_ByUser, pdictObjects);
         }
         void CheckForDependencies_DirectoryHandler(Dictionary<string, string> pPartiitonobjectid, string pTenantName)
         {
@@ -223,7 +242,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             string query = @"SELECT * FROM vw_DirectoryHandler WHERE partitionobjectid='{0}'";
             Dictionary<string, string> pdictObjects;
             PullReferencesFromDependencyQuery(query, pTenantName, pPartiitonobjectid, "objectid", out pdictObjects);
-            DirectoryHandlersToBackup = pdictObjects;
+            DirectoryHandlersToBackup = AddToBackup(DirectoryHandlersToBackup, pdictObjects);
         }
         void CheckForDependencies_InterviewHandler(Dictionary<string, string> pPartiitonobjectid, string pTenantName)
         {
@@ -231,7 +250,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             string query = @"SELECT * FROM vw_InterviewHandler WHERE partitionobjectid='{0}'";
             Dictionary<string, string> pdictObjects;
             PullReferencesFromDependencyQuery(query, pTenantName, pPartiitonobjectid, "objectid", out pdictObjects);
-            InterviewHandlersToBackup = pdictObjects;
+            InterviewHandlersToBackup = AddToBackup(InterviewHandlersToBackup, pdictObjects);
         }
         void CheckForDependencies_SearchSpace(Dictionary<string, string> pPartiitonobjectid, string pTenantName)
         {
@@ -239,7 +258,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             string query = @"SELECT * FROM vw_SearchSpaceMember WHERE partitionobjectid='{0}'";
             Dictionary<string, string> pdictObjects;
             PullReferencesFromDependencyQuery(query, pTenantName, pPartiitonobjectid, "SearchSpaceObjectId", out pdictObjects);
-            SearchSpaceToBackup = pdictObjects;
+            SearchSpaceToBackup = AddToBackup(SearchSpaceToBackup, pdictObjects);
         }
 
         void CheckForDependencies_Schedule(Dictionary<string, string> pschedulesetobjectid, string pTenantName)
@@ -248,7 +267,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             string query = @"SELECT * FROM vw_schedulesetmembermap WHERE schedulesetobjectid='{0}'";
             Dictionary<string, string> pdictObjects;
             PullReferencesFromDependencyQuery(query, pTenantName, pschedulesetobjectid, "scheduleobjectid", out pdictObjects);
-            ScheduleToBackup = pdictObjects;
+            ScheduleToBackup = AddToBackup(ScheduleToBackup, pdictObjects);
         }
 
         public void Dispose()
