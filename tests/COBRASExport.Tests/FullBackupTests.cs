@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using Calranex.Unity.Connection.COBRASExport;
+using Ionic.Zip;
 using Xunit;
 
 namespace COBRASExport.Tests
@@ -49,6 +52,64 @@ namespace COBRASExport.Tests
             string backup = Directory.GetFiles(folder, "*.MDB").Single();
             Assert.Equal(StandIn.Scalar(backup, "SELECT COUNT(*) FROM CUC_GreetingStreams"), StandIn.Scalar(backup, "SELECT COUNT(Greeting) FROM CUC_GreetingStreams"));
             Assert.Empty(Directory.GetFiles(folder, "*.zip"));
+        }
+
+        [Fact]
+        public void GreetingsZippedOneByOneFromAFolderWithoutATrailingSeparatorAreAllStored()
+        {
+            using (var zip = ZipFile.Read(ZipOneByOne(StandIn.NewFolder(), "")))
+            {
+                Assert.Equal(new[] { "a.wav", "b.wav" }, zip.EntryFileNames.OrderBy(n => n));
+            }
+        }
+
+        [Fact]
+        public void FirstGreetingZippedOneByOneIsEncryptedAndRemovedLikeTheNext()
+        {
+            string folder = StandIn.NewFolder();
+            using (var zip = ZipFile.Read(ZipOneByOne(folder + "\\", "Secret123")))
+            {
+                Assert.All(zip.Entries, entry => Assert.True(entry.UsesEncryption));
+            }
+            Assert.Empty(Directory.GetFiles(folder, "*.wav"));
+        }
+
+        /// <summary>
+        /// Adds two greetings from the folder one by one, deleting each after it is added, to an archive made behind the
+        /// ZIP library's licence check; returns the archive's path.
+        /// </summary>
+        private static string ZipOneByOne(string pRoot, string pPassword)
+        {
+            string zip = Path.Combine(pRoot.TrimEnd('\\'), "greetings.zip");
+            var archive = (FileArchiveHelper)FormatterServices.GetUninitializedObject(typeof(FileArchiveHelper));
+            GC.SuppressFinalize(archive);
+            typeof(FileArchiveHelper).GetField("_zipArchive", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(archive, new Chilkat.Zip { FileName = zip });
+            typeof(FileArchiveHelper).GetField("_archivePassword", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(archive, pPassword);
+            foreach (string name in new[] { "a.wav", "b.wav" })
+            {
+                File.Copy(Path.Combine(StandIn.DataFolder, "voicefiles/g1.wav"), Path.Combine(pRoot.TrimEnd('\\'), name));
+                Assert.True((bool)StandIn.Call(archive, "AddFileToArchive_Single", name, pRoot, ""));
+            }
+            return zip;
+        }
+
+        [Fact]
+        public void DisposeWaitsUntilEveryQueuedVoiceNameIsStored()
+        {
+            StandIn.LogIn();
+            string backup = Path.Combine(StandIn.NewFolder(), "backup.mdb");
+            File.Copy(Path.Combine(StandIn.ProgramFolder, "emptyBackup.mdb"), backup);
+            StandIn.Scalar(backup, "INSERT INTO PublicDistributionLists (ObjectID) WITH RECURSIVE n(i) AS (SELECT 0 UNION ALL SELECT i + 1 FROM n WHERE i < 249) SELECT 'list' || i FROM n");
+            var streams = new ConnectionStreamBackupFunctions(new AccessDatabaseHelper(backup), GlobalItems.CurrentConnectionServer, null, ProcessingPriorityLevels.Low, null);
+            for (int i = 0; i < 250; i++)
+            {
+                streams.AddStreamToDownload(StreamObjectType.VoiceName, "Voice Name", Calranex.Utility.UnityObjectType.DistributionList, "List " + i,
+                    "ObjectID='list" + i + "'", "PublicDistributionLists", "VoiceName", "dl1.wav");
+            }
+            // started from a worker thread, as the backup run starts it
+            System.Threading.Tasks.Task.Run(streams.StartProcessingStreams).Wait();
+            streams.Dispose();
+            Assert.Equal(250L, StandIn.Scalar(backup, "SELECT COUNT(VoiceName) FROM PublicDistributionLists"));
         }
 
         [Fact]

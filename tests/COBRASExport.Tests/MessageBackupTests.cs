@@ -104,6 +104,32 @@ namespace COBRASExport.Tests
             }
         }
 
+        [Fact]
+        public void MessageThatTheBackupDatabaseCannotTakeIsNotReportedAdded()
+        {
+            StandIn.LogIn();
+            var email = new Chilkat.Email();
+            Assert.True(email.SetFromMimeText("From: caller@example.com\r\nSubject: Left a message\r\nContent-Type: text/plain\r\n\r\nHello"));
+            using (var messages = new ConnectionCUMIMessageFunctions(StandIn.NewFolder(), GlobalItems.CurrentConnectionServer, null, false, "", ProcessingPriorityLevels.High, ""))
+            {
+                StandIn.Field<AccessDatabaseHelper>(messages, "_accessDatabaseHelper").Dispose();
+                Assert.False((bool)StandIn.Call(messages, "AddMessageToAccessDatabase", email,
+                    new ConnectionCUMIMessageFunctions.MessageDetail { RecipientAlias = "jsmith", RecipientObjectId = Smith }));
+            }
+        }
+
+        [Fact]
+        public void ImapMessageKeepsItsCallerNumber()
+        {
+            var email = new Chilkat.Email();
+            Assert.True(email.SetFromMimeText("From: caller@example.com\r\nX-CalranexUnity-CallerAni: 5551234\r\nContent-Type: text/plain\r\n\r\nHello"));
+            // made without its constructor, which stops at the IMAP library's licence check
+            var messages = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(ConnectionIMAPMessageFunctions));
+            var arguments = new object[] { email, false, false, false, false, false, null };
+            Assert.True((bool)StandIn.Call(messages, "GetConnectionPropertiesFromMessageHeader", arguments));
+            Assert.Equal("5551234", arguments[6]);
+        }
+
         [Theory]
         [InlineData("", "", "The password cannot be empty")]
         [InlineData("Abcdefg1", "Abcdefg2", "The two passwords you entered do not match.")]

@@ -14,7 +14,7 @@ namespace Calranex.Unity.Connection.COBRASExport
         private const int CompressionLevel = 2;
         public int TotalFilesBackedUp { get; private set; }
         public long TotalBytesBackedUp { get; private set; }
-        private readonly Chilkat.Zip _zipArchive = new Chilkat.Zip();
+        private Chilkat.Zip _zipArchive = new Chilkat.Zip();
 
         public FileArchiveHelper(int sleepTime, string pArchivePassword = "", string pPathToZip = "")
         {
@@ -29,19 +29,20 @@ namespace Calranex.Unity.Connection.COBRASExport
             _archivePassword = pArchivePassword;
             PathToLocalZip = pPathToZip;
             _zipArchive.FileName = pPathToZip;
-            ClassCount++;
+            Interlocked.Increment(ref ClassCount);
         }
 
         ~FileArchiveHelper()
         {
-            ClassCount--;
+            Interlocked.Decrement(ref ClassCount);
         }
 
         public void Dispose()
         {
             if ( _zipArchive == null ) return;
 
-            _zipArchive.WriteZipAndClose();
+            //write only files still held in memory - quick-appended ones are already on disk
+            if (_zipArchive.FileCount > 0) _zipArchive.WriteZipAndClose();
             _zipArchive.Dispose();
         }
 
@@ -201,8 +202,8 @@ namespace Calranex.Unity.Connection.COBRASExport
 
         private bool AddFileToArchive_Single(string pRelativePath, string pLocalRootPath, string pAlternateName = "")
         {
-            var qa = new Chilkat.Zip();
-            string strFullPath = pLocalRootPath + pRelativePath;
+            using var qa = new Chilkat.Zip();
+            string strFullPath = pLocalRootPath.Length == 0 || pLocalRootPath.EndsWith("\\") ? pLocalRootPath + pRelativePath : pLocalRootPath + "\\" + pRelativePath;
             
             if (!File.Exists(strFullPath))
             {
@@ -220,6 +221,12 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 _zipArchive.AppendFromDir = pLocalRootPath;
                 _zipArchive.SetCompressionLevel(CompressionLevel);
+                if (String.IsNullOrEmpty(_archivePassword) == false)
+                {
+                    _zipArchive.Encryption = 4;
+                    _zipArchive.EncryptKeyLength = 128;
+                    _zipArchive.EncryptPassword = _archivePassword;
+                }
 
                 //now create the archive if it does not already exist
                 if (_zipArchive.AppendOneFileOrDir(strFullPath, false) == false)
@@ -229,12 +236,25 @@ namespace Calranex.Unity.Connection.COBRASExport
                 }
                 try
                 {
-                    _zipArchive.WriteZipAndClose();
+                    if (_zipArchive.WriteZipAndClose() == false)
+                    {
+                        Calranex.Utility.Logger.Log("(warning) error closing and creating zip file in AddFileToArchive_single on Archive.cs:" + _zipArchive.LastErrorText);
+                        return false;
+                    }
                 }
                 catch (Exception ex)
                 {
                     Calranex.Utility.Logger.Log("(warning) error closing and creating zip file in AddFileToArchive_single on Archive.cs:" + ex);
                     return false;
+                }
+
+                try
+                {
+                    File.Delete(strFullPath);
+                }
+                catch (Exception ex)
+                {
+                    Calranex.Utility.Logger.Log("(warning) failure deleting temporary file in AddFileToArchive_single on FileARchive.cs - path=" + strFullPath + ", error=" + ex);
                 }
 
                 return true;
@@ -368,6 +388,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             }
 
             _zipArchive.Dispose();
+            _zipArchive = null;
 
             return bRet;
         }

@@ -112,8 +112,8 @@ namespace Calranex.Unity.Connection.COBRASExport
 					try {
 						_cupiConnectionServer = new Calranex.UnityConnection.RestFunctions.ConnectionServerRest(
 							pOdbcConnectionServer.DatabaseServerName, pOdbcConnectionServer.DatabaseLoginName, pOdbcConnectionServer.DatabaseLoginPassword, 
-							true, true, true);
-						Logger.Log("Connected to server for CUPI functionality using SSL3");
+							true, true, false);
+						Logger.Log("Connected to server for CUPI functionality using TLS");
 					} catch (Exception f) {
 						Logger.Log("(error) failure creating CUPI Connection server instance in ConnectionCUMIMessageFunctions constructor:" + f.Message);
 						throw;
@@ -209,7 +209,8 @@ namespace Calranex.Unity.Connection.COBRASExport
 				if (CancelationRequested())
                     return ReturnValue.Canceled;
 
-                FinishedProcessingMessages = true;
+                if (_messageQueue.IsEmpty)
+                    FinishedProcessingMessages = true;
             }
 		}
 		
@@ -337,7 +338,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 			Logger.Log("[debug] Entering ConstructElmFileForNewMessage in ConnectionCUMIFunctions.cs",false);
 			
 			// Use ChilkatMime / Email to create a new email file with the command options desired
-			Chilkat.Mime mime = new Chilkat.Mime();
+			using Chilkat.Mime mime = new Chilkat.Mime();
 			pEmail = new Chilkat.Email();
 			
 			if (mime.UnlockComponent("CHILKAT_UNLOCK_CODE") == false) {
@@ -535,16 +536,20 @@ namespace Calranex.Unity.Connection.COBRASExport
 			_accessDatabaseHelper.AddValue("Read", pMessageDetails.Read);
 			_accessDatabaseHelper.AddValue("IsSecure", pMessageDetails.Secure);
 			int newMessageIndex;	
+			bool messageAdded = false;
 			if (_accessDatabaseHelper.CommitValues("Messages", "", out newMessageIndex) == false)
 				Logger.Log("(error) Inserting new message record in AddMessageToAccessDatabase on ConnectionMessageBackupFunctions");
 			else if (_accessDatabaseHelper.PackBlobIntoMdb("index=" + newMessageIndex, "Messages", "MessageAttachment", tempFilePath, null) == false)
 				Logger.Log("(error) packing EML file into new database record in AddMessageToAccessDatabase");
+			else
+				messageAdded = true;
 			
 			// add a tally count so we can keep track of the number of messages we import
-			_messagesFetchedFromServer++;
+			if (messageAdded)
+				_messagesFetchedFromServer++;
 			
 			GlobalItems.DeleteTempFile(tempFilePath, "(warning) failure deleting temporary file in AddMessageToAccessDatabase");
-			return true;
+			return messageAdded;
 		}
 		
 		
@@ -675,8 +680,8 @@ namespace Calranex.Unity.Connection.COBRASExport
 			catch (Exception e) {
 				if (e.Message.Contains("Could not create SSL/TLS secure channel")) {
 					try {
-						var restServer = new Calranex.UnityConnection.RestFunctions.ConnectionServerRest(pConnectionServer.DatabaseServerName, pConnectionServer.DatabaseLoginName, pConnectionServer.DatabaseLoginPassword, true, true, true);
-						Logger.Log("Connected to server for CUPI functionality using SSL3");
+						var restServer = new Calranex.UnityConnection.RestFunctions.ConnectionServerRest(pConnectionServer.DatabaseServerName, pConnectionServer.DatabaseLoginName, pConnectionServer.DatabaseLoginPassword, true, true, false);
+						Logger.Log("Connected to server for CUPI functionality using TLS");
 					} catch (Exception f) {
 						Logger.Log("(error) failure creating CUPI Connection server instance in ConnectionCUMIMessageFunctions constructor:" + f.Message);
 						return false;
@@ -727,9 +732,9 @@ namespace Calranex.Unity.Connection.COBRASExport
 		}
 
 		public void Dispose()  {
-			// try to wait for a little bit while the backgrounds finish
-			for (int i=0; i < 20; i++) {
-				if (FinishedProcessingMessages)
+			// wait while the background task works through the queue
+			for (int i=0; _backgroundMessageDownload != null && _backgroundMessageDownload.IsBusy; i++) {
+				if (_messageQueue.IsEmpty && FinishedProcessingMessages)
 					break;
 				Thread.Sleep(500);
 			}

@@ -140,6 +140,8 @@ namespace Calranex.Unity.Connection.COBRASExport
             if (AttachViaImap(pConnectionServer.DatabaseServerName, pConnectionServer.DatabaseLoginName, pConnectionServer.DatabaseLoginPassword, _imap, out lFailureReason) == false)
             {
                 Logger.Log("(error) Failed establishing IMAP connection in the ConnectionMessageBackupFunctions constructor:" + lFailureReason, true, true);
+                _imap.Dispose();
+                _accessDatabaseHelper.Dispose();
                 throw new Exception("Failed establishing IMAP connection in the ConnectionMessageBackupFunctions constructor:" + lFailureReason);
             }
 
@@ -280,7 +282,8 @@ namespace Calranex.Unity.Connection.COBRASExport
                 if (CancelationRequested() == true)
                     return (ReturnValue.Canceled);
 
-                FinishedProcessingMessages = true;
+                if (this._mailboxQueue.IsEmpty)
+                    FinishedProcessingMessages = true;
             }
         }
 
@@ -491,6 +494,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                 if (Debugger.IsAttached)
                     Debugger.Break();
                 Logger.Log("(error) message failed to compress/encrypt prior to insertion into backup database - skipping message.", true, true);
+                GlobalItems.DeleteTempFile(lTempMessageFilePath, "(warning) temporary file deletion failed in AddMessateToAccessDatabase");
                 return false;
             }
 
@@ -531,6 +535,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             // commit it all (plus commit the new attachment file & metadata as a special case)
 
             Int32 lNewkey;
+            bool lAdded = false;
             if (_accessDatabaseHelper.CommitValues("Messages", "" , out lNewkey) == false)
             {
                 Logger.Log("(error) Inserting new message record in AddMessageToAccessDatabase on ConnectionMessageBackupFunctions", true, true);
@@ -542,12 +547,17 @@ namespace Calranex.Unity.Connection.COBRASExport
                 {
                     Logger.Log("(error) packing EML file into new database record in AddMessageToAccessDatabase", true, true);
                 }
+                else
+                {
+                    lAdded = true;
+                }
             }
 
-            _messagesFetchedFromServer++;
+            if (lAdded)
+                _messagesFetchedFromServer++;
             GlobalItems.DeleteTempFile(lTempMessageFilePath, "(warning) failure deleting temporary file in AddMessageToAccessDatabase"); 
 
-            return true;
+            return lAdded;
         }
 
 
@@ -653,9 +663,9 @@ namespace Calranex.Unity.Connection.COBRASExport
                 }
             }
 
-            if (pEmail.GetHeaderField("X-CalranexUnity-CallerAn") != null)
+            if (pEmail.GetHeaderField("X-CalranexUnity-CallerAni") != null)
             {
-                pAni = pEmail.GetHeaderField("X-CalranexUnity-CallerAn");
+                pAni = pEmail.GetHeaderField("X-CalranexUnity-CallerAni");
             }
 
             return(true);
@@ -874,7 +884,7 @@ namespace Calranex.Unity.Connection.COBRASExport
         #region IDisposable Methods
 
         /// <summary>
-        /// Our Dispose method.  Waits briefly for message processing to finish, then releases
+        /// Our Dispose method.  Waits for message processing to finish, then releases
         /// the IMAP client and the backup database connection.
         /// </summary>
         public void Dispose()
@@ -884,14 +894,14 @@ namespace Calranex.Unity.Connection.COBRASExport
 
             int lRetryCount;
 
-            for (lRetryCount = 0; lRetryCount < 20; lRetryCount++)
+            for (lRetryCount = 0; _backgroundMailboxDownload != null && _backgroundMailboxDownload.IsBusy; lRetryCount++)
             {
                 // if all of the mailboxes have been dispatched and the queue is consumed, we
                 // can exit this loop
-                if (FinishedProcessingMessages)
+                if (this._mailboxQueue.IsEmpty && FinishedProcessingMessages)
                     break;
 
-                // wait up to 10 real seconds for the queues to be depleted 
+                // wait while the worker is still busy with the queues
                 Thread.Sleep(500);
             }
 

@@ -67,19 +67,20 @@ namespace Calranex.Unity.Connection.COBRASExport
         public void Dispose()
         {
             //
-            // Wait until the backup thread is done.
+            // Wait until the backup thread is done, then let it go.
             //
 
 
-            for (int iLoop = 0; iLoop < 40; iLoop++)
+            for (int iLoop = 0; _backgroundSteamDownload != null && _backgroundSteamDownload.IsBusy; iLoop++)
             {
-                if (FinishedProcessingStreams) break;
+                if (_streamQueue.IsEmpty && FinishedProcessingStreams) break;
                 Thread.Sleep(500);
-                if (iLoop > 38)
+                if (iLoop == 39 && Debugger.IsAttached)
                 {
                     Debugger.Break();
                 }
             }
+            _backgroundSteamDownload?.CancelAsync();
 
 
             _accessDatabaseHelper.Dispose();
@@ -231,7 +232,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             //
 
 
-            while (true)
+            while (!_backgroundSteamDownload.CancellationPending)
             {
                 //
                 // Download queued streams.
@@ -264,8 +265,9 @@ namespace Calranex.Unity.Connection.COBRASExport
                 //
                 Thread.Sleep(2000);
                 if (CancelationRequested()) return ReturnValue.Canceled;
-                FinishedProcessingStreams = true;
+                if (_streamQueue.IsEmpty) FinishedProcessingStreams = true;
             }
+            return ReturnValue.Ok;
         }
         private void ProcessStreamFile(StreamDetails pStreamDetails, AccessDatabaseHelper pAccessDatabaseHelper)
         {
