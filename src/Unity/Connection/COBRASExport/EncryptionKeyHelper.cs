@@ -68,14 +68,14 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
               
                 //
-                // Connect through SSL3
+                // Try TLS once more
                 //
                 if (ex.Message.Contains("Could not create SSL/TLS secure channel"))
                 {
                     try
                     {
-                        _cupiConnectionServer = new ConnectionServerRest(_serverName, _login, _password, true, true, true);
-                        Logger.Log("[debug] Connected to server for CUPI functionality using SSL3", true, true, false, true);
+                        _cupiConnectionServer = new ConnectionServerRest(_serverName, _login, _password, true, true, false);
+                        Logger.Log("[debug] Connected to server for CUPI functionality using TLS", true, true, false, true);
                     }
                     catch (System.Exception ex2)
                     {
