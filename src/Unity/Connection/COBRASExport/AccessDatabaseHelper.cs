@@ -831,21 +831,21 @@ namespace Calranex.Unity.Connection.COBRASExport
                 fs = new FileStream(pPathToTargetBinaryFile, FileMode.Create, FileAccess.Write);
                 bw = new BinaryWriter(fs);
 
-                int data = pOleDbReader.GetOrdinal(pColumnName);
-                if (data < 0)
+                int columnOrdinal = pOleDbReader.GetOrdinal(pColumnName);
+                if (columnOrdinal < 0)
                 {
                     Logger.Log("(error) column name not found in data reader passed to UnpackBLOBFromMDB:" + pColumnName);
                     return false;
                 }
                 while (true)
                 {
-                    long retVal = pOleDbReader.GetBytes(data, startIndex, mediaBytes, 0, 1000);
-                    if (retVal == 0)
+                    long bytesRead = pOleDbReader.GetBytes(columnOrdinal, startIndex, mediaBytes, 0, 1000);
+                    if (bytesRead == 0)
                     {
                         break;
                     }
-                    bw.Write(mediaBytes, 0, (int)retVal);
-                    startIndex += retVal;
+                    bw.Write(mediaBytes, 0, (int)bytesRead);
+                    startIndex += bytesRead;
                 }
                 bw.Flush();
                 return true;
