@@ -644,8 +644,8 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 query = String.Format("SELECT * FROM {0} WHERE {1}", pTableName, pQueryWhereClause);
 
-                using (OleDbCommand queryCountCommand = new OleDbCommand(query, pMdbConnection))
-                using (OleDbDataReader queryDataReader = queryCountCommand.ExecuteReader())
+                using (OleDbCommand queryCommand = new OleDbCommand(query, pMdbConnection))
+                using (OleDbDataReader queryDataReader = queryCommand.ExecuteReader())
                 {
                     if (queryDataReader == null || !queryDataReader.Read())
                     {
