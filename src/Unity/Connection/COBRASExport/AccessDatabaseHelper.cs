@@ -712,12 +712,12 @@ namespace Calranex.Unity.Connection.COBRASExport
 
             FileStream fs = null;
             BinaryReader br = null;
-            byte[] imageData;
+            byte[] fileData;
             try
             {
                 fs = new FileStream(pPathToSourceBinaryFile, FileMode.Open, FileAccess.Read);
                 br = new BinaryReader(fs);
-                imageData = br.ReadBytes((int)fs.Length);
+                fileData = br.ReadBytes((int)fs.Length);
             }
             catch (Exception e )
             {
@@ -733,7 +733,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                     fs.Dispose();
             }
 
-            if (imageData.Length == 0)
+            if (fileData.Length == 0)
             {
                 Logger.Log("(warning) loading binary file data fetched 0 bytes in AddBlobToMdb:" + pPathToSourceBinaryFile);
                 return false;
@@ -746,7 +746,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 
                 using (OleDbCommand updateCommand = new OleDbCommand(query, pMdbConnection))
                 {
-                    updateCommand.Parameters.Add("@file", OleDbType.Binary).Value = imageData;
+                    updateCommand.Parameters.Add("@file", OleDbType.Binary).Value = fileData;
                     updateCommand.ExecuteNonQuery();
                 }
                 return true;
