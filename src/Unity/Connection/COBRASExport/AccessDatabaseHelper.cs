@@ -227,14 +227,14 @@ namespace Calranex.Unity.Connection.COBRASExport
                 if (reader == null || !reader.HasRows)
                     return 0;
                 reader.Read();
-                int value = reader.GetInt32(0);
+                int rowCount = reader.GetInt32(0);
                 reader.Close();
-                if(value>1)
+                if(rowCount>1)
                 {
-                    Logger.Log(String.Format("(warning) more than one row returned in RecordExists on AccessDatabaseHelper. Query={0}, rows returned={1}", query, value));
+                    Logger.Log(String.Format("(warning) more than one row returned in RecordExists on AccessDatabaseHelper. Query={0}, rows returned={1}", query, rowCount));
                     DumpParamsToLog();
                 }
-                return value;
+                return rowCount;
             }
         }
         private bool AddCommandParameters(OleDbCommand pCommand)
@@ -443,9 +443,9 @@ namespace Calranex.Unity.Connection.COBRASExport
                     return false;
                 
                 reader.Read();
-                int value = reader.GetInt32(0);
+                int rowCount = reader.GetInt32(0);
                 reader.Close();
-                if(value!=1)
+                if(rowCount!=1)
                 {
                     return false;
                 }
