@@ -31,7 +31,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 		const long MaximumMessageDatabaseFileSize = 800000000;  // we limit the max database file size to 800MB due to PST limitations
 		int _messagesProcessed;
 		long _messagesFetchedFromServer;
-		string _pathToTenantAlias;
+		string _tenantAlias;
 
 		
 		readonly Action<string, int, int> _progressDisplayUpdate;
@@ -61,7 +61,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 		}
 		
 		public ConnectionCUMIMessageFunctions(string pPathToBackupFolder, ConnectionServer pOdbcConnectionServer, Action<string, int, int> pProgressUpdateFunction, 
-		                                      bool pIncludeSecureMessages, string pSecurePassword, ProcessingPriorityLevels pProcessingPriority,string pTenantAilasaddtodtabasepath)
+		                                      bool pIncludeSecureMessages, string pSecurePassword, ProcessingPriorityLevels pProcessingPriority,string pTenantAlias)
 		{
 			Logger.Log("[debug] Entering ConnectionCUMIMessageFunctions constructor in ConnectionCUMIFunctions.cs");			
 			
@@ -86,9 +86,9 @@ namespace Calranex.Unity.Connection.COBRASExport
 			}			 
 					
 			_odbcConnectionServer = pOdbcConnectionServer;
-			_pathToTenantAlias = pTenantAilasaddtodtabasepath;
+			_tenantAlias = pTenantAlias;
 						
-			if (GenerateNewMessageBackupFileName(pPathToBackupFolder,pTenantAilasaddtodtabasepath) == false) {
+			if (GenerateNewMessageBackupFileName(pPathToBackupFolder,pTenantAlias) == false) {
 				Logger.Log("(error) Failed to copy empty message database to new target location in ConnectionCUMIMessageFunctions constructor.");
 				throw new Exception("Failed to copy empty message database to new target location in ConnectionCUMIMessageFunctions constructor.");
 			}
@@ -314,7 +314,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 				try {
 					Logger.Log("** Maximum filesize for message database reached, creating a new file");
 					_accessDatabaseHelper.Dispose();
-					GenerateNewMessageBackupFileName(Directory.GetParent(PathToCurrentMessageBackupFile).ToString(),_pathToTenantAlias);
+					GenerateNewMessageBackupFileName(Directory.GetParent(PathToCurrentMessageBackupFile).ToString(),_tenantAlias);
 					_accessDatabaseHelper = new AccessDatabaseHelper(PathToCurrentMessageBackupFile);
 					Logger.Log("    File created.");
 				}

@@ -39,7 +39,7 @@ namespace Calranex.Unity.Connection.COBRASExport
         private AccessDatabaseHelper _accessDatabaseHelper;
         private readonly ConnectionServer _connectionServer;
         private readonly Action<string, int, int> _progressDisplayUpdate;
-        private readonly string _pathToTenantAlias;
+        private readonly string _tenantAlias;
 
         // public properties
 
@@ -54,9 +54,9 @@ namespace Calranex.Unity.Connection.COBRASExport
                                               bool pIncludeSecureMessages,
                                               bool pIncludeDeletedMessages,
                                               string pSecurePassword,
-                                              int pMaximumMessageAgInDays,
+                                              int pMaximumMessageAgeInDays,
                                               ProcessingPriorityLevels pProcessingPriority,
-                                              string pTenantAilasaddtodtabasepath)
+                                              string pTenantAlias)
         {
             Logger.Log("[debug] Entering ConnectionIMAPMessageFunctions constructor", true, false, false, true);
 
@@ -86,28 +86,28 @@ namespace Calranex.Unity.Connection.COBRASExport
                 throw new ArgumentException("secure messages set to be exported but no password provided to ConnectionMessageBackupFunctions constructor.");
             }
 
-            if ((pMaximumMessageAgInDays < 0) | (pMaximumMessageAgInDays > 999))
+            if ((pMaximumMessageAgeInDays < 0) | (pMaximumMessageAgeInDays > 999))
             {
-                Logger.Log("(error) Invalid message age filter value passed to ConnectionMessageBackupFunctions constructor:" + pMaximumMessageAgInDays, true, true); 
-                throw new ArgumentException("Invalid message age filter value passed to ConnectionMessageBackupFunctions constructor:" + pMaximumMessageAgInDays);
+                Logger.Log("(error) Invalid message age filter value passed to ConnectionMessageBackupFunctions constructor:" + pMaximumMessageAgeInDays, true, true); 
+                throw new ArgumentException("Invalid message age filter value passed to ConnectionMessageBackupFunctions constructor:" + pMaximumMessageAgeInDays);
             }
 
-            if (pMaximumMessageAgInDays == 0)
+            if (pMaximumMessageAgeInDays == 0)
             {
                 _oldestMessageDateAllowed = DateTime.MinValue;      // special case for downloading all messages with no age filter
             }
             else 
             {
-                _oldestMessageDateAllowed = DateTime.Now.AddDays(pMaximumMessageAgInDays * -1);
+                _oldestMessageDateAllowed = DateTime.Now.AddDays(pMaximumMessageAgeInDays * -1);
             }
 
             _connectionServer = pConnectionServer;
-            _pathToTenantAlias = pTenantAilasaddtodtabasepath;
+            _tenantAlias = pTenantAlias;
 
             // generate a new message backup file name based on the date/time and copy a blank template
             // with the correct schema to the new target file
 
-            if (GenerateNewMessageBackupFileName(pPathToBackupFolder,pTenantAilasaddtodtabasepath) == false)
+            if (GenerateNewMessageBackupFileName(pPathToBackupFolder,pTenantAlias) == false)
             {
                 Logger.Log("(error) Failed to copy empty message database to new target location in ConnectionMEssageBackupFunctions constructor.", true, true);
                 throw new Exception("Failed to copy empty message database to new target location in ConnectionMEssageBackupFunctions constructor.");
@@ -156,7 +156,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             ProcessingPriority = pProcessingPriority;
             _includeSecureMessages = pIncludeSecureMessages;
             _includeDeletedMessages = pIncludeDeletedMessages;
-            _maxMessageAgeInDays = pMaximumMessageAgInDays;
+            _maxMessageAgeInDays = pMaximumMessageAgeInDays;
             _secureMessagePassword = pSecurePassword;
             FinishedProcessingMessages = true;          // until we are told to actually start doing stuff (via the method below), we set this to true so the shutdown routine doesn't barf
         }
@@ -407,7 +407,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                         Logger.Log("** Maximum filesize for message database reached, creating a new file",true,true); 
 
                         _accessDatabaseHelper.Dispose();
-                        GenerateNewMessageBackupFileName(Directory.GetParent(PathToCurrentMessageBackupFile).ToString(),_pathToTenantAlias);
+                        GenerateNewMessageBackupFileName(Directory.GetParent(PathToCurrentMessageBackupFile).ToString(),_tenantAlias);
 
                         // establish our database connection
                         _accessDatabaseHelper = new AccessDatabaseHelper(PathToCurrentMessageBackupFile);
