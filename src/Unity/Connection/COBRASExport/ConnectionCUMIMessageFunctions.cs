@@ -273,7 +273,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 				
 				// build a MIME email file
 				Chilkat.Email emailMessage;
-                if (ConstructElmFileForNewMessage(pMessageDetails, localPathForCurrentPart,textTranscription, out emailMessage) == false) {
+                if (ConstructEmlFileForNewMessage(pMessageDetails, localPathForCurrentPart,textTranscription, out emailMessage) == false) {
 					Logger.Log("(error) failed to create email file from message details in ProcessMessage on ConnectionCUMIMessageFunctions.cs. Message=" + pMessageDetails.ToString());
 					if (Logger.DebugMode)
 						MessageBox.Show(
@@ -334,7 +334,7 @@ namespace Calranex.Unity.Connection.COBRASExport
         /// <param name="strTranscription">Text transcription of the message, if any</param>
         ///   <param name="pEmail">Resulting struct for the generated EML file</param>
         /// <returns></returns>
-        private bool ConstructElmFileForNewMessage(MessageDetail pMessageDetails, string pPathToWavFile,string strTranscription, out Chilkat.Email pEmail) {
+        private bool ConstructEmlFileForNewMessage(MessageDetail pMessageDetails, string pPathToWavFile,string strTranscription, out Chilkat.Email pEmail) {
 			Logger.Log("[debug] Entering ConstructElmFileForNewMessage in ConnectionCUMIFunctions.cs",false);
 			
 			// Use ChilkatMime / Email to create a new email file with the command options desired
