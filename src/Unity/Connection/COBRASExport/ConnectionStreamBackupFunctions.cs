@@ -71,7 +71,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             //
 
 
-            for (int iLoop = 0; _backgroundSteamDownload != null && _backgroundSteamDownload.IsBusy; iLoop++)
+            for (int iLoop = 0; _backgroundStreamDownload != null && _backgroundStreamDownload.IsBusy; iLoop++)
             {
                 if (_streamQueue.IsEmpty && FinishedProcessingStreams) break;
                 Thread.Sleep(500);
@@ -80,7 +80,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                     Debugger.Break();
                 }
             }
-            _backgroundSteamDownload?.CancelAsync();
+            _backgroundStreamDownload?.CancelAsync();
 
 
             _accessDatabaseHelper.Dispose();
@@ -150,7 +150,7 @@ namespace Calranex.Unity.Connection.COBRASExport
         // Make all instance private.
         //
         private readonly ConcurrentQueue<StreamDetails> _streamQueue;
-        private BackgroundWorker _backgroundSteamDownload;
+        private BackgroundWorker _backgroundStreamDownload;
         private readonly AccessDatabaseHelper _accessDatabaseHelper;
         private readonly FileArchiveHelper _fileArchiveHelper;
         private readonly ConnectionServer _connectionServer;
@@ -163,17 +163,17 @@ namespace Calranex.Unity.Connection.COBRASExport
             //
             // Add this stream.
             //
-            StreamDetails templateCopy = new StreamDetails();
-            templateCopy.StreamType = pStreamType;
-            templateCopy.StreamDescription = pStreamDescription;
-            templateCopy.StreamOwnerType = pStreamOwnerType;
-            templateCopy.StreamOwnerDescription = pOwnerDescription;
-            templateCopy.AccessWhereClause = pWhereClause;
-            templateCopy.AccessTableName = pTableName;
-            templateCopy.AccessColumnName = pColumnName;
-            templateCopy.StreamFileName = pStreamFileName;
-            templateCopy.StreamLanguage = pStreamLanguage;
-            _streamQueue.Enqueue(templateCopy);
+            StreamDetails streamDetails = new StreamDetails();
+            streamDetails.StreamType = pStreamType;
+            streamDetails.StreamDescription = pStreamDescription;
+            streamDetails.StreamOwnerType = pStreamOwnerType;
+            streamDetails.StreamOwnerDescription = pOwnerDescription;
+            streamDetails.AccessWhereClause = pWhereClause;
+            streamDetails.AccessTableName = pTableName;
+            streamDetails.AccessColumnName = pColumnName;
+            streamDetails.StreamFileName = pStreamFileName;
+            streamDetails.StreamLanguage = pStreamLanguage;
+            _streamQueue.Enqueue(streamDetails);
         }
         private bool CancelationRequested()
         {
@@ -204,16 +204,16 @@ namespace Calranex.Unity.Connection.COBRASExport
             //
             // Start the background process.
             //
-            if (_backgroundSteamDownload != null) return;
+            if (_backgroundStreamDownload != null) return;
 
 
-            _backgroundSteamDownload = new BackgroundWorker();
-            _backgroundSteamDownload.WorkerReportsProgress = true;
-            _backgroundSteamDownload.WorkerSupportsCancellation = true;
-            _backgroundSteamDownload.DoWork += new DoWorkEventHandler(BackgroundStreamDownload_DoWork);
-            _backgroundSteamDownload.ProgressChanged += BackgroundSteamDownload_ProgressChanged;
-            _backgroundSteamDownload.RunWorkerCompleted += _backgroundStreamDownload_RunWorkerCompleted;
-            _backgroundSteamDownload.RunWorkerAsync(_accessDatabaseHelper);
+            _backgroundStreamDownload = new BackgroundWorker();
+            _backgroundStreamDownload.WorkerReportsProgress = true;
+            _backgroundStreamDownload.WorkerSupportsCancellation = true;
+            _backgroundStreamDownload.DoWork += new DoWorkEventHandler(BackgroundStreamDownload_DoWork);
+            _backgroundStreamDownload.ProgressChanged += BackgroundStreamDownload_ProgressChanged;
+            _backgroundStreamDownload.RunWorkerCompleted += _backgroundStreamDownload_RunWorkerCompleted;
+            _backgroundStreamDownload.RunWorkerAsync(_accessDatabaseHelper);
             FinishedProcessingStreams = false;
         }
 
@@ -232,7 +232,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             //
 
 
-            while (!_backgroundSteamDownload.CancellationPending)
+            while (!_backgroundStreamDownload.CancellationPending)
             {
                 //
                 // Download queued streams.
@@ -338,7 +338,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             //
             // Indicate that we've processed this stream file.
             //
-            _backgroundSteamDownload.ReportProgress(1);
+            _backgroundStreamDownload.ReportProgress(1);
             if (_progressDisplayUpdate != null)
             {
                 _progressDisplayUpdate.Invoke("",_streamsProcessed, _streamQueue.Count + _streamsProcessed);
@@ -436,7 +436,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             //
             Logger.Log("Stream downloads completed.",true,true);
         }
-        private void BackgroundSteamDownload_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        private void BackgroundStreamDownload_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             _streamsProcessed++;
         }
