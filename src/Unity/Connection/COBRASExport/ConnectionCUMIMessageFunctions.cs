@@ -31,7 +31,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 		const long MaximumMessageDatabaseFileSize = 800000000;  // we limit the max database file size to 800MB due to PST limitations
 		int _messagesProcessed;
 		long _messagesFetchedFromServer;
-		string _pathToTenantAlias;
+		string _tenantAlias;
 
 		
 		readonly Action<string, int, int> _progressDisplayUpdate;
@@ -61,7 +61,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 		}
 		
 		public ConnectionCUMIMessageFunctions(string pPathToBackupFolder, ConnectionServer pOdbcConnectionServer, Action<string, int, int> pProgressUpdateFunction, 
-		                                      bool pIncludeSecureMessages, string pSecurePassword, ProcessingPriorityLevels pProcessingPriority,string pTenantAilasaddtodtabasepath)
+		                                      bool pIncludeSecureMessages, string pSecurePassword, ProcessingPriorityLevels pProcessingPriority,string pTenantAlias)
 		{
 			Logger.Log("[debug] Entering ConnectionCUMIMessageFunctions constructor in ConnectionCUMIFunctions.cs");			
 			
@@ -86,9 +86,9 @@ namespace Calranex.Unity.Connection.COBRASExport
 			}			 
 					
 			_odbcConnectionServer = pOdbcConnectionServer;
-			_pathToTenantAlias = pTenantAilasaddtodtabasepath;
+			_tenantAlias = pTenantAlias;
 						
-			if (GenerateNewMessageBackupFileName(pPathToBackupFolder,pTenantAilasaddtodtabasepath) == false) {
+			if (GenerateNewMessageBackupFileName(pPathToBackupFolder,pTenantAlias) == false) {
 				Logger.Log("(error) Failed to copy empty message database to new target location in ConnectionCUMIMessageFunctions constructor.");
 				throw new Exception("Failed to copy empty message database to new target location in ConnectionCUMIMessageFunctions constructor.");
 			}
@@ -273,7 +273,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 				
 				// build a MIME email file
 				Chilkat.Email emailMessage;
-                if (ConstructElmFileForNewMessage(pMessageDetails, localPathForCurrentPart,textTranscription, out emailMessage) == false) {
+                if (ConstructEmlFileForNewMessage(pMessageDetails, localPathForCurrentPart,textTranscription, out emailMessage) == false) {
 					Logger.Log("(error) failed to create email file from message details in ProcessMessage on ConnectionCUMIMessageFunctions.cs. Message=" + pMessageDetails.ToString());
 					if (Logger.DebugMode)
 						MessageBox.Show(
@@ -314,7 +314,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 				try {
 					Logger.Log("** Maximum filesize for message database reached, creating a new file");
 					_accessDatabaseHelper.Dispose();
-					GenerateNewMessageBackupFileName(Directory.GetParent(PathToCurrentMessageBackupFile).ToString(),_pathToTenantAlias);
+					GenerateNewMessageBackupFileName(Directory.GetParent(PathToCurrentMessageBackupFile).ToString(),_tenantAlias);
 					_accessDatabaseHelper = new AccessDatabaseHelper(PathToCurrentMessageBackupFile);
 					Logger.Log("    File created.");
 				}
@@ -334,7 +334,7 @@ namespace Calranex.Unity.Connection.COBRASExport
         /// <param name="strTranscription">Text transcription of the message, if any</param>
         ///   <param name="pEmail">Resulting struct for the generated EML file</param>
         /// <returns></returns>
-        private bool ConstructElmFileForNewMessage(MessageDetail pMessageDetails, string pPathToWavFile,string strTranscription, out Chilkat.Email pEmail) {
+        private bool ConstructEmlFileForNewMessage(MessageDetail pMessageDetails, string pPathToWavFile,string strTranscription, out Chilkat.Email pEmail) {
 			Logger.Log("[debug] Entering ConstructElmFileForNewMessage in ConnectionCUMIFunctions.cs",false);
 			
 			// Use ChilkatMime / Email to create a new email file with the command options desired
