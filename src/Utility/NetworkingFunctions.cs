@@ -30,13 +30,13 @@ namespace Calranex.Utility
             pMacAddress = "";
             try
             {
-                IPAddress macaddr = IPAddress.Parse(pIpAddress);
+                IPAddress ipAddress = IPAddress.Parse(pIpAddress);
                 
                 //send the ARP request
                 byte[] mac_addr = new byte[6];
                 uint len = (uint)mac_addr.Length;
 
-                if (SendARP(BitConverter.ToInt32(macaddr.GetAddressBytes(), 0), 0, mac_addr, ref len) != 0)
+                if (SendARP(BitConverter.ToInt32(ipAddress.GetAddressBytes(), 0), 0, mac_addr, ref len) != 0)
                 {
                     Logger.Log($@"(warning) call to ARP failed in GetMacFromIpAddress on NetworkingFunctions.cs. IP={pIpAddress}", true, true, false, false, false, false, false);
                     return false;
