@@ -40,18 +40,18 @@ namespace Calranex.Unity.Connection.COBRASExport
                 Logger.Log("(error) Failed to open local settings MDB file in ConnectionLimitedBackupFunctions with an InvalidOperatonException:" + exception.Message, true, true, false, false, true, false, false);
                 throw;
             }
-            catch (OleDbException exception2)
+            catch (OleDbException exception)
             {
-                Logger.Log("(error) Failed to open local settings MDB file in ConnectionLimitedBackupFunctions:" + exception2.Message, true, true, false, false, true, false, false);
+                Logger.Log("(error) Failed to open local settings MDB file in ConnectionLimitedBackupFunctions:" + exception.Message, true, true, false, false, true, false, false);
                 throw;
             }
             try
             {
                 this._accessDatabaseHelper = new AccessDatabaseHelper(this._accessConnection);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                Logger.Log("(error) creating AccessDatabaseHelper object in ConnectionLimitedBackupFunctions constructor:" + exception3.Message, true, true, false, false, false, false, false);
+                Logger.Log("(error) creating AccessDatabaseHelper object in ConnectionLimitedBackupFunctions constructor:" + exception.Message, true, true, false, false, false, false, false);
                 throw;
             }
             this._progressDisplayUpdate = pProgressUpdateFunction;
@@ -60,15 +60,15 @@ namespace Calranex.Unity.Connection.COBRASExport
         private void AddReferenceToObjectsToBackup(string pObjectId, string pSubscriberObjectId, string pDisplayName, UnityObjectType pObjectType)
         {
             Logger.Log("[debug] Entering AddReferenceToObjectsToBackup on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
-            int num;
-            AccessDbFetchResult result = this._accessDatabaseHelper.GetCount(string.Format("SELECT COUNT(*) FROM ObjectsToBackup WHERE ObjectId='{0}'", (pObjectId ?? string.Empty).Replace("'", "''")), out num);
+            int existingCount;
+            AccessDbFetchResult result = this._accessDatabaseHelper.GetCount(string.Format("SELECT COUNT(*) FROM ObjectsToBackup WHERE ObjectId='{0}'", (pObjectId ?? string.Empty).Replace("'", "''")), out existingCount);
             if (!result.Successful)
             {
-                Logger.Log(string.Concat(new object[] { "(error) failure fetching count in AddREferenceToObjectsToBackup on ConnectionLimitedBackupFunctions.cs:", result.ToString() }), true, true, false, false, false, false, false);
+                Logger.Log("(error) failure fetching count in AddREferenceToObjectsToBackup on ConnectionLimitedBackupFunctions.cs:" + result.ToString(), true, true, false, false, false, false, false);
             }
-            else if (num <= 0)
+            else if (existingCount <= 0)
             {
-                this._accessDatabaseHelper.AddSingleRowToAccessTable("INSERT INTO ObjectsToBackup (ObjectId, SubscriberObjectId, ObjectType, DisplayName, Selected)", new object[] { pObjectId, pSubscriberObjectId, pObjectType, pDisplayName, false });
+                this._accessDatabaseHelper.AddSingleRowToAccessTable("INSERT INTO ObjectsToBackup (ObjectId, SubscriberObjectId, ObjectType, DisplayName, Selected)", pObjectId, pSubscriberObjectId, pObjectType, pDisplayName, false);
             }
         }
 
@@ -104,10 +104,10 @@ namespace Calranex.Unity.Connection.COBRASExport
                     Logger.Log("(error) invalid object type encountered in BuildObjectsToBackupDictionary on ConnectionLimitedBackupFunctions.cs:" + pObjectType.ToString(), true, true, false, false, false, false, false);
                     return;
             }
-            AccessDbFetchResult result = this._accessDatabaseHelper.FillDataReader("SELECT * FROM ObjectsToBackup WHERE ObjectType=?", out reader, false, new object[] { (int)pObjectType });
+            AccessDbFetchResult result = this._accessDatabaseHelper.FillDataReader("SELECT * FROM ObjectsToBackup WHERE ObjectType=?", out reader, false, (int)pObjectType);
             if (!result.Successful)
             {
-                Logger.Log(string.Concat(new object[] { "(error) in BuildObjectsToBackupDictionary on ConnectionLimitedBackupFunctions.cs:", result.ToString() }), true, true, false, false, false, false, false);
+                Logger.Log("(error) in BuildObjectsToBackupDictionary on ConnectionLimitedBackupFunctions.cs:" + result.ToString(), true, true, false, false, false, false, false);
             }
             else
             {
@@ -134,22 +134,21 @@ namespace Calranex.Unity.Connection.COBRASExport
             Logger.Log("[debug] Entering CheckForDependencies_CallHandler on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
             pCallHandlerObjectId = (pCallHandlerObjectId ?? string.Empty).Replace("'", "''");
             StringBuilder builder = new StringBuilder();
-            StringBuilder builder2 = builder;
-            builder2.Append("SELECT vw_handler.ObjectType,vw_handler.objectid, vw_handler.displayname FROM vw_MenuEntry inner join vw_handler  on vw_MenuEntry.TargetHandlerObjectID=vw_Handler.ObjectID  WHERE vw_MenuEntry.CallHandlerObjectid='" + pCallHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
-            builder2.Append(" UNION SELECT vw_handler.objecttype, vw_handler.objectId, vw_handler.displayname FROM vw_Handler inner join vw_Greeting  on vw_Greeting.AfterGreeting_TargetHandlerObjectID=vw_Handler.objectid  WHERE vw_Greeting.CallHandlerObjectid='" + pCallHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
-            builder2.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_handler.displayname FROM vw_Handler inner join vw_callhandler  on vw_handler.objectid=vw_callhandler.AfterMessage_TargetHandlerObjectid  WHERE vw_callhandler.Objectid='" + pCallHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
-            builder2.Append(" UNION SELECT 2 as ObjectType, vw_DistributionList.objectid, vw_DistributionList.displayname FROM vw_DistributionList inner join vw_callhandler  on vw_DistributionList.objectid=vw_callhandler.Recipient_DistributionListObjectID  WHERE vw_callhandler.Objectid='" + pCallHandlerObjectId + "'");
-            builder2.Append(" UNION SELECT 3 as ObjectType, vw_Subscriber.CallHandlerObjectid, vw_Subscriber.displayname FROM vw_Subscriber inner join vw_callhandler  on vw_Subscriber.objectid=vw_callhandler.Recipient_SubscriberObjectID  WHERE vw_callhandler.Objectid='" + pCallHandlerObjectId + "'");
+            builder.Append("SELECT vw_handler.ObjectType,vw_handler.objectid, vw_handler.displayname FROM vw_MenuEntry inner join vw_handler  on vw_MenuEntry.TargetHandlerObjectID=vw_Handler.ObjectID  WHERE vw_MenuEntry.CallHandlerObjectid='" + pCallHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
+            builder.Append(" UNION SELECT vw_handler.objecttype, vw_handler.objectId, vw_handler.displayname FROM vw_Handler inner join vw_Greeting  on vw_Greeting.AfterGreeting_TargetHandlerObjectID=vw_Handler.objectid  WHERE vw_Greeting.CallHandlerObjectid='" + pCallHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
+            builder.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_handler.displayname FROM vw_Handler inner join vw_callhandler  on vw_handler.objectid=vw_callhandler.AfterMessage_TargetHandlerObjectid  WHERE vw_callhandler.Objectid='" + pCallHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
+            builder.Append(" UNION SELECT 2 as ObjectType, vw_DistributionList.objectid, vw_DistributionList.displayname FROM vw_DistributionList inner join vw_callhandler  on vw_DistributionList.objectid=vw_callhandler.Recipient_DistributionListObjectID  WHERE vw_callhandler.Objectid='" + pCallHandlerObjectId + "'");
+            builder.Append(" UNION SELECT 3 as ObjectType, vw_Subscriber.CallHandlerObjectid, vw_Subscriber.displayname FROM vw_Subscriber inner join vw_callhandler  on vw_Subscriber.objectid=vw_callhandler.Recipient_SubscriberObjectID  WHERE vw_callhandler.Objectid='" + pCallHandlerObjectId + "'");
             if (!string.IsNullOrEmpty(pSubscriberObjectId))
             {
-                builder2.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_handler.displayname FROM vw_Handler inner join vw_subscriber  ON vw_subscriber.Exit_TargetHandlerObjectid=vw_handler.objectid  WHERE vw_subscriber.Objectid='" + pSubscriberObjectId.Replace("'", "''") + "' and vw_handler.objecttype in (1,3,5,6)");
+                builder.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_handler.displayname FROM vw_Handler inner join vw_subscriber  ON vw_subscriber.Exit_TargetHandlerObjectid=vw_handler.objectid  WHERE vw_subscriber.Objectid='" + pSubscriberObjectId.Replace("'", "''") + "' and vw_handler.objecttype in (1,3,5,6)");
             }
             else
             {
-                builder2.Append(" UNION SELECT 3 as ObjectType, vw_subscriber.CallHandlerobjectid, vw_subscriber.DisplayName as Alias FROM vw_Subscriber INNER JOIN vw_policy on vw_subscriber.objectid=vw_policy.userobjectid inner join vw_role  on vw_policy.roleobjectid=vw_role.objectid WHERE vw_policy.targethandlerobjectid='" + pCallHandlerObjectId + "' AND vw_role.rolename='Greeting Administrator'");
-                builder2.Append(" UNION SELECT 3 as ObjectType, vw_subscriber.CallHandlerobjectid, vw_subscriber.DisplayName as Alias FROM vw_CallHandler inner join vw_Subscriber ON vw_CallHandler.Recipient_SubscriberObjectid=vw_subscriber.Objectid WHERE vw_Callhandler.ObjectId ='" + pCallHandlerObjectId + "'");
+                builder.Append(" UNION SELECT 3 as ObjectType, vw_subscriber.CallHandlerobjectid, vw_subscriber.DisplayName as Alias FROM vw_Subscriber INNER JOIN vw_policy on vw_subscriber.objectid=vw_policy.userobjectid inner join vw_role  on vw_policy.roleobjectid=vw_role.objectid WHERE vw_policy.targethandlerobjectid='" + pCallHandlerObjectId + "' AND vw_role.rolename='Greeting Administrator'");
+                builder.Append(" UNION SELECT 3 as ObjectType, vw_subscriber.CallHandlerobjectid, vw_subscriber.DisplayName as Alias FROM vw_CallHandler inner join vw_Subscriber ON vw_CallHandler.Recipient_SubscriberObjectid=vw_subscriber.Objectid WHERE vw_Callhandler.ObjectId ='" + pCallHandlerObjectId + "'");
             }
-            this.PullReferencesFromDependencyQuery(builder2.ToString(), pDisplayName);
+            this.PullReferencesFromDependencyQuery(builder.ToString(), pDisplayName);
         }
 
         private void CheckForDependencies_InterviewHandler(string pInterviewHandlerObjectId, string pDisplayName)
@@ -157,11 +156,10 @@ namespace Calranex.Unity.Connection.COBRASExport
             Logger.Log("[debug] Entering CheckForDependencies_InterviewHandler on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
             pInterviewHandlerObjectId = (pInterviewHandlerObjectId ?? string.Empty).Replace("'", "''");
             StringBuilder builder = new StringBuilder();
-            StringBuilder builder2 = builder;
-            builder2.Append("SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_interviewhandler  on vw_handler.objectid=vw_interviewhandler.AfterMessage_TargetHandlerObjectid  WHERE vw_interviewhandler.objectid='" + pInterviewHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
-            builder2.Append(" UNION SELECT 3 as ObjectType, vw_subscriber.CallHandlerobjectid, vw_subscriber.DisplayName  FROM vw_InterviewHandler inner join vw_Subscriber ON vw_InterviewHandler.Recipient_SubscriberObjectid=vw_subscriber.Objectid WHERE vw_Interviewhandler.ObjectId ='" + pInterviewHandlerObjectId + "'");
-            builder2.Append(" UNION SELECT 2 as ObjectType, vw_DistributionList.objectid, vw_DistributionList.DisplayName  FROM vw_InterviewHandler inner join vw_DistributionList ON vw_InterviewHandler.Recipient_DistributionListObjectid=vw_DistributionList.Objectid WHERE vw_Interviewhandler.ObjectId ='" + pInterviewHandlerObjectId + "'");
-            this.PullReferencesFromDependencyQuery(builder2.ToString(), pDisplayName);
+            builder.Append("SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_interviewhandler  on vw_handler.objectid=vw_interviewhandler.AfterMessage_TargetHandlerObjectid  WHERE vw_interviewhandler.objectid='" + pInterviewHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
+            builder.Append(" UNION SELECT 3 as ObjectType, vw_subscriber.CallHandlerobjectid, vw_subscriber.DisplayName  FROM vw_InterviewHandler inner join vw_Subscriber ON vw_InterviewHandler.Recipient_SubscriberObjectid=vw_subscriber.Objectid WHERE vw_Interviewhandler.ObjectId ='" + pInterviewHandlerObjectId + "'");
+            builder.Append(" UNION SELECT 2 as ObjectType, vw_DistributionList.objectid, vw_DistributionList.DisplayName  FROM vw_InterviewHandler inner join vw_DistributionList ON vw_InterviewHandler.Recipient_DistributionListObjectid=vw_DistributionList.Objectid WHERE vw_Interviewhandler.ObjectId ='" + pInterviewHandlerObjectId + "'");
+            this.PullReferencesFromDependencyQuery(builder.ToString(), pDisplayName);
         }
 
         private void CheckForDependencies_NameLookupHandler(string pDirectoryHandlerObjectId, string pDisplayName)
@@ -169,13 +167,12 @@ namespace Calranex.Unity.Connection.COBRASExport
             Logger.Log("[debug] Entering CheckForDependencies_NameLookupHandler on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
             pDirectoryHandlerObjectId = (pDirectoryHandlerObjectId ?? string.Empty).Replace("'", "''");
             StringBuilder builder = new StringBuilder();
-            StringBuilder builder2 = builder;
-            builder2.Append("SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_DirectoryHandler  on vw_handler.objectid=vw_DirectoryHandler.Exit_TargetHandlerObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
-            builder2.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_DirectoryHandler  on vw_handler.objectid=vw_DirectoryHandler.NoInput_TargetHandlerObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
-            builder2.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_DirectoryHandler  on vw_handler.objectid=vw_DirectoryHandler.NoSelection_TargetHandlerObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
-            builder2.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_DirectoryHandler  on vw_handler.objectid=vw_DirectoryHandler.Zero_TargetHandlerObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
-            builder2.Append(" UNION SELECT 2 as ObjectType, vw_DistributionList.objectid, vw_DistributionList.DisplayName FROM vw_DistributionList inner join vw_DirectoryHandler  on vw_DistributionList.objectid=vw_DirectoryHandler.ScopeObjectDistributionListObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "'");
-            this.PullReferencesFromDependencyQuery(builder2.ToString(), pDisplayName);
+            builder.Append("SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_DirectoryHandler  on vw_handler.objectid=vw_DirectoryHandler.Exit_TargetHandlerObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
+            builder.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_DirectoryHandler  on vw_handler.objectid=vw_DirectoryHandler.NoInput_TargetHandlerObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
+            builder.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_DirectoryHandler  on vw_handler.objectid=vw_DirectoryHandler.NoSelection_TargetHandlerObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
+            builder.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_DirectoryHandler  on vw_handler.objectid=vw_DirectoryHandler.Zero_TargetHandlerObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
+            builder.Append(" UNION SELECT 2 as ObjectType, vw_DistributionList.objectid, vw_DistributionList.DisplayName FROM vw_DistributionList inner join vw_DirectoryHandler  on vw_DistributionList.objectid=vw_DirectoryHandler.ScopeObjectDistributionListObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "'");
+            this.PullReferencesFromDependencyQuery(builder.ToString(), pDisplayName);
         }
 
         public void Dispose()
@@ -196,35 +193,35 @@ namespace Calranex.Unity.Connection.COBRASExport
             Logger.Log("[debug] Entering GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
             try
             {
-                AccessDbFetchResult result = this._accessDatabaseHelper.FillDataReader("SELECT * FROM ObjectsToBackup WHERE selected=true", out reader, true, new object[0]);
+                AccessDbFetchResult result = this._accessDatabaseHelper.FillDataReader("SELECT * FROM ObjectsToBackup WHERE selected=true", out reader, true);
                 if (!result.Successful)
                 {
-                    Logger.Log(string.Concat(new object[] { "(error) fetching from ObjectsToBackup in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs:", result.ToString() }), true, true, false, false, false, false, false);
+                    Logger.Log("(error) fetching from ObjectsToBackup in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs:" + result.ToString(), true, true, false, false, false, false, false);
                     return false;
                 }
                 while (reader.Read())
                 {
-                    int num;
-                    if (!int.TryParse(reader["ObjectType"].ToString(), out num))
+                    int objectType;
+                    if (!int.TryParse(reader["ObjectType"].ToString(), out objectType))
                     {
                         Logger.Log("(error) fetching object type in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs", true, true, false, false, false, false, false);
                         break;
                     }
-                    switch (num)
+                    switch (objectType)
                     {
-                        case 1:
-                        case 3:
+                        case (int)UnityObjectType.Subscriber:
+                        case (int)UnityObjectType.CallHandler:
                             this.CheckForDependencies_CallHandler(reader["ObjectId"].ToString(), reader["SubscriberObjectId"].ToString(), reader["DisplayName"].ToString());
                             break;
 
-                        case 0x6e:
+                        case (int)UnityObjectType.PostGreetingRecording:
                             break;
 
-                        case 5:
+                        case (int)UnityObjectType.InterviewHandler:
                             this.CheckForDependencies_InterviewHandler(reader["ObjectId"].ToString(), reader["DisplayName"].ToString());
                             break;
 
-                        case 6:
+                        case (int)UnityObjectType.NameLookupHandler:
                             this.CheckForDependencies_NameLookupHandler(reader["ObjectId"].ToString(), reader["DisplayName"].ToString());
                             break;
 
@@ -262,7 +259,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             if (!string.IsNullOrEmpty(pQueryString))
             {
                 DataTable table;
-                DbFetchResult result = this._connectionServer.DatabaseFunctions.FillDataTableBlocking(pQueryString, out table, false, new object[0]);
+                DbFetchResult result = this._connectionServer.DatabaseFunctions.FillDataTableBlocking(pQueryString, out table, false);
                 if (!result.Successful)
                 {
                     Logger.Log(string.Format("(error) fetching dependency information in PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs. DisplayName={0}, Error={1}", pDisplayName, result.ToString()), true, true, false, false, false, false, false);
@@ -272,29 +269,29 @@ namespace Calranex.Unity.Connection.COBRASExport
                     foreach (DataRow row in table.Rows)
                     {
                         Logger.Log("    Dependency information for object display name=" + row["DisplayName"].ToString(), true, true, false, false, false, false, false);
-                        int num;
-                        if (!int.TryParse(row["ObjectType"].ToString(), out num))
+                        int objectType;
+                        if (!int.TryParse(row["ObjectType"].ToString(), out objectType))
                         {
                             Logger.Log("(error) invalid object type encountered in PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs:" + row["ObjectType"].ToString(), true, true, false, false, false, false, false);
                             return;
                         }
-                        switch (num)
+                        switch (objectType)
                         {
-                            case 2:
+                            case (int)UnityObjectType.DistributionList:
                                 this.AddReferenceToObjectsToBackup(row["ObjectId"].ToString(), "", row["DisplayName"].ToString(), UnityObjectType.DistributionList);
                                 break;
 
-                            case 3:
+                            case (int)UnityObjectType.CallHandler:
                             {
-                                DataTable table2;
-                                result = this._connectionServer.DatabaseFunctions.FillDataTableBlocking("SELECT IsPrimary, recipient_SubscriberObjectId FROM vw_CallHandler WHERE ObjectId=?", out table2, true, new object[] { row["ObjectId"].ToString() });
+                                DataTable callHandlerTable;
+                                result = this._connectionServer.DatabaseFunctions.FillDataTableBlocking("SELECT IsPrimary, recipient_SubscriberObjectId FROM vw_CallHandler WHERE ObjectId=?", out callHandlerTable, true, row["ObjectId"].ToString());
                                 if (!result.Successful)
                                 {
                                     Logger.Log(string.Format("(error) failed to fetch primary flag for call handler objectid=[{0}] in PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs:{1}", row["ObjectId"], result.ToString()), true, true, false, false, false, false, false);
                                 }
-                                else if (table2.Rows[0]["IsPrimary"].ToString().Equals("1"))
+                                else if (callHandlerTable.Rows[0]["IsPrimary"].ToString().Equals("1"))
                                 {
-                                    this.AddReferenceToObjectsToBackup(row["ObjectId"].ToString(), table2.Rows[0]["recipient_SubscriberObjectId"].ToString(), row["DisplayName"].ToString(), UnityObjectType.Subscriber);
+                                    this.AddReferenceToObjectsToBackup(row["ObjectId"].ToString(), callHandlerTable.Rows[0]["recipient_SubscriberObjectId"].ToString(), row["DisplayName"].ToString(), UnityObjectType.Subscriber);
                                 }
                                 else
                                 {
@@ -302,11 +299,11 @@ namespace Calranex.Unity.Connection.COBRASExport
                                 }
                                 break;
                             }
-                            case 5:
+                            case (int)UnityObjectType.InterviewHandler:
                                 this.AddReferenceToObjectsToBackup(row["ObjectId"].ToString(), "", row["DisplayName"].ToString(), UnityObjectType.InterviewHandler);
                                 break;
 
-                            case 6:
+                            case (int)UnityObjectType.NameLookupHandler:
                                 this.AddReferenceToObjectsToBackup(row["ObjectId"].ToString(), "", row["DisplayName"].ToString(), UnityObjectType.NameLookupHandler);
                                 break;
 
@@ -324,7 +321,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             Logger.Log("[debug] Entering AddUsersToBackup on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
             foreach (ConnectionUser user in pUsers)
             {
-                this._accessDatabaseHelper.AddSingleRowToAccessTable("INSERT INTO ObjectsToBackup (ObjectId, SubscriberObjectId, ObjectType, DisplayName, Selected)", new object[] { user.PrimaryCallHandlerObjectId, user.ObjectId, UnityObjectType.Subscriber, user.DisplayName, true });
+                this._accessDatabaseHelper.AddSingleRowToAccessTable("INSERT INTO ObjectsToBackup (ObjectId, SubscriberObjectId, ObjectType, DisplayName, Selected)", user.PrimaryCallHandlerObjectId, user.ObjectId, UnityObjectType.Subscriber, user.DisplayName, true);
             }
             this.UpdateDependencyInformation();
         }
