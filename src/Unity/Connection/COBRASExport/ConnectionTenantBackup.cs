@@ -76,24 +76,24 @@ namespace Calranex.Unity.Connection.COBRASExport
             pdictobj = new Dictionary<string, string>();
             foreach (KeyValuePair<string, string> kvpair in pQuerydictobj)
             {
-                OdbcDataReader lusersDataReader;
+                OdbcDataReader lobjectsDataReader;
                 string queryString = string.Format(pQueryString, kvpair.Key.ToString());
-                DbFetchResult fetchResult = _connectionServer.DatabaseFunctions.FillDataReader(queryString, out lusersDataReader);
+                DbFetchResult fetchResult = _connectionServer.DatabaseFunctions.FillDataReader(queryString, out lobjectsDataReader);
                 if (!fetchResult.Successful)
                 {
                     Logger.Log("(error) fetching data in ExportCOSInfo on connectionDataBackupFunctions.cs:\n" + fetchResult, tag_blink_em: true);
                     continue;
                 }
-                while (lusersDataReader.Read())
+                while (lobjectsDataReader.Read())
                 {
-                    if (!pdictobj.ContainsKey(lusersDataReader[pObjToAdd].ToString()))
+                    if (!pdictobj.ContainsKey(lobjectsDataReader[pObjToAdd].ToString()))
                     {
-                        pdictobj.Add(lusersDataReader[pObjToAdd].ToString(), pTenantName);
+                        pdictobj.Add(lobjectsDataReader[pObjToAdd].ToString(), pTenantName);
                     }
                 }
                 try
                 {
-                    lusersDataReader.Close();
+                    lobjectsDataReader.Close();
                 }
                 catch (Exception ex)
                 {
@@ -121,14 +121,14 @@ namespace Calranex.Unity.Connection.COBRASExport
             return pBackedUp;
         }
 
-        internal void AddTennatToBackup(List<TenantDetail> TennatList)
+        internal void AddTenantsToBackup(List<TenantDetail> pTenantList)
         {
             Logger.Log("[debug] Entering AddUsersToBackup on ConnectionLimitedBackupFunctions.cs");         
-            foreach (TenantDetail tenantDetail in TennatList)
+            foreach (TenantDetail tenantDetail in pTenantList)
             {
                 _accessDatabaseHelper.AddSingleRowToAccessTable(
                     "INSERT INTO Tenant (Alias, TenantSmtpDomain, ObjectId)",
-                    (Object)tenantDetail.TenantAlias, (Object)tenantDetail.TenantSmtpDomain, (Object)tenantDetail.ObjectId);
+                    tenantDetail.TenantAlias, tenantDetail.TenantSmtpDomain, tenantDetail.ObjectId);
                UpdateDependencyInformation(tenantDetail);
             }
             
@@ -178,22 +178,22 @@ namespace Calranex.Unity.Connection.COBRASExport
             
             string queryString = string.Empty;
             pdictObjects = new Dictionary<string, string>();
-            DataTable lusersDataTable;
+            DataTable ldetailsDataTable;
             DbFetchResult fetchResult;
             if (GlobalItems.CurrentConnectionServer.IsConnectionVersionAtLeast(10, 5, 2, 0, 0) && pAttributeMode.Equals("3"))
             {
                 queryString = string.Format("SELECT * FROM vw_ScheduleSet WHERE tenantobjectid='{0}' AND (Owner_LocationObjectID IS NOT NULL or Owner_SubscriberObjectID IS NOT NULL AND DisplayName <> 'Sync Schedule')", pTenantobjectid);
-                fetchResult = _connectionServer.DatabaseFunctions.FillDataTableBlocking(queryString, out lusersDataTable);
+                fetchResult = _connectionServer.DatabaseFunctions.FillDataTableBlocking(queryString, out ldetailsDataTable);
             }
             else if (GlobalItems.CurrentConnectionServer.IsConnectionVersionAtLeast(10, 5, 2, 0, 0))
             {
                 queryString = string.Format("SELECT * FROM vw_tenantattributemapping WHERE tenantobjectid='{0}' and attributetype ='{1}'", pTenantobjectid, pAttributeMode);
-                fetchResult = _connectionServer.DatabaseFunctions.FillDataTableBlocking(queryString, out lusersDataTable);
+                fetchResult = _connectionServer.DatabaseFunctions.FillDataTableBlocking(queryString, out ldetailsDataTable);
             }
             else
             {
                 queryString = string.Format("SELECT * FROM vw_tenant WHERE objectid='{0}' and attributetype ='{1}'", pTenantobjectid, pAttributeMode);
-                fetchResult = _connectionServer.DatabaseFunctions.FillDataTableBlocking(queryString, out lusersDataTable);
+                fetchResult = _connectionServer.DatabaseFunctions.FillDataTableBlocking(queryString, out ldetailsDataTable);
             }
 
 
@@ -202,11 +202,11 @@ namespace Calranex.Unity.Connection.COBRASExport
                 Logger.Log("(error) fetching dependency information in PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs. DisplayName=" + pTenantName + ", Error=" + fetchResult, tag_blink_em: true);
                 return;
             }
-            if (lusersDataTable.Rows.Count == 0)
+            if (ldetailsDataTable.Rows.Count == 0)
             {
                 return;
             }
-            foreach (DataRow dr in lusersDataTable.Rows)
+            foreach (DataRow dr in ldetailsDataTable.Rows)
             {
                 if (GlobalItems.CurrentConnectionServer.IsConnectionVersionAtLeast(10, 5, 2, 0, 0) && pAttributeMode.Equals("3"))
                 {
@@ -219,54 +219,54 @@ namespace Calranex.Unity.Connection.COBRASExport
             }
         }
 
-        void CheckForDependencies_CallHandler(Dictionary<string, string> pPartiitonobjectid, string pTenantName)
+        void CheckForDependencies_CallHandler(Dictionary<string, string> pPartitionObjectIds, string pTenantName)
         {
             Logger.Log("[debug] Entering CheckForDependencies_CallHandler on ConnectionTenantBackup.cs");
             string query = "select * from vw_callHandler WHERE partitionobjectid='{0}'";
             Dictionary<string, string> pdictObjects;
-            PullReferencesFromDependencyQuery(query, pTenantName, pPartiitonobjectid, "objectid", out pdictObjects);
+            PullReferencesFromDependencyQuery(query, pTenantName, pPartitionObjectIds, "objectid", out pdictObjects);
             CallHandlersToBackup = AddToBackup(CallHandlersToBackup, pdictObjects);
         }
 
-        void CheckForDependencies_Subscriber(Dictionary<string, string> pPartiitonobjectid, string pTenantName)
+        void CheckForDependencies_Subscriber(Dictionary<string, string> pPartitionObjectIds, string pTenantName)
         {
             Logger.Log("[debug] Entering CheckForDependencies_Subscriber on ConnectionTenantBackup.cs");
             string query = @"SELECT * FROM vw_subscriber WHERE partitionobjectid='{0}'";
             Dictionary<string, string> pdictObjects;
-            PullReferencesFromDependencyQuery(query, pTenantName, pPartiitonobjectid, "objectid", out pdictObjects);
+            PullReferencesFromDependencyQuery(query, pTenantName, pPartitionObjectIds, "objectid", out pdictObjects);
             SubscribersToBackup_ByUser = AddToBackup(SubscribersToBackup_ByUser, pdictObjects);
         }
-        void CheckForDependencies_DirectoryHandler(Dictionary<string, string> pPartiitonobjectid, string pTenantName)
+        void CheckForDependencies_DirectoryHandler(Dictionary<string, string> pPartitionObjectIds, string pTenantName)
         {
             Logger.Log("[debug] Entering CheckForDependencies_DirectoryHandler on ConnectionTenantBackup.cs");
             string query = @"SELECT * FROM vw_DirectoryHandler WHERE partitionobjectid='{0}'";
             Dictionary<string, string> pdictObjects;
-            PullReferencesFromDependencyQuery(query, pTenantName, pPartiitonobjectid, "objectid", out pdictObjects);
+            PullReferencesFromDependencyQuery(query, pTenantName, pPartitionObjectIds, "objectid", out pdictObjects);
             DirectoryHandlersToBackup = AddToBackup(DirectoryHandlersToBackup, pdictObjects);
         }
-        void CheckForDependencies_InterviewHandler(Dictionary<string, string> pPartiitonobjectid, string pTenantName)
+        void CheckForDependencies_InterviewHandler(Dictionary<string, string> pPartitionObjectIds, string pTenantName)
         {
             Logger.Log("[debug] Entering CheckForDependencies_InterviewHandler on ConnectionTenantBackup.cs");
             string query = @"SELECT * FROM vw_InterviewHandler WHERE partitionobjectid='{0}'";
             Dictionary<string, string> pdictObjects;
-            PullReferencesFromDependencyQuery(query, pTenantName, pPartiitonobjectid, "objectid", out pdictObjects);
+            PullReferencesFromDependencyQuery(query, pTenantName, pPartitionObjectIds, "objectid", out pdictObjects);
             InterviewHandlersToBackup = AddToBackup(InterviewHandlersToBackup, pdictObjects);
         }
-        void CheckForDependencies_SearchSpace(Dictionary<string, string> pPartiitonobjectid, string pTenantName)
+        void CheckForDependencies_SearchSpace(Dictionary<string, string> pPartitionObjectIds, string pTenantName)
         {
             Logger.Log("[debug] Entering CheckForDependencies_SearchSpace on ConnectionTenantBackup.cs");
             string query = @"SELECT * FROM vw_SearchSpaceMember WHERE partitionobjectid='{0}'";
             Dictionary<string, string> pdictObjects;
-            PullReferencesFromDependencyQuery(query, pTenantName, pPartiitonobjectid, "SearchSpaceObjectId", out pdictObjects);
+            PullReferencesFromDependencyQuery(query, pTenantName, pPartitionObjectIds, "SearchSpaceObjectId", out pdictObjects);
             SearchSpaceToBackup = AddToBackup(SearchSpaceToBackup, pdictObjects);
         }
 
-        void CheckForDependencies_Schedule(Dictionary<string, string> pschedulesetobjectid, string pTenantName)
+        void CheckForDependencies_Schedule(Dictionary<string, string> pScheduleSetObjectIds, string pTenantName)
         {
             Logger.Log("[debug] Entering CheckForDependencies_Schedule on ConnectionTenantBackup.cs");
             string query = @"SELECT * FROM vw_schedulesetmembermap WHERE schedulesetobjectid='{0}'";
             Dictionary<string, string> pdictObjects;
-            PullReferencesFromDependencyQuery(query, pTenantName, pschedulesetobjectid, "scheduleobjectid", out pdictObjects);
+            PullReferencesFromDependencyQuery(query, pTenantName, pScheduleSetObjectIds, "scheduleobjectid", out pdictObjects);
             ScheduleToBackup = AddToBackup(ScheduleToBackup, pdictObjects);
         }
 

@@ -380,7 +380,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                 else if (GlobalItems.BackupMode == COBRASBackupType.TenantBackup)
                 {
                     tenant = new ConnectionTenantBackup(pTargetDatabase, server, UpdateProgress);
-                    tenant.AddTennatToBackup(_tenants);
+                    tenant.AddTenantsToBackup(_tenants);
                     functions.TenantBackupFunctions = tenant;
                 }
                 if (!CommandLineHas("/JustMessages"))
