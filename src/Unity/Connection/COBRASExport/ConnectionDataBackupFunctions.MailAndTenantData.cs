@@ -133,33 +133,33 @@ namespace Calranex.Unity.Connection.COBRASExport
                 {
                     query = string.Format("SELECT * FROM vw_CredentialPolicy WHERE ObjectId='{0}' or ObjectId='{1}' ", dataReader["PWcredentialpolicyid"].ToString().Replace("'", "''"), dataReader["Webcredentialpolicyid"].ToString().Replace("'", "''"));
                     
-                    OdbcDataReader dataReader2 = null;
-                    DbFetchResult fetchResult2 = _connectionServer.DatabaseFunctions.FillDataReader(query, out dataReader2);
-                    if (!fetchResult2.Successful)
+                    OdbcDataReader policyReader = null;
+                    DbFetchResult policyFetchResult = _connectionServer.DatabaseFunctions.FillDataReader(query, out policyReader);
+                    if (!policyFetchResult.Successful)
                     {
-                        Logger.Log("(error) fetching membership data for list in ExportCredentialPolicy() on ConnectionDataBackupFunctions.cs:" + fetchResult2.ToString());
+                        Logger.Log("(error) fetching membership data for list in ExportCredentialPolicy() on ConnectionDataBackupFunctions.cs:" + policyFetchResult.ToString());
                         break;
                     }
-                    while (dataReader2.Read())
+                    while (policyReader.Read())
                     {
                         _accessDatabaseHelper.ClearValues();
 
-                        _accessDatabaseHelper.AddValue("DisplayName", dataReader2["DisplayName"]);
-                        _accessDatabaseHelper.AddValue("ExpiryWarningDays", dataReader2["ExpiryWarningDays"]);
-                        _accessDatabaseHelper.AddValue("LocationObjectId", dataReader2["LocationObjectId"]);
-                        _accessDatabaseHelper.AddValue("ObjectId", dataReader2["ObjectId"]);
-                        _accessDatabaseHelper.AddValue("TrivialCredChecking", dataReader2["TrivialCredChecking"]);
-                        _accessDatabaseHelper.AddValue("HackResetTime", dataReader2["HackResetTime"]);
-                        _accessDatabaseHelper.AddValue("LockoutDuration", dataReader2["LockoutDuration"]);
-                        _accessDatabaseHelper.AddValue("MaxDays", dataReader2["MaxDays"]);
-                        _accessDatabaseHelper.AddValue("MaxHacks", dataReader2["MaxHacks"]);
-                        _accessDatabaseHelper.AddValue("MinDuration", dataReader2["MinDuration"]);
-                        _accessDatabaseHelper.AddValue("MinLength", dataReader2["MinLength"]);
-                        _accessDatabaseHelper.AddValue("PrevCredCount", dataReader2["PrevCredCount"]);
+                        _accessDatabaseHelper.AddValue("DisplayName", policyReader["DisplayName"]);
+                        _accessDatabaseHelper.AddValue("ExpiryWarningDays", policyReader["ExpiryWarningDays"]);
+                        _accessDatabaseHelper.AddValue("LocationObjectId", policyReader["LocationObjectId"]);
+                        _accessDatabaseHelper.AddValue("ObjectId", policyReader["ObjectId"]);
+                        _accessDatabaseHelper.AddValue("TrivialCredChecking", policyReader["TrivialCredChecking"]);
+                        _accessDatabaseHelper.AddValue("HackResetTime", policyReader["HackResetTime"]);
+                        _accessDatabaseHelper.AddValue("LockoutDuration", policyReader["LockoutDuration"]);
+                        _accessDatabaseHelper.AddValue("MaxDays", policyReader["MaxDays"]);
+                        _accessDatabaseHelper.AddValue("MaxHacks", policyReader["MaxHacks"]);
+                        _accessDatabaseHelper.AddValue("MinDuration", policyReader["MinDuration"]);
+                        _accessDatabaseHelper.AddValue("MinLength", policyReader["MinLength"]);
+                        _accessDatabaseHelper.AddValue("PrevCredCount", policyReader["PrevCredCount"]);
                         if (_connectionServer.IsConnectionVersionAtLeast(10, 0, 0, 137, 0))
                         {
-                            _accessDatabaseHelper.AddValue("ExpiryWarningInterval", dataReader2["ExpiryWarningInterval"]);
-                            _accessDatabaseHelper.AddValue("WarningFlag", dataReader2["WarningFlag"]);
+                            _accessDatabaseHelper.AddValue("ExpiryWarningInterval", policyReader["ExpiryWarningInterval"]);
+                            _accessDatabaseHelper.AddValue("WarningFlag", policyReader["WarningFlag"]);
                         }
 
                         if (!_accessDatabaseHelper.CommitValues(
@@ -167,12 +167,12 @@ namespace Calranex.Unity.Connection.COBRASExport
                                 ""))
                         {
                             Logger.Log("(error) Adding CredentialPolicy to AccessMDB file in ExportCredentialPolicy on ConnectionDataBackupFunctions.cs");
-                            dataReader2.Close();
+                            policyReader.Close();
                             dataReader.Dispose();
                             return;
                         }
                     }
-                    dataReader2.Close();
+                    policyReader.Close();
                 }
             }
             dataReader.Dispose();
@@ -193,10 +193,10 @@ namespace Calranex.Unity.Connection.COBRASExport
             OdbcDataReader dataReader = null;
             HashSet<string> restrictionTableIds = new HashSet<string>();
             //RestrictionTables
-            foreach (KeyValuePair<string, string> RestrictionTables in TenantBackupFunctions.CosId)
+            foreach (KeyValuePair<string, string> cos in TenantBackupFunctions.CosId)
             {
                 string query = string.Format("SELECT vw_RestrictionTable.* FROM vw_RestrictionTable INNER JOIN vw_cos ON vw_RestrictionTable.objectid=vw_cos.FaxRestrictionObjectId " +
-                    " or vw_RestrictionTable.objectid=vw_cos.OutcallRestrictionObjectId or vw_RestrictionTable.objectid=vw_cos.XferRestrictionObjectId where vw_cos.objectid='{0}'", RestrictionTables.Key.Replace("'", "''"));
+                    " or vw_RestrictionTable.objectid=vw_cos.OutcallRestrictionObjectId or vw_RestrictionTable.objectid=vw_cos.XferRestrictionObjectId where vw_cos.objectid='{0}'", cos.Key.Replace("'", "''"));
 
                 DbFetchResult fetchResult = _connectionServer.DatabaseFunctions.FillDataReader(query, out dataReader, true);
 
@@ -226,12 +226,12 @@ namespace Calranex.Unity.Connection.COBRASExport
                 }
                 dataReader.Close();
             }//RestrictionPatterns
-           string query1 = "select Blocked, NumberPattern, SequenceNumber, RestrictionTableObjectID FROM vw_RestrictionPattern";
-            DbFetchResult fetchResult1 = _connectionServer.DatabaseFunctions.FillDataReader(query1, out dataReader, true);
+           string patternQuery = "select Blocked, NumberPattern, SequenceNumber, RestrictionTableObjectID FROM vw_RestrictionPattern";
+            DbFetchResult patternFetchResult = _connectionServer.DatabaseFunctions.FillDataReader(patternQuery, out dataReader, true);
 
-            if (!fetchResult1.Successful)
+            if (!patternFetchResult.Successful)
             {
-                Logger.Log("(error) fetching data in ExportRestrictionTables on connectionDataBackupFunctions.cs:\n" + fetchResult1.ToString());
+                Logger.Log("(error) fetching data in ExportRestrictionTables on connectionDataBackupFunctions.cs:\n" + patternFetchResult.ToString());
 
             }
             else
@@ -283,28 +283,28 @@ namespace Calranex.Unity.Connection.COBRASExport
                 while (dataReader.Read())
                 {
                      query = string.Format("SELECT ObjectID, DisplayName FROM vw_MailboxStoreMap WHERE ObjectId='{0}' ", dataReader["MailStoreObjectID"].ToString().Replace("'", "''"));
-                    OdbcDataReader dataReader2 = null;
-                    DbFetchResult fetchResult2 = _connectionServer.DatabaseFunctions.FillDataReader(query, out dataReader2);
-                    if (!fetchResult2.Successful)
+                    OdbcDataReader mailStoreReader = null;
+                    DbFetchResult mailStoreFetchResult = _connectionServer.DatabaseFunctions.FillDataReader(query, out mailStoreReader);
+                    if (!mailStoreFetchResult.Successful)
                     {
-                        Logger.Log("(error) fetching data in ExportMailServerData on connectionDataBackupFunctions.cs:\n" + fetchResult2.ToString());
+                        Logger.Log("(error) fetching data in ExportMailServerData on connectionDataBackupFunctions.cs:\n" + mailStoreFetchResult.ToString());
                         break;
                     }
-                    while (dataReader2.Read())
+                    while (mailStoreReader.Read())
                     {
                         _accessDatabaseHelper.ClearValues();
 
-                        _accessDatabaseHelper.AddValue("ObjectID", dataReader2["ObjectID"]);
-                        _accessDatabaseHelper.AddValue("DisplayName", dataReader2["DisplayName"]);
+                        _accessDatabaseHelper.AddValue("ObjectID", mailStoreReader["ObjectID"]);
+                        _accessDatabaseHelper.AddValue("DisplayName", mailStoreReader["DisplayName"]);
                         if (!_accessDatabaseHelper.CommitValues("CUC_Mailstores", ""))
                         {
                             Logger.Log("(error) Adding data to AccessMDB file in ExportMailServerData on ConnectionDataBackupFunctions.cs");
-                            dataReader2.Close();
+                            mailStoreReader.Close();
                             dataReader.Dispose();
                             return;
                         }
                     }
-                    dataReader2.Close();
+                    mailStoreReader.Close();
                 }
             }
             dataReader.Dispose();
@@ -314,7 +314,7 @@ namespace Calranex.Unity.Connection.COBRASExport
         {
             Logger.Log("[debug] Entering ExportTenantspecificAlternateName in ConnectionDataBackupFunctions.cs", true, false, false, true);
             string additionalInfo;
-            Dictionary<string, string> DlSubscriber = new Dictionary<string, string>();
+            Dictionary<string, string> publicListAliases = new Dictionary<string, string>();
             string query = "SELECT alias,objectid FROM PublicDistributionLists";
 
             OleDbDataReader dataReader = null;
@@ -329,7 +329,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 while (dataReader.Read())
                 {
-                    DlSubscriber.Add(dataReader["Objectid"].ToString(), dataReader["Alias"].ToString());
+                    publicListAliases.Add(dataReader["Objectid"].ToString(), dataReader["Alias"].ToString());
                 }
             }
             try
@@ -340,27 +340,27 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 Logger.Log("(warning) failed to dispose of data reader for Public distribution list in ExportTenantspecificAlternateName :" + e.Message);
             }
-            Dictionary<string, string> PrivateDlSubscriber = new Dictionary<string, string>();
+            Dictionary<string, string> privateListAliases = new Dictionary<string, string>();
              query = "SELECT alias,objectid FROM PrivateLists";
 
-            OleDbDataReader dataReader1 = null;
+            OleDbDataReader privateListReader = null;
 
-            AccessDbFetchResult fetchResult1 = _accessDatabaseHelper.FillDataReader(query, out dataReader1);
-            if (!fetchResult1.Successful)
+            AccessDbFetchResult privateListFetchResult = _accessDatabaseHelper.FillDataReader(query, out privateListReader);
+            if (!privateListFetchResult.Successful)
             {
-                Logger.Log("(error) fetching MailStoreObjectID information from access database table calle dSubscribers" + fetchResult1.ToString());
+                Logger.Log("(error) fetching MailStoreObjectID information from access database table calle dSubscribers" + privateListFetchResult.ToString());
                 return;
             }
             else
             {
-                while (dataReader1.Read())
+                while (privateListReader.Read())
                 {
-                    PrivateDlSubscriber.Add(dataReader1["Objectid"].ToString(), dataReader1["Alias"].ToString());
+                    privateListAliases.Add(privateListReader["Objectid"].ToString(), privateListReader["Alias"].ToString());
                 }
             }
             try
             {
-                dataReader1.Dispose();
+                privateListReader.Dispose();
             }
             catch (Exception e)
             {
@@ -374,33 +374,33 @@ namespace Calranex.Unity.Connection.COBRASExport
 
             Logger.Log("    Exporting alternate name data ");
 
-            int totalSubscribers = _connectionServer.DatabaseFunctions.GetCount("SELECT COUNT(*) FROM vw_AlternateName WHERE GlobalUserObjectID IS NOT NULL OR DistributionListObjectID IS NOT NULL OR PersonalGroupObjectID IS NOT NULL");
+            int totalAlternateNames = _connectionServer.DatabaseFunctions.GetCount("SELECT COUNT(*) FROM vw_AlternateName WHERE GlobalUserObjectID IS NOT NULL OR DistributionListObjectID IS NOT NULL OR PersonalGroupObjectID IS NOT NULL");
             Int32 iAlternateName = 0;
 
-            Logger.Log(string.Format("    Exporting {0} alternate names", totalSubscribers));
+            Logger.Log(string.Format("    Exporting {0} alternate names", totalAlternateNames));
 
-            OdbcDataReader dataReader2 = null;
-            DbFetchResult fetchResult2 = _connectionServer.DatabaseFunctions.FillDataReader("SELECT FirstName, LastName, GlobalUserObjectID, DistributionListObjectID,PersonalGroupObjectID " +
-                "FROM vw_AlternateName WHERE GlobalUserObjectID IS NOT NULL OR DistributionListObjectID IS NOT NULL OR PersonalGroupObjectID IS NOT NULL", out dataReader2);
-            if (!fetchResult2.Successful)
+            OdbcDataReader alternateNameReader = null;
+            DbFetchResult alternateNameFetchResult = _connectionServer.DatabaseFunctions.FillDataReader("SELECT FirstName, LastName, GlobalUserObjectID, DistributionListObjectID,PersonalGroupObjectID " +
+                "FROM vw_AlternateName WHERE GlobalUserObjectID IS NOT NULL OR DistributionListObjectID IS NOT NULL OR PersonalGroupObjectID IS NOT NULL", out alternateNameReader);
+            if (!alternateNameFetchResult.Successful)
             {
-                Logger.Log("(error) fetching data in ExportTenantspecificAlternateName on connectionDataBackupFunctions.cs:\n" + fetchResult2.ToString());
+                Logger.Log("(error) fetching data in ExportTenantspecificAlternateName on connectionDataBackupFunctions.cs:\n" + alternateNameFetchResult.ToString());
                 return;
             }
             else
             {
-                while (dataReader2.Read())
+                while (alternateNameReader.Read())
 
                 {
-                    if (TenantBackupFunctions.SubscribersToBackup_ByUser.ContainsKey(dataReader2["GlobalUserObjectID"].ToString()) | PrivateDlSubscriber.ContainsKey(dataReader2["PersonalGroupObjectID"].ToString()) | DlSubscriber.ContainsKey(dataReader2["DistributionListObjectID"].ToString()))
+                    if (TenantBackupFunctions.SubscribersToBackup_ByUser.ContainsKey(alternateNameReader["GlobalUserObjectID"].ToString()) | privateListAliases.ContainsKey(alternateNameReader["PersonalGroupObjectID"].ToString()) | publicListAliases.ContainsKey(alternateNameReader["DistributionListObjectID"].ToString()))
                     {
                         iAlternateName++;
                         if (_progressDisplayUpdate != null)
                         {
-                            _progressDisplayUpdate("", iAlternateName, totalSubscribers);
+                            _progressDisplayUpdate("", iAlternateName, totalAlternateNames);
                         }
 
-                        AddAlternateNameDataToMdbFile(dataReader2);
+                        AddAlternateNameDataToMdbFile(alternateNameReader);
                         if (CancelationRequested())
                         {
                             break;
@@ -410,7 +410,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             }
             try
             {
-                dataReader2.Close();
+                alternateNameReader.Close();
             }
             catch (Exception e)
             {
