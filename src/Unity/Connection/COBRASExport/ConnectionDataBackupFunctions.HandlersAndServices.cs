@@ -50,12 +50,12 @@ namespace Calranex.Unity.Connection.COBRASExport
                 return;
             }
 
-            var ObjectIdField = $"ObjectId='{pInterviewHandlerReader["ObjectID"]}'";
+            var WhereClause = $"ObjectId='{pInterviewHandlerReader["ObjectID"]}'";
 
             _streamFilesFunctions.AddStreamToDownload(StreamObjectType.VoiceName, "Voice Name",
                     UnityObjectType.InterviewHandler,
             pInterviewHandlerReader["DisplayName"].ToString(),
-            ObjectIdField,
+            WhereClause,
             "Interviewers", "VoiceName", pInterviewHandlerReader["VoiceName"].ToString());
             Logger.Log("    Voice name added to the queue for download:." + pInterviewHandlerReader["VoiceName"]);
         }
@@ -100,12 +100,12 @@ namespace Calranex.Unity.Connection.COBRASExport
                 else
                 {
 
-                    var ObjectIdField = $"ParentObjectId='{Dr["InterviewHandlerObjectID"]}' AND Alias='{Dr["QuestionNumber"]}'";
+                    var WhereClause = $"ParentObjectId='{Dr["InterviewHandlerObjectID"]}' AND Alias='{Dr["QuestionNumber"]}'";
 
                     _streamFilesFunctions.AddStreamToDownload(StreamObjectType.InterviewHandlerQuestion, "Interviewer Question #" + Dr["QuestionNumber"],
                         UnityObjectType.InterviewHandler,
                         pInterviewerDisplayName,
-                        ObjectIdField,
+                        WhereClause,
                         "InterviewQuestions", "Stream", Dr["VoiceFile"].ToString());
                     Logger.Log("    Interviewer question added to the queue for download:." + Dr["VoiceFile"]);
                 }
@@ -202,27 +202,27 @@ namespace Calranex.Unity.Connection.COBRASExport
                 _accessDatabaseHelper.AddValue("ExitAction", pDirectoryHandlerReader["Exit_Action"].ToString());
                 _accessDatabaseHelper.AddValue("ExitConversation", pDirectoryHandlerReader["Exit_TargetConversation"].ToString());
                 _accessDatabaseHelper.AddValue("ExitObjectID", pDirectoryHandlerReader["Exit_TargetHandlerObjectID"].ToString());
-                var ExitObjectType = GetObjectIDType(pDirectoryHandlerReader["Exit_Action"] as short?,
+                var TargetObjectType = GetObjectIDType(pDirectoryHandlerReader["Exit_Action"] as short?,
                     pDirectoryHandlerReader["Exit_TargetConversation"].ToString());
-                _accessDatabaseHelper.AddValue("ExitObjectIDType", ExitObjectType);
+                _accessDatabaseHelper.AddValue("ExitObjectIDType", TargetObjectType);
                 _accessDatabaseHelper.AddValue("NoInputAction", pDirectoryHandlerReader["NoInput_Action"].ToString());
                 _accessDatabaseHelper.AddValue("NoInputConversation", pDirectoryHandlerReader["NoInput_TargetConversation"].ToString());
                 _accessDatabaseHelper.AddValue("NoInputObjectID", pDirectoryHandlerReader["NoInput_TargetHandlerObjectID"].ToString());
-                ExitObjectType = GetObjectIDType(pDirectoryHandlerReader["NoInput_Action"] as short?,
+                TargetObjectType = GetObjectIDType(pDirectoryHandlerReader["NoInput_Action"] as short?,
                     pDirectoryHandlerReader["NoInput_TargetConversation"].ToString());
-                _accessDatabaseHelper.AddValue("NoInputObjectIDType", ExitObjectType);
+                _accessDatabaseHelper.AddValue("NoInputObjectIDType", TargetObjectType);
                 _accessDatabaseHelper.AddValue("NoSelectionAction", pDirectoryHandlerReader["NoSelection_Action"].ToString());
                 _accessDatabaseHelper.AddValue("NoSelectionConversation", pDirectoryHandlerReader["NoSelection_TargetConversation"].ToString());
                 _accessDatabaseHelper.AddValue("NoSelectionObjectID", pDirectoryHandlerReader["NoSelection_TargetHandlerObjectID"].ToString());
-                ExitObjectType = GetObjectIDType(pDirectoryHandlerReader["NoSelection_Action"] as short?,
+                TargetObjectType = GetObjectIDType(pDirectoryHandlerReader["NoSelection_Action"] as short?,
                     pDirectoryHandlerReader["NoSelection_TargetConversation"].ToString());
-                _accessDatabaseHelper.AddValue("NoSelectionObjectIDType", ExitObjectType);
+                _accessDatabaseHelper.AddValue("NoSelectionObjectIDType", TargetObjectType);
                 _accessDatabaseHelper.AddValue("ZeroAction", pDirectoryHandlerReader["Zero_Action"].ToString());
                 _accessDatabaseHelper.AddValue("ZeroConversation", pDirectoryHandlerReader["Zero_TargetConversation"].ToString());
                 _accessDatabaseHelper.AddValue("ZeroObjectID", pDirectoryHandlerReader["Zero_TargetHandlerObjectID"].ToString());
-                ExitObjectType = GetObjectIDType(pDirectoryHandlerReader["Zero_Action"] as short?,
+                TargetObjectType = GetObjectIDType(pDirectoryHandlerReader["Zero_Action"] as short?,
                     pDirectoryHandlerReader["Zero_TargetConversation"].ToString());
-                _accessDatabaseHelper.AddValue("ZeroObjectIDType", ExitObjectType);
+                _accessDatabaseHelper.AddValue("ZeroObjectIDType", TargetObjectType);
                 if (_connectionServer.IsConnectionVersionAtLeast(8, 0, 0))
                 {
                     _accessDatabaseHelper.AddValue("UseCustomGreeting", pDirectoryHandlerReader["UseCustomGreeting"].ToString());
@@ -247,11 +247,11 @@ namespace Calranex.Unity.Connection.COBRASExport
                 return;
             }
 
-            var ObjectIdField = $"ObjectId='{pDirectoryHandlerReader["ObjectID"]}'";
+            var WhereClause = $"ObjectId='{pDirectoryHandlerReader["ObjectID"]}'";
 
             _streamFilesFunctions.AddStreamToDownload(StreamObjectType.VoiceName, "Voice Name",
                 UnityObjectType.NameLookupHandler, pDirectoryHandlerReader["DisplayName"].ToString(),
-                ObjectIdField,
+                WhereClause,
                 "NameLookupHandlers", "VoiceName", pDirectoryHandlerReader["VoiceName"].ToString());
             Logger.Log("    Voice name added to the queue for download: " + pDirectoryHandlerReader["VoiceName"]);
         }
@@ -299,12 +299,12 @@ namespace Calranex.Unity.Connection.COBRASExport
                             return;
                         }
 
-                        var ObjectIdField = $"index={AutoIncField}";
+                        var WhereClause = $"index={AutoIncField}";
 
                         _streamFilesFunctions.AddStreamToDownload(StreamObjectType.NameLookupHandlerGreeting, "Name lookup handler custom greeting",
                          UnityObjectType.NameLookupHandler,
                          pDirectoryHandlerDisplayName,
-                         ObjectIdField,
+                         WhereClause,
                          "CUC_DirectoryHandlerGreetings", "Greeting", Dr["streamfile"].ToString());
                         Logger.Log("    Name lookup handler custom greeting added to the queue for download:." + Dr["streamfile"]);
                     }
@@ -318,9 +318,9 @@ namespace Calranex.Unity.Connection.COBRASExport
         internal void ExportPublicDistributionListMembership()
         {
             Logger.Log("[debug] Entering ExportPublicDistributionListMembership in ConnectionDataBackupFunctions.cs", true, false, false, true);
-            var dteExportPublicDistributionListMembers = default(OleDbDataReader);
+            OleDbDataReader dtePublicDistributionLists;
             var SqlQuery = "SELECT * FROM PublicDistributionLists";
-            var dbFetchResult = _accessDatabaseHelper.FillDataReader(SqlQuery, out dteExportPublicDistributionListMembers);
+            var dbFetchResult = _accessDatabaseHelper.FillDataReader(SqlQuery, out dtePublicDistributionLists);
 
             if (!dbFetchResult.Successful)
             {
@@ -329,18 +329,18 @@ namespace Calranex.Unity.Connection.COBRASExport
                 return;
             }
 
-            while (dteExportPublicDistributionListMembers.Read())
+            while (dtePublicDistributionLists.Read())
             {
-                Logger.Log("    Processing membership for list: " + dteExportPublicDistributionListMembers["Alias"], true, true);
+                Logger.Log("    Processing membership for list: " + dtePublicDistributionLists["Alias"], true, true);
                 SqlQuery = "SELECT * FROM vw_DistributionListMember WHERE DistributionListObjectID=?";
                 OdbcDataReader odrDistributionListMembership;
-                var dbFetchResult1 = _connectionServer.DatabaseFunctions.FillDataReader(SqlQuery,
+                var membershipFetchResult = _connectionServer.DatabaseFunctions.FillDataReader(SqlQuery,
                     out odrDistributionListMembership, false,
-                    dteExportPublicDistributionListMembers["ObjectId"].ToString());
+                    dtePublicDistributionLists["ObjectId"].ToString());
 
-                if (!dbFetchResult1.Successful)
+                if (!membershipFetchResult.Successful)
                 {
-                    Logger.Log("(error) fetching membership data for list:" + dbFetchResult1, true, true);
+                    Logger.Log("(error) fetching membership data for list:" + membershipFetchResult, true, true);
                     break;
                 }
 
@@ -368,7 +368,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                                 "(error) Adding handler to AccessMDB file in ExportPublicDistributionListMembership on ConnectionDataBackupFunctions.cs",
                                 true, true);
                             odrDistributionListMembership.Close();
-                            dteExportPublicDistributionListMembers.Dispose();
+                            dtePublicDistributionLists.Dispose();
                             return;
                         }
                     }
@@ -377,7 +377,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             }
 
             //clean up OLEDBReader
-            dteExportPublicDistributionListMembers.Dispose();
+            dtePublicDistributionLists.Dispose();
         }
         #endregion
 
