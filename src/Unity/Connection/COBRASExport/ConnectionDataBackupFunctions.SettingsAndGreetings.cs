@@ -42,9 +42,9 @@ namespace Calranex.Unity.Connection.COBRASExport
             Logger.Log("    Exporting alternate extension conversation overrides");
 
             var lSql = "SELECT COUNT(*) FROM vw_devicecustomconvsetting_override";
-            var lRowsUpdated = _connectionServer.DatabaseFunctions.GetCount(lSql);
+            var lTotalRows = _connectionServer.DatabaseFunctions.GetCount(lSql);
             var reportIndex = 0;
-            Logger.Log($"    Exporting {lRowsUpdated} conversation ovrrides");
+            Logger.Log($"    Exporting {lTotalRows} conversation ovrrides");
 
             lSql = "SELECT * FROM vw_devicecustomconvsetting_override";
             var lFetchResult = _connectionServer.DatabaseFunctions.FillDataReader(lSql, out var lDataReader);
@@ -64,7 +64,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                      TenantBackupFunctions.SubscribersToBackup_ByUser.ContainsKey(lDataReader["SubscriberObjectID"]
                          .ToString())))
                 {
-                    _progressDisplayUpdate?.Invoke("", reportIndex, lRowsUpdated);
+                    _progressDisplayUpdate?.Invoke("", reportIndex, lTotalRows);
                     AddAlternateExtensionConversationOverrideDataToMdbFile(lDataReader);
                 }
             }
@@ -125,9 +125,9 @@ namespace Calranex.Unity.Connection.COBRASExport
             Logger.Log("    Exporting SMTP proxy addresses");
 
             var lSql = "SELECT COUNT(*) FROM vw_SMTPProxyAddress INNER JOIN vw_subscriber ON vw_smtpproxyaddress.object_globaluserobjectid=vw_subscriber.objectid";
-            var lRowsUpdated = _connectionServer.DatabaseFunctions.GetCount(lSql);
+            var lTotalRows = _connectionServer.DatabaseFunctions.GetCount(lSql);
             var reportIndex = 0;
-            Logger.Log($"    Exporting {lRowsUpdated} SMTP proxies");
+            Logger.Log($"    Exporting {lTotalRows} SMTP proxies");
 
             lSql = "SELECT vw_SMTPProxyAddress.object_globaluserobjectid, vw_SMTPProxyAddress.smtpaddress FROM vw_SMTPProxyAddress INNER JOIN vw_subscriber ON vw_smtpproxyaddress.object_globaluserobjectid=vw_subscriber.objectid";
             var lFetchResult = _connectionServer.DatabaseFunctions.FillDataReader(lSql, out var lDataReader);
@@ -147,7 +147,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                      TenantBackupFunctions.SubscribersToBackup_ByUser.ContainsKey(lDataReader["object_globaluserobjectid"]
                          .ToString())))
                 {
-                    _progressDisplayUpdate?.Invoke("", reportIndex, lRowsUpdated);
+                    _progressDisplayUpdate?.Invoke("", reportIndex, lTotalRows);
                     AddSmtpProxyAddressDataToMdbFile(lDataReader);
                 }
             }
@@ -287,7 +287,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             }
 
             var lSql = "SELECT COUNT(*) " + lFrom;
-            var lRowsUpdated = _connectionServer.DatabaseFunctions.GetCount(lSql);
+            var lTotalRows = _connectionServer.DatabaseFunctions.GetCount(lSql);
             var reportIndex = 0;
 
             lSql = "SELECT vw_GreetingStreamFile.*, vw_CallHandler.IsPrimary, vw_CallHandler.DisplayName " + lFrom;
@@ -312,7 +312,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                 {
                     Logger.Log(
                         $"        Adding stream to queue for {lDataReader["GreetingType"]} greeting on call handler [{lDataReader["DisplayName"]}] [language={lDataReader["LanguageCode"]}]", true, false);
-                    _progressDisplayUpdate?.Invoke("", reportIndex, lRowsUpdated);
+                    _progressDisplayUpdate?.Invoke("", reportIndex, lTotalRows);
 
                     if (lDataReader["StreamFile"].ToString().Length == 0)
                     {
@@ -345,9 +345,8 @@ namespace Calranex.Unity.Connection.COBRASExport
 
         private int AddGreetingStreamRow(string pCallHandlerObjectId, string pGreetingType, int pLanguageCode, string pStreamName)
         {
-            var lIndex = _accessDatabaseHelper.AddSingleRowToAccessTable("INSERT INTO CUC_GreetingStreams (CallHandlerObjectId, GreetingType, LanguageCode, StreamName)",
-                                                                         pCallHandlerObjectId, pGreetingType, pLanguageCode, pStreamName);
-            return lIndex;
+            return _accessDatabaseHelper.AddSingleRowToAccessTable("INSERT INTO CUC_GreetingStreams (CallHandlerObjectId, GreetingType, LanguageCode, StreamName)",
+                                                                   pCallHandlerObjectId, pGreetingType, pLanguageCode, pStreamName);
         }
 
         public void StartStreamFileDownloads()
@@ -449,7 +448,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             var lFetchResult = _connectionServer.DatabaseFunctions.FillDataReader(lSql, out var lDataReader);
             if (!lFetchResult.Successful)
             {
-                Logger.Log($"(error) fetching video service in BackupVideoService on connectionDataBackupFunctions.cs:\n" + lFetchResult);
+                Logger.Log("(error) fetching video service in BackupVideoService on connectionDataBackupFunctions.cs:\n" + lFetchResult);
             }
             else while (lDataReader.Read())
             {
