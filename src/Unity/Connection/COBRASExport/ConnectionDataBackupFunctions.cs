@@ -480,10 +480,10 @@ namespace Calranex.Unity.Connection.COBRASExport {
             const String vCountQuery =
                 "SELECT COUNT(*) FROM vw_NameSearchWeight WHERE Target_GlobalUserObjectID IS NOT NULL" +
                 " OR Target_DistributionListObjectID IS NOT NULL";
-            Int32 vTotalDevicesToExport = _connectionServer.DatabaseFunctions.GetCount(vCountQuery);
-            Int32 vDevicesExportedCount = 0;
+            Int32 vTotalWeightsToExport = _connectionServer.DatabaseFunctions.GetCount(vCountQuery);
+            Int32 vWeightsExportedCount = 0;
 
-            Calranex.Utility.Logger.Log("    Exporting " + vTotalDevicesToExport + " name weights");
+            Calranex.Utility.Logger.Log("    Exporting " + vTotalWeightsToExport + " name weights");
 
             const String vExportDataQuery =
                 "SELECT SubscriberObjectID, Target_DistributionListObjectID, Target_GlobalUserObjectID," +
@@ -500,7 +500,7 @@ namespace Calranex.Unity.Connection.COBRASExport {
             }
 
             while (vResult.Successful && vDataReader.Read()) {
-                vDevicesExportedCount++;
+                vWeightsExportedCount++;
                 if (GlobalItems.BackupMode == COBRASBackupType.FullBackup
                     || ((GlobalItems.BackupMode == COBRASBackupType.LimitedBackupMode
                          || GlobalItems.BackupMode == COBRASBackupType.HotMode)
@@ -510,7 +510,7 @@ namespace Calranex.Unity.Connection.COBRASExport {
                         && TenantBackupFunctions.SubscribersToBackup_ByUser.ContainsKey(
                             vDataReader["SubscriberObjectID"].ToString()))) {
                     if (_progressDisplayUpdate != null) {
-                        _progressDisplayUpdate("", vDevicesExportedCount, vTotalDevicesToExport);
+                        _progressDisplayUpdate("", vWeightsExportedCount, vTotalWeightsToExport);
                     }
                     AddNameWeightDataToMdbFile(vDataReader);
                 }
