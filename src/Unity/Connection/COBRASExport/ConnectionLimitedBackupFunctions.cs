@@ -18,16 +18,16 @@ namespace Calranex.Unity.Connection.COBRASExport
 
         internal ConnectionLimitedBackupFunctions(string pPathToBackupTargetFile, ConnectionServer pConnectionServer, Action<string, int, int> pProgressUpdateFunction)
         {
-            Logger.Log("[debug] Entering ConnectionLimitedBackupFunctions constructor", true, true, false, true, false, false, false);
+            Logger.Log("[debug] Entering ConnectionLimitedBackupFunctions constructor", true, true, false, true);
             this._connectionServer = pConnectionServer;
             if ((pConnectionServer == null) || (pConnectionServer.DatabaseConnectionStatus != ConnectionStatus.Connected))
             {
-                Logger.Log("(error) Connection server parameter passed to ConnectionLimitedBackupFunctions creation not attached.", true, true, false, false, false, false, false);
+                Logger.Log("(error) Connection server parameter passed to ConnectionLimitedBackupFunctions creation not attached.");
                 throw new ArgumentException("Connection server parameter passed to ConnectionLimitedBackupFunctions creation not attached.");
             }
             if (string.IsNullOrEmpty(pPathToBackupTargetFile) || !File.Exists(pPathToBackupTargetFile))
             {
-                Logger.Log("(error) Path to database passed to ConnectionLimitedBackupFunctions creation not valid:" + pPathToBackupTargetFile, true, true, false, false, false, false, false);
+                Logger.Log("(error) Path to database passed to ConnectionLimitedBackupFunctions creation not valid:" + pPathToBackupTargetFile);
                 throw new ArgumentException("Path to database passed to ConnectionLimitedBackupFunctions creation not valid:" + pPathToBackupTargetFile);
             }
             this._accessConnection = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + pPathToBackupTargetFile);
@@ -37,12 +37,12 @@ namespace Calranex.Unity.Connection.COBRASExport
             }
             catch (InvalidOperationException exception)
             {
-                Logger.Log("(error) Failed to open local settings MDB file in ConnectionLimitedBackupFunctions with an InvalidOperatonException:" + exception.Message, true, true, false, false, true, false, false);
+                Logger.Log("(error) Failed to open local settings MDB file in ConnectionLimitedBackupFunctions with an InvalidOperatonException:" + exception.Message, true, true, false, false, true);
                 throw;
             }
             catch (OleDbException exception)
             {
-                Logger.Log("(error) Failed to open local settings MDB file in ConnectionLimitedBackupFunctions:" + exception.Message, true, true, false, false, true, false, false);
+                Logger.Log("(error) Failed to open local settings MDB file in ConnectionLimitedBackupFunctions:" + exception.Message, true, true, false, false, true);
                 throw;
             }
             try
@@ -51,7 +51,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             }
             catch (Exception exception)
             {
-                Logger.Log("(error) creating AccessDatabaseHelper object in ConnectionLimitedBackupFunctions constructor:" + exception.Message, true, true, false, false, false, false, false);
+                Logger.Log("(error) creating AccessDatabaseHelper object in ConnectionLimitedBackupFunctions constructor:" + exception.Message);
                 throw;
             }
             this._progressDisplayUpdate = pProgressUpdateFunction;
@@ -59,12 +59,12 @@ namespace Calranex.Unity.Connection.COBRASExport
 
         private void AddReferenceToObjectsToBackup(string pObjectId, string pSubscriberObjectId, string pDisplayName, UnityObjectType pObjectType)
         {
-            Logger.Log("[debug] Entering AddReferenceToObjectsToBackup on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
+            Logger.Log("[debug] Entering AddReferenceToObjectsToBackup on ConnectionLimitedBackupFunctions.cs", true, true, false, true);
             int existingCount;
             AccessDbFetchResult result = this._accessDatabaseHelper.GetCount(string.Format("SELECT COUNT(*) FROM ObjectsToBackup WHERE ObjectId='{0}'", (pObjectId ?? string.Empty).Replace("'", "''")), out existingCount);
             if (!result.Successful)
             {
-                Logger.Log("(error) failure fetching count in AddREferenceToObjectsToBackup on ConnectionLimitedBackupFunctions.cs:" + result.ToString(), true, true, false, false, false, false, false);
+                Logger.Log("(error) failure fetching count in AddREferenceToObjectsToBackup on ConnectionLimitedBackupFunctions.cs:" + result.ToString());
             }
             else if (existingCount <= 0)
             {
@@ -76,7 +76,7 @@ namespace Calranex.Unity.Connection.COBRASExport
         {
             OleDbDataReader reader;
             Dictionary<string, LimitedBackupObject> dictionary = new Dictionary<string, LimitedBackupObject>();
-            Logger.Log("[debug] Entering BuildObjectsToBackupDictionary on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
+            Logger.Log("[debug] Entering BuildObjectsToBackupDictionary on ConnectionLimitedBackupFunctions.cs", true, true, false, true);
             switch (pObjectType)
             {
                 case UnityObjectType.Subscriber:
@@ -101,13 +101,13 @@ namespace Calranex.Unity.Connection.COBRASExport
                     break;
 
                 default:
-                    Logger.Log("(error) invalid object type encountered in BuildObjectsToBackupDictionary on ConnectionLimitedBackupFunctions.cs:" + pObjectType.ToString(), true, true, false, false, false, false, false);
+                    Logger.Log("(error) invalid object type encountered in BuildObjectsToBackupDictionary on ConnectionLimitedBackupFunctions.cs:" + pObjectType.ToString());
                     return;
             }
             AccessDbFetchResult result = this._accessDatabaseHelper.FillDataReader("SELECT * FROM ObjectsToBackup WHERE ObjectType=?", out reader, false, (int)pObjectType);
             if (!result.Successful)
             {
-                Logger.Log("(error) in BuildObjectsToBackupDictionary on ConnectionLimitedBackupFunctions.cs:" + result.ToString(), true, true, false, false, false, false, false);
+                Logger.Log("(error) in BuildObjectsToBackupDictionary on ConnectionLimitedBackupFunctions.cs:" + result.ToString());
             }
             else
             {
@@ -131,7 +131,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 
         private void CheckForDependencies_CallHandler(string pCallHandlerObjectId, string pSubscriberObjectId, string pDisplayName)
         {
-            Logger.Log("[debug] Entering CheckForDependencies_CallHandler on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
+            Logger.Log("[debug] Entering CheckForDependencies_CallHandler on ConnectionLimitedBackupFunctions.cs", true, true, false, true);
             pCallHandlerObjectId = (pCallHandlerObjectId ?? string.Empty).Replace("'", "''");
             StringBuilder builder = new StringBuilder();
             builder.Append("SELECT vw_handler.ObjectType,vw_handler.objectid, vw_handler.displayname FROM vw_MenuEntry inner join vw_handler  on vw_MenuEntry.TargetHandlerObjectID=vw_Handler.ObjectID  WHERE vw_MenuEntry.CallHandlerObjectid='" + pCallHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
@@ -153,7 +153,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 
         private void CheckForDependencies_InterviewHandler(string pInterviewHandlerObjectId, string pDisplayName)
         {
-            Logger.Log("[debug] Entering CheckForDependencies_InterviewHandler on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
+            Logger.Log("[debug] Entering CheckForDependencies_InterviewHandler on ConnectionLimitedBackupFunctions.cs", true, true, false, true);
             pInterviewHandlerObjectId = (pInterviewHandlerObjectId ?? string.Empty).Replace("'", "''");
             StringBuilder builder = new StringBuilder();
             builder.Append("SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_interviewhandler  on vw_handler.objectid=vw_interviewhandler.AfterMessage_TargetHandlerObjectid  WHERE vw_interviewhandler.objectid='" + pInterviewHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
@@ -164,7 +164,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 
         private void CheckForDependencies_NameLookupHandler(string pDirectoryHandlerObjectId, string pDisplayName)
         {
-            Logger.Log("[debug] Entering CheckForDependencies_NameLookupHandler on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
+            Logger.Log("[debug] Entering CheckForDependencies_NameLookupHandler on ConnectionLimitedBackupFunctions.cs", true, true, false, true);
             pDirectoryHandlerObjectId = (pDirectoryHandlerObjectId ?? string.Empty).Replace("'", "''");
             StringBuilder builder = new StringBuilder();
             builder.Append("SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_DirectoryHandler  on vw_handler.objectid=vw_DirectoryHandler.Exit_TargetHandlerObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
@@ -190,13 +190,13 @@ namespace Calranex.Unity.Connection.COBRASExport
         internal bool GatherDependencyInformation()
         {
             OleDbDataReader reader = null;
-            Logger.Log("[debug] Entering GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
+            Logger.Log("[debug] Entering GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs", true, true, false, true);
             try
             {
                 AccessDbFetchResult result = this._accessDatabaseHelper.FillDataReader("SELECT * FROM ObjectsToBackup WHERE selected=true", out reader, true);
                 if (!result.Successful)
                 {
-                    Logger.Log("(error) fetching from ObjectsToBackup in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs:" + result.ToString(), true, true, false, false, false, false, false);
+                    Logger.Log("(error) fetching from ObjectsToBackup in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs:" + result.ToString());
                     return false;
                 }
                 while (reader.Read())
@@ -204,7 +204,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                     int objectType;
                     if (!int.TryParse(reader["ObjectType"].ToString(), out objectType))
                     {
-                        Logger.Log("(error) fetching object type in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs", true, true, false, false, false, false, false);
+                        Logger.Log("(error) fetching object type in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs");
                         break;
                     }
                     switch (objectType)
@@ -226,14 +226,14 @@ namespace Calranex.Unity.Connection.COBRASExport
                             break;
 
                         default:
-                            Logger.Log("(error) Invalid object type encountered in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs:" + reader["ObjectType"].ToString(), true, true, false, false, false, false, false);
+                            Logger.Log("(error) Invalid object type encountered in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs:" + reader["ObjectType"].ToString());
                             break;
                     }
                 }
             }
             catch (Exception exception)
             {
-                Logger.Log("(error) fetching from ObjectsToBackup in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs:" + exception.Message, true, true, false, false, false, false, false);
+                Logger.Log("(error) fetching from ObjectsToBackup in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs:" + exception.Message);
                 return false;
             }
             finally
@@ -255,24 +255,24 @@ namespace Calranex.Unity.Connection.COBRASExport
 
         private void PullReferencesFromDependencyQuery(string pQueryString, string pDisplayName)
         {
-            Logger.Log("[debug] Entering PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
+            Logger.Log("[debug] Entering PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs", true, true, false, true);
             if (!string.IsNullOrEmpty(pQueryString))
             {
                 DataTable table;
                 DbFetchResult result = this._connectionServer.DatabaseFunctions.FillDataTableBlocking(pQueryString, out table, false);
                 if (!result.Successful)
                 {
-                    Logger.Log(string.Format("(error) fetching dependency information in PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs. DisplayName={0}, Error={1}", pDisplayName, result.ToString()), true, true, false, false, false, false, false);
+                    Logger.Log(string.Format("(error) fetching dependency information in PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs. DisplayName={0}, Error={1}", pDisplayName, result.ToString()));
                 }
                 else if (table.Rows.Count != 0)
                 {
                     foreach (DataRow row in table.Rows)
                     {
-                        Logger.Log("    Dependency information for object display name=" + row["DisplayName"].ToString(), true, true, false, false, false, false, false);
+                        Logger.Log("    Dependency information for object display name=" + row["DisplayName"].ToString());
                         int objectType;
                         if (!int.TryParse(row["ObjectType"].ToString(), out objectType))
                         {
-                            Logger.Log("(error) invalid object type encountered in PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs:" + row["ObjectType"].ToString(), true, true, false, false, false, false, false);
+                            Logger.Log("(error) invalid object type encountered in PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs:" + row["ObjectType"].ToString());
                             return;
                         }
                         switch (objectType)
@@ -287,7 +287,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                                 result = this._connectionServer.DatabaseFunctions.FillDataTableBlocking("SELECT IsPrimary, recipient_SubscriberObjectId FROM vw_CallHandler WHERE ObjectId=?", out callHandlerTable, true, row["ObjectId"].ToString());
                                 if (!result.Successful)
                                 {
-                                    Logger.Log(string.Format("(error) failed to fetch primary flag for call handler objectid=[{0}] in PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs:{1}", row["ObjectId"], result.ToString()), true, true, false, false, false, false, false);
+                                    Logger.Log(string.Format("(error) failed to fetch primary flag for call handler objectid=[{0}] in PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs:{1}", row["ObjectId"], result.ToString()));
                                 }
                                 else if (callHandlerTable.Rows[0]["IsPrimary"].ToString().Equals("1"))
                                 {
@@ -308,7 +308,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                                 break;
 
                             default:
-                                Logger.Log("(error) invalid object type encountered in PullReferencesFromDependencyQuery:" + row["ObjectType"].ToString(), true, true, false, false, false, false, false);
+                                Logger.Log("(error) invalid object type encountered in PullReferencesFromDependencyQuery:" + row["ObjectType"].ToString());
                                 break;
                         }
                     }
@@ -318,7 +318,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 
         internal void AddUsersToBackup(List<ConnectionUser> pUsers)
         {
-            Logger.Log("[debug] Entering AddUsersToBackup on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
+            Logger.Log("[debug] Entering AddUsersToBackup on ConnectionLimitedBackupFunctions.cs", true, true, false, true);
             foreach (ConnectionUser user in pUsers)
             {
                 this._accessDatabaseHelper.AddSingleRowToAccessTable("INSERT INTO ObjectsToBackup (ObjectId, SubscriberObjectId, ObjectType, DisplayName, Selected)", user.PrimaryCallHandlerObjectId, user.ObjectId, UnityObjectType.Subscriber, user.DisplayName, true);

@@ -47,12 +47,12 @@ namespace Calranex.Unity.Connection.COBRASExport
             }
             catch (InvalidOperationException ioex)
             {
-                Logger.Log("(error) Failed to open local settings MDB file in ConnectionLimitedBackupFunctions with an InvalidOperatonException:" + ioex.Message, true, true, false, false, true, false, false);
+                Logger.Log("(error) Failed to open local settings MDB file in ConnectionLimitedBackupFunctions with an InvalidOperatonException:" + ioex.Message, true, true, false, false, true);
                 throw;
             }
             catch (OleDbException oledbex)
             {
-                Logger.Log("(error) Failed to open local settings MDB file in ConnectionLimitedBackupFunctions:" + oledbex.Message, true, true, false, false, true, false, false);
+                Logger.Log("(error) Failed to open local settings MDB file in ConnectionLimitedBackupFunctions:" + oledbex.Message, true, true, false, false, true);
                 throw;
             }
 
