@@ -18,16 +18,16 @@ namespace Calranex.Unity.Connection.COBRASExport
 
         internal ConnectionLimitedBackupFunctions(string pPathToBackupTargetFile, ConnectionServer pConnectionServer, Action<string, int, int> pProgressUpdateFunction)
         {
-            Logger.Log("[debug] Entering ConnectionLimitedBackupFunctions constructor", true, true, false, true, false, false, false);
+            Logger.Log("[debug] Entering ConnectionLimitedBackupFunctions constructor", true, true, false, true);
             this._connectionServer = pConnectionServer;
             if ((pConnectionServer == null) || (pConnectionServer.DatabaseConnectionStatus != ConnectionStatus.Connected))
             {
-                Logger.Log("(error) Connection server parameter passed to ConnectionLimitedBackupFunctions creation not attached.", true, true, false, false, false, false, false);
+                Logger.Log("(error) Connection server parameter passed to ConnectionLimitedBackupFunctions creation not attached.");
                 throw new ArgumentException("Connection server parameter passed to ConnectionLimitedBackupFunctions creation not attached.");
             }
             if (string.IsNullOrEmpty(pPathToBackupTargetFile) || !File.Exists(pPathToBackupTargetFile))
             {
-                Logger.Log("(error) Path to database passed to ConnectionLimitedBackupFunctions creation not valid:" + pPathToBackupTargetFile, true, true, false, false, false, false, false);
+                Logger.Log("(error) Path to database passed to ConnectionLimitedBackupFunctions creation not valid:" + pPathToBackupTargetFile);
                 throw new ArgumentException("Path to database passed to ConnectionLimitedBackupFunctions creation not valid:" + pPathToBackupTargetFile);
             }
             this._accessConnection = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + pPathToBackupTargetFile);
@@ -37,21 +37,21 @@ namespace Calranex.Unity.Connection.COBRASExport
             }
             catch (InvalidOperationException exception)
             {
-                Logger.Log("(error) Failed to open local settings MDB file in ConnectionLimitedBackupFunctions with an InvalidOperatonException:" + exception.Message, true, true, false, false, true, false, false);
+                Logger.Log("(error) Failed to open local settings MDB file in ConnectionLimitedBackupFunctions with an InvalidOperatonException:" + exception.Message, true, true, false, false, true);
                 throw;
             }
-            catch (OleDbException exception2)
+            catch (OleDbException exception)
             {
-                Logger.Log("(error) Failed to open local settings MDB file in ConnectionLimitedBackupFunctions:" + exception2.Message, true, true, false, false, true, false, false);
+                Logger.Log("(error) Failed to open local settings MDB file in ConnectionLimitedBackupFunctions:" + exception.Message, true, true, false, false, true);
                 throw;
             }
             try
             {
                 this._accessDatabaseHelper = new AccessDatabaseHelper(this._accessConnection);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                Logger.Log("(error) creating AccessDatabaseHelper object in ConnectionLimitedBackupFunctions constructor:" + exception3.Message, true, true, false, false, false, false, false);
+                Logger.Log("(error) creating AccessDatabaseHelper object in ConnectionLimitedBackupFunctions constructor:" + exception.Message);
                 throw;
             }
             this._progressDisplayUpdate = pProgressUpdateFunction;
@@ -59,16 +59,16 @@ namespace Calranex.Unity.Connection.COBRASExport
 
         private void AddReferenceToObjectsToBackup(string pObjectId, string pSubscriberObjectId, string pDisplayName, UnityObjectType pObjectType)
         {
-            Logger.Log("[debug] Entering AddReferenceToObjectsToBackup on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
-            int num;
-            AccessDbFetchResult result = this._accessDatabaseHelper.GetCount(string.Format("SELECT COUNT(*) FROM ObjectsToBackup WHERE ObjectId='{0}'", (pObjectId ?? string.Empty).Replace("'", "''")), out num);
+            Logger.Log("[debug] Entering AddReferenceToObjectsToBackup on ConnectionLimitedBackupFunctions.cs", true, true, false, true);
+            int existingCount;
+            AccessDbFetchResult result = this._accessDatabaseHelper.GetCount(string.Format("SELECT COUNT(*) FROM ObjectsToBackup WHERE ObjectId='{0}'", (pObjectId ?? string.Empty).Replace("'", "''")), out existingCount);
             if (!result.Successful)
             {
-                Logger.Log(string.Concat(new object[] { "(error) failure fetching count in AddREferenceToObjectsToBackup on ConnectionLimitedBackupFunctions.cs:", result.ToString() }), true, true, false, false, false, false, false);
+                Logger.Log("(error) failure fetching count in AddREferenceToObjectsToBackup on ConnectionLimitedBackupFunctions.cs:" + result.ToString());
             }
-            else if (num <= 0)
+            else if (existingCount <= 0)
             {
-                this._accessDatabaseHelper.AddSingleRowToAccessTable("INSERT INTO ObjectsToBackup (ObjectId, SubscriberObjectId, ObjectType, DisplayName, Selected)", new object[] { pObjectId, pSubscriberObjectId, pObjectType, pDisplayName, false });
+                this._accessDatabaseHelper.AddSingleRowToAccessTable("INSERT INTO ObjectsToBackup (ObjectId, SubscriberObjectId, ObjectType, DisplayName, Selected)", pObjectId, pSubscriberObjectId, pObjectType, pDisplayName, false);
             }
         }
 
@@ -76,7 +76,7 @@ namespace Calranex.Unity.Connection.COBRASExport
         {
             OleDbDataReader reader;
             Dictionary<string, LimitedBackupObject> dictionary = new Dictionary<string, LimitedBackupObject>();
-            Logger.Log("[debug] Entering BuildObjectsToBackupDictionary on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
+            Logger.Log("[debug] Entering BuildObjectsToBackupDictionary on ConnectionLimitedBackupFunctions.cs", true, true, false, true);
             switch (pObjectType)
             {
                 case UnityObjectType.Subscriber:
@@ -101,13 +101,13 @@ namespace Calranex.Unity.Connection.COBRASExport
                     break;
 
                 default:
-                    Logger.Log("(error) invalid object type encountered in BuildObjectsToBackupDictionary on ConnectionLimitedBackupFunctions.cs:" + pObjectType.ToString(), true, true, false, false, false, false, false);
+                    Logger.Log("(error) invalid object type encountered in BuildObjectsToBackupDictionary on ConnectionLimitedBackupFunctions.cs:" + pObjectType.ToString());
                     return;
             }
-            AccessDbFetchResult result = this._accessDatabaseHelper.FillDataReader("SELECT * FROM ObjectsToBackup WHERE ObjectType=?", out reader, false, new object[] { (int)pObjectType });
+            AccessDbFetchResult result = this._accessDatabaseHelper.FillDataReader("SELECT * FROM ObjectsToBackup WHERE ObjectType=?", out reader, false, (int)pObjectType);
             if (!result.Successful)
             {
-                Logger.Log(string.Concat(new object[] { "(error) in BuildObjectsToBackupDictionary on ConnectionLimitedBackupFunctions.cs:", result.ToString() }), true, true, false, false, false, false, false);
+                Logger.Log("(error) in BuildObjectsToBackupDictionary on ConnectionLimitedBackupFunctions.cs:" + result.ToString());
             }
             else
             {
@@ -131,51 +131,48 @@ namespace Calranex.Unity.Connection.COBRASExport
 
         private void CheckForDependencies_CallHandler(string pCallHandlerObjectId, string pSubscriberObjectId, string pDisplayName)
         {
-            Logger.Log("[debug] Entering CheckForDependencies_CallHandler on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
+            Logger.Log("[debug] Entering CheckForDependencies_CallHandler on ConnectionLimitedBackupFunctions.cs", true, true, false, true);
             pCallHandlerObjectId = (pCallHandlerObjectId ?? string.Empty).Replace("'", "''");
             StringBuilder builder = new StringBuilder();
-            StringBuilder builder2 = builder;
-            builder2.Append("SELECT vw_handler.ObjectType,vw_handler.objectid, vw_handler.displayname FROM vw_MenuEntry inner join vw_handler  on vw_MenuEntry.TargetHandlerObjectID=vw_Handler.ObjectID  WHERE vw_MenuEntry.CallHandlerObjectid='" + pCallHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
-            builder2.Append(" UNION SELECT vw_handler.objecttype, vw_handler.objectId, vw_handler.displayname FROM vw_Handler inner join vw_Greeting  on vw_Greeting.AfterGreeting_TargetHandlerObjectID=vw_Handler.objectid  WHERE vw_Greeting.CallHandlerObjectid='" + pCallHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
-            builder2.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_handler.displayname FROM vw_Handler inner join vw_callhandler  on vw_handler.objectid=vw_callhandler.AfterMessage_TargetHandlerObjectid  WHERE vw_callhandler.Objectid='" + pCallHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
-            builder2.Append(" UNION SELECT 2 as ObjectType, vw_DistributionList.objectid, vw_DistributionList.displayname FROM vw_DistributionList inner join vw_callhandler  on vw_DistributionList.objectid=vw_callhandler.Recipient_DistributionListObjectID  WHERE vw_callhandler.Objectid='" + pCallHandlerObjectId + "'");
-            builder2.Append(" UNION SELECT 3 as ObjectType, vw_Subscriber.CallHandlerObjectid, vw_Subscriber.displayname FROM vw_Subscriber inner join vw_callhandler  on vw_Subscriber.objectid=vw_callhandler.Recipient_SubscriberObjectID  WHERE vw_callhandler.Objectid='" + pCallHandlerObjectId + "'");
+            builder.Append("SELECT vw_handler.ObjectType,vw_handler.objectid, vw_handler.displayname FROM vw_MenuEntry inner join vw_handler  on vw_MenuEntry.TargetHandlerObjectID=vw_Handler.ObjectID  WHERE vw_MenuEntry.CallHandlerObjectid='" + pCallHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
+            builder.Append(" UNION SELECT vw_handler.objecttype, vw_handler.objectId, vw_handler.displayname FROM vw_Handler inner join vw_Greeting  on vw_Greeting.AfterGreeting_TargetHandlerObjectID=vw_Handler.objectid  WHERE vw_Greeting.CallHandlerObjectid='" + pCallHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
+            builder.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_handler.displayname FROM vw_Handler inner join vw_callhandler  on vw_handler.objectid=vw_callhandler.AfterMessage_TargetHandlerObjectid  WHERE vw_callhandler.Objectid='" + pCallHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
+            builder.Append(" UNION SELECT 2 as ObjectType, vw_DistributionList.objectid, vw_DistributionList.displayname FROM vw_DistributionList inner join vw_callhandler  on vw_DistributionList.objectid=vw_callhandler.Recipient_DistributionListObjectID  WHERE vw_callhandler.Objectid='" + pCallHandlerObjectId + "'");
+            builder.Append(" UNION SELECT 3 as ObjectType, vw_Subscriber.CallHandlerObjectid, vw_Subscriber.displayname FROM vw_Subscriber inner join vw_callhandler  on vw_Subscriber.objectid=vw_callhandler.Recipient_SubscriberObjectID  WHERE vw_callhandler.Objectid='" + pCallHandlerObjectId + "'");
             if (!string.IsNullOrEmpty(pSubscriberObjectId))
             {
-                builder2.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_handler.displayname FROM vw_Handler inner join vw_subscriber  ON vw_subscriber.Exit_TargetHandlerObjectid=vw_handler.objectid  WHERE vw_subscriber.Objectid='" + pSubscriberObjectId.Replace("'", "''") + "' and vw_handler.objecttype in (1,3,5,6)");
+                builder.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_handler.displayname FROM vw_Handler inner join vw_subscriber  ON vw_subscriber.Exit_TargetHandlerObjectid=vw_handler.objectid  WHERE vw_subscriber.Objectid='" + pSubscriberObjectId.Replace("'", "''") + "' and vw_handler.objecttype in (1,3,5,6)");
             }
             else
             {
-                builder2.Append(" UNION SELECT 3 as ObjectType, vw_subscriber.CallHandlerobjectid, vw_subscriber.DisplayName as Alias FROM vw_Subscriber INNER JOIN vw_policy on vw_subscriber.objectid=vw_policy.userobjectid inner join vw_role  on vw_policy.roleobjectid=vw_role.objectid WHERE vw_policy.targethandlerobjectid='" + pCallHandlerObjectId + "' AND vw_role.rolename='Greeting Administrator'");
-                builder2.Append(" UNION SELECT 3 as ObjectType, vw_subscriber.CallHandlerobjectid, vw_subscriber.DisplayName as Alias FROM vw_CallHandler inner join vw_Subscriber ON vw_CallHandler.Recipient_SubscriberObjectid=vw_subscriber.Objectid WHERE vw_Callhandler.ObjectId ='" + pCallHandlerObjectId + "'");
+                builder.Append(" UNION SELECT 3 as ObjectType, vw_subscriber.CallHandlerobjectid, vw_subscriber.DisplayName as Alias FROM vw_Subscriber INNER JOIN vw_policy on vw_subscriber.objectid=vw_policy.userobjectid inner join vw_role  on vw_policy.roleobjectid=vw_role.objectid WHERE vw_policy.targethandlerobjectid='" + pCallHandlerObjectId + "' AND vw_role.rolename='Greeting Administrator'");
+                builder.Append(" UNION SELECT 3 as ObjectType, vw_subscriber.CallHandlerobjectid, vw_subscriber.DisplayName as Alias FROM vw_CallHandler inner join vw_Subscriber ON vw_CallHandler.Recipient_SubscriberObjectid=vw_subscriber.Objectid WHERE vw_Callhandler.ObjectId ='" + pCallHandlerObjectId + "'");
             }
-            this.PullReferencesFromDependencyQuery(builder2.ToString(), pDisplayName);
+            this.PullReferencesFromDependencyQuery(builder.ToString(), pDisplayName);
         }
 
         private void CheckForDependencies_InterviewHandler(string pInterviewHandlerObjectId, string pDisplayName)
         {
-            Logger.Log("[debug] Entering CheckForDependencies_InterviewHandler on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
+            Logger.Log("[debug] Entering CheckForDependencies_InterviewHandler on ConnectionLimitedBackupFunctions.cs", true, true, false, true);
             pInterviewHandlerObjectId = (pInterviewHandlerObjectId ?? string.Empty).Replace("'", "''");
             StringBuilder builder = new StringBuilder();
-            StringBuilder builder2 = builder;
-            builder2.Append("SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_interviewhandler  on vw_handler.objectid=vw_interviewhandler.AfterMessage_TargetHandlerObjectid  WHERE vw_interviewhandler.objectid='" + pInterviewHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
-            builder2.Append(" UNION SELECT 3 as ObjectType, vw_subscriber.CallHandlerobjectid, vw_subscriber.DisplayName  FROM vw_InterviewHandler inner join vw_Subscriber ON vw_InterviewHandler.Recipient_SubscriberObjectid=vw_subscriber.Objectid WHERE vw_Interviewhandler.ObjectId ='" + pInterviewHandlerObjectId + "'");
-            builder2.Append(" UNION SELECT 2 as ObjectType, vw_DistributionList.objectid, vw_DistributionList.DisplayName  FROM vw_InterviewHandler inner join vw_DistributionList ON vw_InterviewHandler.Recipient_DistributionListObjectid=vw_DistributionList.Objectid WHERE vw_Interviewhandler.ObjectId ='" + pInterviewHandlerObjectId + "'");
-            this.PullReferencesFromDependencyQuery(builder2.ToString(), pDisplayName);
+            builder.Append("SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_interviewhandler  on vw_handler.objectid=vw_interviewhandler.AfterMessage_TargetHandlerObjectid  WHERE vw_interviewhandler.objectid='" + pInterviewHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
+            builder.Append(" UNION SELECT 3 as ObjectType, vw_subscriber.CallHandlerobjectid, vw_subscriber.DisplayName  FROM vw_InterviewHandler inner join vw_Subscriber ON vw_InterviewHandler.Recipient_SubscriberObjectid=vw_subscriber.Objectid WHERE vw_Interviewhandler.ObjectId ='" + pInterviewHandlerObjectId + "'");
+            builder.Append(" UNION SELECT 2 as ObjectType, vw_DistributionList.objectid, vw_DistributionList.DisplayName  FROM vw_InterviewHandler inner join vw_DistributionList ON vw_InterviewHandler.Recipient_DistributionListObjectid=vw_DistributionList.Objectid WHERE vw_Interviewhandler.ObjectId ='" + pInterviewHandlerObjectId + "'");
+            this.PullReferencesFromDependencyQuery(builder.ToString(), pDisplayName);
         }
 
         private void CheckForDependencies_NameLookupHandler(string pDirectoryHandlerObjectId, string pDisplayName)
         {
-            Logger.Log("[debug] Entering CheckForDependencies_NameLookupHandler on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
+            Logger.Log("[debug] Entering CheckForDependencies_NameLookupHandler on ConnectionLimitedBackupFunctions.cs", true, true, false, true);
             pDirectoryHandlerObjectId = (pDirectoryHandlerObjectId ?? string.Empty).Replace("'", "''");
             StringBuilder builder = new StringBuilder();
-            StringBuilder builder2 = builder;
-            builder2.Append("SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_DirectoryHandler  on vw_handler.objectid=vw_DirectoryHandler.Exit_TargetHandlerObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
-            builder2.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_DirectoryHandler  on vw_handler.objectid=vw_DirectoryHandler.NoInput_TargetHandlerObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
-            builder2.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_DirectoryHandler  on vw_handler.objectid=vw_DirectoryHandler.NoSelection_TargetHandlerObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
-            builder2.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_DirectoryHandler  on vw_handler.objectid=vw_DirectoryHandler.Zero_TargetHandlerObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
-            builder2.Append(" UNION SELECT 2 as ObjectType, vw_DistributionList.objectid, vw_DistributionList.DisplayName FROM vw_DistributionList inner join vw_DirectoryHandler  on vw_DistributionList.objectid=vw_DirectoryHandler.ScopeObjectDistributionListObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "'");
-            this.PullReferencesFromDependencyQuery(builder2.ToString(), pDisplayName);
+            builder.Append("SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_DirectoryHandler  on vw_handler.objectid=vw_DirectoryHandler.Exit_TargetHandlerObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
+            builder.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_DirectoryHandler  on vw_handler.objectid=vw_DirectoryHandler.NoInput_TargetHandlerObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
+            builder.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_DirectoryHandler  on vw_handler.objectid=vw_DirectoryHandler.NoSelection_TargetHandlerObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
+            builder.Append(" UNION SELECT vw_handler.objecttype, vw_Handler.objectid, vw_Handler.DisplayName FROM vw_Handler inner join vw_DirectoryHandler  on vw_handler.objectid=vw_DirectoryHandler.Zero_TargetHandlerObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "' and vw_handler.objecttype in (1,3,5,6)");
+            builder.Append(" UNION SELECT 2 as ObjectType, vw_DistributionList.objectid, vw_DistributionList.DisplayName FROM vw_DistributionList inner join vw_DirectoryHandler  on vw_DistributionList.objectid=vw_DirectoryHandler.ScopeObjectDistributionListObjectID  WHERE vw_DirectoryHandler.objectid='" + pDirectoryHandlerObjectId + "'");
+            this.PullReferencesFromDependencyQuery(builder.ToString(), pDisplayName);
         }
 
         public void Dispose()
@@ -193,50 +190,50 @@ namespace Calranex.Unity.Connection.COBRASExport
         internal bool GatherDependencyInformation()
         {
             OleDbDataReader reader = null;
-            Logger.Log("[debug] Entering GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
+            Logger.Log("[debug] Entering GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs", true, true, false, true);
             try
             {
-                AccessDbFetchResult result = this._accessDatabaseHelper.FillDataReader("SELECT * FROM ObjectsToBackup WHERE selected=true", out reader, true, new object[0]);
+                AccessDbFetchResult result = this._accessDatabaseHelper.FillDataReader("SELECT * FROM ObjectsToBackup WHERE selected=true", out reader, true);
                 if (!result.Successful)
                 {
-                    Logger.Log(string.Concat(new object[] { "(error) fetching from ObjectsToBackup in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs:", result.ToString() }), true, true, false, false, false, false, false);
+                    Logger.Log("(error) fetching from ObjectsToBackup in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs:" + result.ToString());
                     return false;
                 }
                 while (reader.Read())
                 {
-                    int num;
-                    if (!int.TryParse(reader["ObjectType"].ToString(), out num))
+                    int objectType;
+                    if (!int.TryParse(reader["ObjectType"].ToString(), out objectType))
                     {
-                        Logger.Log("(error) fetching object type in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs", true, true, false, false, false, false, false);
+                        Logger.Log("(error) fetching object type in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs");
                         break;
                     }
-                    switch (num)
+                    switch (objectType)
                     {
-                        case 1:
-                        case 3:
+                        case (int)UnityObjectType.Subscriber:
+                        case (int)UnityObjectType.CallHandler:
                             this.CheckForDependencies_CallHandler(reader["ObjectId"].ToString(), reader["SubscriberObjectId"].ToString(), reader["DisplayName"].ToString());
                             break;
 
-                        case 0x6e:
+                        case (int)UnityObjectType.PostGreetingRecording:
                             break;
 
-                        case 5:
+                        case (int)UnityObjectType.InterviewHandler:
                             this.CheckForDependencies_InterviewHandler(reader["ObjectId"].ToString(), reader["DisplayName"].ToString());
                             break;
 
-                        case 6:
+                        case (int)UnityObjectType.NameLookupHandler:
                             this.CheckForDependencies_NameLookupHandler(reader["ObjectId"].ToString(), reader["DisplayName"].ToString());
                             break;
 
                         default:
-                            Logger.Log("(error) Invalid object type encountered in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs:" + reader["ObjectType"].ToString(), true, true, false, false, false, false, false);
+                            Logger.Log("(error) Invalid object type encountered in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs:" + reader["ObjectType"].ToString());
                             break;
                     }
                 }
             }
             catch (Exception exception)
             {
-                Logger.Log("(error) fetching from ObjectsToBackup in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs:" + exception.Message, true, true, false, false, false, false, false);
+                Logger.Log("(error) fetching from ObjectsToBackup in GatherDependencyInformation on ConnectionLimitedBackupFunctions.cs:" + exception.Message);
                 return false;
             }
             finally
@@ -258,43 +255,43 @@ namespace Calranex.Unity.Connection.COBRASExport
 
         private void PullReferencesFromDependencyQuery(string pQueryString, string pDisplayName)
         {
-            Logger.Log("[debug] Entering PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
+            Logger.Log("[debug] Entering PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs", true, true, false, true);
             if (!string.IsNullOrEmpty(pQueryString))
             {
                 DataTable table;
-                DbFetchResult result = this._connectionServer.DatabaseFunctions.FillDataTableBlocking(pQueryString, out table, false, new object[0]);
+                DbFetchResult result = this._connectionServer.DatabaseFunctions.FillDataTableBlocking(pQueryString, out table, false);
                 if (!result.Successful)
                 {
-                    Logger.Log(string.Format("(error) fetching dependency information in PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs. DisplayName={0}, Error={1}", pDisplayName, result.ToString()), true, true, false, false, false, false, false);
+                    Logger.Log(string.Format("(error) fetching dependency information in PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs. DisplayName={0}, Error={1}", pDisplayName, result.ToString()));
                 }
                 else if (table.Rows.Count != 0)
                 {
                     foreach (DataRow row in table.Rows)
                     {
-                        Logger.Log("    Dependency information for object display name=" + row["DisplayName"].ToString(), true, true, false, false, false, false, false);
-                        int num;
-                        if (!int.TryParse(row["ObjectType"].ToString(), out num))
+                        Logger.Log("    Dependency information for object display name=" + row["DisplayName"].ToString());
+                        int objectType;
+                        if (!int.TryParse(row["ObjectType"].ToString(), out objectType))
                         {
-                            Logger.Log("(error) invalid object type encountered in PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs:" + row["ObjectType"].ToString(), true, true, false, false, false, false, false);
+                            Logger.Log("(error) invalid object type encountered in PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs:" + row["ObjectType"].ToString());
                             return;
                         }
-                        switch (num)
+                        switch (objectType)
                         {
-                            case 2:
+                            case (int)UnityObjectType.DistributionList:
                                 this.AddReferenceToObjectsToBackup(row["ObjectId"].ToString(), "", row["DisplayName"].ToString(), UnityObjectType.DistributionList);
                                 break;
 
-                            case 3:
+                            case (int)UnityObjectType.CallHandler:
                             {
-                                DataTable table2;
-                                result = this._connectionServer.DatabaseFunctions.FillDataTableBlocking("SELECT IsPrimary, recipient_SubscriberObjectId FROM vw_CallHandler WHERE ObjectId=?", out table2, true, new object[] { row["ObjectId"].ToString() });
+                                DataTable callHandlerTable;
+                                result = this._connectionServer.DatabaseFunctions.FillDataTableBlocking("SELECT IsPrimary, recipient_SubscriberObjectId FROM vw_CallHandler WHERE ObjectId=?", out callHandlerTable, true, row["ObjectId"].ToString());
                                 if (!result.Successful)
                                 {
-                                    Logger.Log(string.Format("(error) failed to fetch primary flag for call handler objectid=[{0}] in PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs:{1}", row["ObjectId"], result.ToString()), true, true, false, false, false, false, false);
+                                    Logger.Log(string.Format("(error) failed to fetch primary flag for call handler objectid=[{0}] in PullReferencesFromDependencyQuery on ConnectionLimitedBackupFunctions.cs:{1}", row["ObjectId"], result.ToString()));
                                 }
-                                else if (table2.Rows[0]["IsPrimary"].ToString().Equals("1"))
+                                else if (callHandlerTable.Rows[0]["IsPrimary"].ToString().Equals("1"))
                                 {
-                                    this.AddReferenceToObjectsToBackup(row["ObjectId"].ToString(), table2.Rows[0]["recipient_SubscriberObjectId"].ToString(), row["DisplayName"].ToString(), UnityObjectType.Subscriber);
+                                    this.AddReferenceToObjectsToBackup(row["ObjectId"].ToString(), callHandlerTable.Rows[0]["recipient_SubscriberObjectId"].ToString(), row["DisplayName"].ToString(), UnityObjectType.Subscriber);
                                 }
                                 else
                                 {
@@ -302,16 +299,16 @@ namespace Calranex.Unity.Connection.COBRASExport
                                 }
                                 break;
                             }
-                            case 5:
+                            case (int)UnityObjectType.InterviewHandler:
                                 this.AddReferenceToObjectsToBackup(row["ObjectId"].ToString(), "", row["DisplayName"].ToString(), UnityObjectType.InterviewHandler);
                                 break;
 
-                            case 6:
+                            case (int)UnityObjectType.NameLookupHandler:
                                 this.AddReferenceToObjectsToBackup(row["ObjectId"].ToString(), "", row["DisplayName"].ToString(), UnityObjectType.NameLookupHandler);
                                 break;
 
                             default:
-                                Logger.Log("(error) invalid object type encountered in PullReferencesFromDependencyQuery:" + row["ObjectType"].ToString(), true, true, false, false, false, false, false);
+                                Logger.Log("(error) invalid object type encountered in PullReferencesFromDependencyQuery:" + row["ObjectType"].ToString());
                                 break;
                         }
                     }
@@ -321,10 +318,10 @@ namespace Calranex.Unity.Connection.COBRASExport
 
         internal void AddUsersToBackup(List<ConnectionUser> pUsers)
         {
-            Logger.Log("[debug] Entering AddUsersToBackup on ConnectionLimitedBackupFunctions.cs", true, true, false, true, false, false, false);
+            Logger.Log("[debug] Entering AddUsersToBackup on ConnectionLimitedBackupFunctions.cs", true, true, false, true);
             foreach (ConnectionUser user in pUsers)
             {
-                this._accessDatabaseHelper.AddSingleRowToAccessTable("INSERT INTO ObjectsToBackup (ObjectId, SubscriberObjectId, ObjectType, DisplayName, Selected)", new object[] { user.PrimaryCallHandlerObjectId, user.ObjectId, UnityObjectType.Subscriber, user.DisplayName, true });
+                this._accessDatabaseHelper.AddSingleRowToAccessTable("INSERT INTO ObjectsToBackup (ObjectId, SubscriberObjectId, ObjectType, DisplayName, Selected)", user.PrimaryCallHandlerObjectId, user.ObjectId, UnityObjectType.Subscriber, user.DisplayName, true);
             }
             this.UpdateDependencyInformation();
         }
