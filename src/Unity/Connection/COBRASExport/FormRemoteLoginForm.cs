@@ -184,7 +184,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 
                 // AXL credentials are the same as the Informix credentials
                 SettingsAccessDatabaseFunctions.AddServerLoginInfo(oConnectionServer.DatabaseServerName, oConnectionServer.DatabaseLoginName,
-                    20532, oConnectionServer.DatabaseLoginPassword, false, oConnectionServer.HttpProxyLoginName, oConnectionServer.HttpProxyPassword, checkWebProxy.Checked);
+                    ConnectionServer.DatabasePort, oConnectionServer.DatabaseLoginPassword, false, oConnectionServer.HttpProxyLoginName, oConnectionServer.HttpProxyPassword, checkWebProxy.Checked);
                 oConnectionServer.ConnectionStatusChange -= OdbcConnectionStatusChange;
                 Logger.StartLogging("Diag", oConnectionServer.DatabaseServerName, 0);
                 FormMain.Default.Show();
