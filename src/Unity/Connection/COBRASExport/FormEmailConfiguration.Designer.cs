@@ -340,7 +340,7 @@ namespace Calranex.Unity.Connection.COBRASExport {
 			this.MinimumSize = new System.Drawing.Size(557, 523);
 			this.Name = "FormEmailConfiguration";
 			this.Text = "Email Notification Configuration";
-			this.Load += new System.EventHandler(this.FrmEmailConfigurationLoad);
+			this.Load += new System.EventHandler(this.FormEmailConfigurationLoad);
 			((System.ComponentModel.ISupportInitialize)(this.numericSMTPPort)).EndInit();
 			this.ResumeLayout(false);
 			this.PerformLayout();

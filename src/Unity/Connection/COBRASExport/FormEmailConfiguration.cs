@@ -44,7 +44,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 		/// Must run after LoadEmailSettings. Setting Checked from code does not raise Click, so the
 		/// enabled state has to be applied here from the loaded value.
 		/// </summary>
-		void FrmEmailConfigurationLoad(object sender, EventArgs e)
+		void FormEmailConfigurationLoad(object sender, EventArgs e)
 			{
 			LoadEmailSettings();
 			if(this.textSubject.Text.Length == 0)
