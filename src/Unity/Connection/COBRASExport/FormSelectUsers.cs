@@ -354,12 +354,12 @@ namespace Calranex.Unity.Connection.COBRASExport
                 return;
             }
             //add the selected button to the dataset
-            var dt = new DataColumn {DataType = typeof (bool), ColumnName = "selected"};
+            var selectedColumn = new DataColumn {DataType = typeof (bool), ColumnName = "selected"};
             // Query results have no selection column, so a bool column is added and moved to
             // ordinal 0. dataGridViewUsers_CellClick toggles only column index 0, so this position
             // matters. The new cells start as DBNull, which ButtonOk_Click treats as not selected.
-            _dataTableCSV.Columns.Add(dt);
-            dt.SetOrdinal(0);
+            _dataTableCSV.Columns.Add(selectedColumn);
+            selectedColumn.SetOrdinal(0);
 
             try
             {
@@ -592,12 +592,12 @@ namespace Calranex.Unity.Connection.COBRASExport
 
                             if (extensionIndex > -1) extension = currentRow[(int)extensionIndex];
 
-                            int pMatchCount;
+                            int matchCount;
                             // The match count separates the two failure reasons: 0 is logged as
                             // "no match", and any other count as "more than one match". A user who
                             // is already in the grid still counts as a good row, because
                             // AddUserToGrid skips duplicates silently.
-                            if (AddSubscriberByAliasOrExtension(alias, extension, out pMatchCount))
+                            if (AddSubscriberByAliasOrExtension(alias, extension, out matchCount))
                             {
                                 goodRowCount = (goodRowCount + 1);
                             }
@@ -605,7 +605,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                             {
                                 badRowCount = (badRowCount + 1);
 
-                                if (pMatchCount == 0)
+                                if (matchCount == 0)
                                 {
                                     failureLog.LogAsCsv(currentRow, "No match found for user by alias or extension");
                                 }
