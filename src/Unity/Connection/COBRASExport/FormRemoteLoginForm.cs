@@ -54,7 +54,7 @@ namespace Calranex.Unity.Connection.COBRASExport
         public FormRemoteLoginForm()
         {
             InitializeComponent();
-            if ((_defaultInstance == null)) {
+            if (_defaultInstance == null) {
                 _defaultInstance = this;
             }
         }
@@ -65,7 +65,7 @@ namespace Calranex.Unity.Connection.COBRASExport
         {
             get
             {
-                if ((_defaultInstance == null)) {
+                if (_defaultInstance == null) {
                     _defaultInstance = new FormRemoteLoginForm();
                     _defaultInstance.FormClosed += new FormClosedEventHandler(DefaultInstanceFormClosed);
                 }

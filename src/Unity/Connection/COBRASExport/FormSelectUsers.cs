@@ -437,7 +437,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                 {
                     if (col.Visible)
                     {
-                        totalGridWidth = (totalGridWidth + col.Width);
+                        totalGridWidth = totalGridWidth + col.Width;
                         lastVisibleColumn = col;
                     }
                 }
@@ -578,7 +578,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                             if (currentRow.Length - 1 < maxColIndex)
                             {
                                 //not enough columns found
-                                badRowCount = (badRowCount + 1);
+                                badRowCount = badRowCount + 1;
                                 if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                                 failureLog.LogAsCsv(currentRow, "Invalid column count");
                                 continue;
@@ -599,11 +599,11 @@ namespace Calranex.Unity.Connection.COBRASExport
                             // AddUserToGrid skips duplicates silently.
                             if (AddSubscriberByAliasOrExtension(alias, extension, out matchCount))
                             {
-                                goodRowCount = (goodRowCount + 1);
+                                goodRowCount = goodRowCount + 1;
                             }
                             else
                             {
-                                badRowCount = (badRowCount + 1);
+                                badRowCount = badRowCount + 1;
 
                                 if (matchCount == 0)
                                 {
@@ -618,7 +618,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                         }
                         catch (MalformedLineException)
                         {
-                            badRowCount = (badRowCount + 1);
+                            badRowCount = badRowCount + 1;
                             failureLog.LogAsCsv(new[] { fileReader.ErrorLine }, "Invalid line format");
                             continue;
                         }
@@ -629,7 +629,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 
                     // When no line failed, the log holds only its header row and is removed. A
                     // failed delete is logged as a warning, not thrown.
-                    if ((badRowCount == 0))
+                    if (badRowCount == 0)
                     {
                         //we don't want to create a file with nothing in it, delete it if we dont need it
                         try
@@ -646,7 +646,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                     RefreshSubscriberGridData();
                     // The summary reports the good count. When any line failed, it also reports
                     // the bad count and the path of the failure log.
-                    if ((badRowCount == 0))
+                    if (badRowCount == 0)
                     {
                         try
                         {
@@ -671,14 +671,14 @@ namespace Calranex.Unity.Connection.COBRASExport
                 {
                     // Runs on every exit from the inner block, including the early return after
                     // the summary.
-                    if ((failureLog != null)) failureLog.Dispose();
+                    if (failureLog != null) failureLog.Dispose();
                 }
             }
             finally
             {
                 // Runs on every return from the outer block, including the early ones for an empty
                 // file or a header without the needed columns.
-                if ((fileReader != null)) fileReader.Dispose();
+                if (fileReader != null) fileReader.Dispose();
             }
         }
 
