@@ -124,18 +124,18 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 return false;
             }
-            string bodyDynamic;
+            string body;
             if (string.IsNullOrEmpty(CCMEncryptionKey))
             {
                 Logger.Log("(error) CCM Encryption key is empty");
                 return false;
             }
-            bodyDynamic = "<KeyInformation>";
-            bodyDynamic = bodyDynamic + string.Format("<{0}>{1}</{0}>", "key", CCMEncryptionKey);
-            bodyDynamic = bodyDynamic + "</KeyInformation>";
+            body = "<KeyInformation>";
+            body = body + string.Format("<{0}>{1}</{0}>", "key", CCMEncryptionKey);
+            body = body + "</KeyInformation>";
 
             Logger.Log("Adding CCMEncryptionKey at target Connection server");
-            WebCallResult webResult = _cupiConnectionServer.GetCupiResponse(string.Format("{0}key", _cupiConnectionServer.BaseUrl), MethodType.Post, bodyDynamic, false);
+            WebCallResult webResult = _cupiConnectionServer.GetCupiResponse(string.Format("{0}key", _cupiConnectionServer.BaseUrl), MethodType.Post, body, false);
             if (!webResult.Success)
             {
                 Logger.Log("(error) Failed to add CCMEncryptionKey at target Connection server : " + webResult.ResponseText);
