@@ -54,7 +54,7 @@ namespace Calranex.Unity.Connection.COBRASExport
         public FormRemoteLoginForm()
         {
             InitializeComponent();
-            if ((_defaultInstance == null)) {
+            if (_defaultInstance == null) {
                 _defaultInstance = this;
             }
         }
@@ -65,7 +65,7 @@ namespace Calranex.Unity.Connection.COBRASExport
         {
             get
             {
-                if ((_defaultInstance == null)) {
+                if (_defaultInstance == null) {
                     _defaultInstance = new FormRemoteLoginForm();
                     _defaultInstance.FormClosed += new FormClosedEventHandler(DefaultInstanceFormClosed);
                 }
@@ -184,7 +184,7 @@ namespace Calranex.Unity.Connection.COBRASExport
 
                 // AXL credentials are the same as the Informix credentials
                 SettingsAccessDatabaseFunctions.AddServerLoginInfo(oConnectionServer.DatabaseServerName, oConnectionServer.DatabaseLoginName,
-                    20532, oConnectionServer.DatabaseLoginPassword, false, oConnectionServer.HttpProxyLoginName, oConnectionServer.HttpProxyPassword, checkWebProxy.Checked);
+                    ConnectionServer.DatabasePort, oConnectionServer.DatabaseLoginPassword, false, oConnectionServer.HttpProxyLoginName, oConnectionServer.HttpProxyPassword, checkWebProxy.Checked);
                 oConnectionServer.ConnectionStatusChange -= OdbcConnectionStatusChange;
                 Logger.StartLogging("Diag", oConnectionServer.DatabaseServerName, 0);
                 FormMain.Default.Show();
