@@ -20,11 +20,6 @@ namespace Calranex.Unity.Connection.COBRASExport
         private readonly ConnectionStreamBackupFunctions _streamFilesFunctions;
         private readonly ProcessingPriorityLevels _processingPriority;
 
-        /// <summary>
-        /// The server's credential types for a user's phone PIN and web-application password.
-        /// </summary>
-        private const short PinCredentialType = 4, WebPasswordCredentialType = 3;
-
         internal ConnectionLimitedBackupFunctions LimitedBackupFunctions { get; set; }
         internal ConnectionTenantBackup TenantBackupFunctions { get; set; }
 
@@ -141,7 +136,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                 "LEFT OUTER JOIN vw_Credential pin ON pin.UserObjectID=vw_Subscriber.ObjectID AND pin.CredentialType=? " +
                 "LEFT OUTER JOIN vw_Credential web ON web.UserObjectID=vw_Subscriber.ObjectID AND web.CredentialType=? " +
                 "LEFT OUTER JOIN vw_Mailbox ON vw_Mailbox.UserObjectID=vw_Subscriber.ObjectID",
-                out OdbcDataReader dataReader, false, PinCredentialType, WebPasswordCredentialType);
+                out OdbcDataReader dataReader, false, (short)UnityCredentialType.PhonePin, (short)UnityCredentialType.GuiPassword);
             if (!fetchResult.Successful)
             {
                 Logger.Log("(error) fetching data in ExportSubscribers on ConnectionDataBackupFunctions.cs:\n" + fetchResult);
