@@ -221,12 +221,7 @@ namespace Calranex.Unity.Connection.COBRASExport
             {
                 _zipArchive.AppendFromDir = pLocalRootPath;
                 _zipArchive.SetCompressionLevel(CompressionLevel);
-                if (String.IsNullOrEmpty(_archivePassword) == false)
-                {
-                    _zipArchive.Encryption = 4;
-                    _zipArchive.EncryptKeyLength = 128;
-                    _zipArchive.EncryptPassword = _archivePassword;
-                }
+                SetArchiveEncryption(_zipArchive);
 
                 //now create the archive if it does not already exist
                 if (_zipArchive.AppendOneFileOrDir(strFullPath, false) == false)
@@ -248,14 +243,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                     return false;
                 }
 
-                try
-                {
-                    File.Delete(strFullPath);
-                }
-                catch (Exception ex)
-                {
-                    Calranex.Utility.Logger.Log("(warning) failure deleting temporary file in AddFileToArchive_single on FileARchive.cs - path=" + strFullPath + ", error=" + ex);
-                }
+                GlobalItems.DeleteTempFile(strFullPath, "(warning) failure deleting temporary file in AddFileToArchive_single on FileARchive.cs - path=");
 
                 return true;
             }
@@ -268,12 +256,7 @@ namespace Calranex.Unity.Connection.COBRASExport
                 return false;
             }
             qa.AppendFromDir = pLocalRootPath;
-            if (String.IsNullOrEmpty(_archivePassword) == false)
-            {
-                qa.Encryption = 4;
-                qa.EncryptKeyLength = 128;
-                qa.EncryptPassword = _archivePassword;
-            }
+            SetArchiveEncryption(qa);
 
             qa.SetCompressionLevel(CompressionLevel);
             if (qa.AppendOneFileOrDir(strFullPath, false))
@@ -301,6 +284,17 @@ namespace Calranex.Unity.Connection.COBRASExport
             if (Debugger.IsAttached) Debugger.Break();
             Calranex.Utility.Logger.Log("(error) appending single file to ZIP in AddFiletoArchive_single on FileARchive.cs:" + qa.LastErrorText);
             return false;
+        }
+
+        //encrypt what goes into pZip when the archive has a password:
+        private void SetArchiveEncryption(Chilkat.Zip pZip)
+        {
+            if (String.IsNullOrEmpty(_archivePassword) == false)
+            {
+                pZip.Encryption = 4;
+                pZip.EncryptKeyLength = 128;
+                pZip.EncryptPassword = _archivePassword;
+            }
         }
 
         //alter the path to the file we are working on:
